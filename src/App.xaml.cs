@@ -1,0 +1,39 @@
+using Xamarin.Forms;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+using it.dratefen.calibrator.Resx;
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
+
+namespace it.dratefen.calibrator
+{
+    public partial class App : Application
+    {
+        public App()
+        {
+            InitializeComponent();
+
+            // Translations are set up before the root page is assigned.
+            I18n.Init();
+
+            MainPage = RootPage.Istance;
+        }
+        protected override void OnStart()
+        {
+            Assembly assembly = typeof(App).GetTypeInfo().Assembly;
+            // Italian devices get "it"; every other language, including an unknown culture, falls
+            // back to "en".
+            string languageLocale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName == "it" ? "it" : "en";
+        }
+        protected override void OnSleep()
+        {
+
+        }
+        protected override void OnResume()
+        {
+
+        }
+
+    }
+}
