@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
-using it.dratefen.calibrator.Resx;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using Android.Content.Res;
 using SQLite;
-using SQLite.Net.Interop;
-using SQLite.Net.Platform.XamarinAndroid;
 using it.dratefen.calibrator.IOC;
 
 namespace it.dratefen.calibrator {

@@ -5,9 +5,8 @@ using it.dratefen.calibrator.Pages.Measures;
 using it.dratefen.calibrator.Models.UI;
 using System.ComponentModel;
 using it.dratefen.calibrator.UI;
-using it.dratefen.calibrator.Models.Configurations;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 namespace it.dratefen.calibrator.Models
 {
     /// <summary>

@@ -70,6 +70,50 @@ namespace it.dratefen.calibrator.Models
 
         private int numDecimal;
 
+        /// <summary>
+        /// Four rows of five cells: the typed number across the top, the digits 1 to 5, the digits
+        /// 6 to 9 and 0, then sign, dot, delete and a double-width OK.
+        /// </summary>
+        public NumKeyboard()
+        {
+            for (int i = 0; i < 5; i++)
+                ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            for (int i = 0; i < 4; i++)
+                RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            label = new Label
+            {
+                Text = "",
+                TextColor = cButtonText,
+                HorizontalTextAlignment = TextAlignment.End,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            Children.Add(label, 0, 5, 0, 1);
+
+            // button[i] is digit i for i < 10; button[0] gives its font size to every key.
+            button = new Button[14];
+            for (int i = 0; i < 10; i++)
+                button[i] = new Button { Text = i.ToString(CultureInfo.InvariantCulture), BackgroundColor = cButton };
+            button[10] = new Button { Text = KEY_DOT, BackgroundColor = cFunction };
+            button[11] = new Button { Text = KEY_NEG, BackgroundColor = cFunction };
+            button[12] = new Button { Text = KEY_DEL, BackgroundColor = cCanc };
+            button[13] = new Button { Text = KEY_OK, BackgroundColor = cOk };
+            foreach (Button bt in button)
+            {
+                bt.TextColor = cButtonText;
+                bt.Clicked += NumKeybord_Clicked;
+            }
+            button[0].SizeChanged += NumKeyboard_SizeChanged;
+
+            for (int i = 1; i < 10; i++)
+                Children.Add(button[i], (i - 1) % 5, 1 + (i - 1) / 5);
+            Children.Add(button[0], 4, 2);
+            Children.Add(button[11], 0, 3);
+            Children.Add(button[10], 1, 3);
+            Children.Add(button[12], 2, 3);
+            Children.Add(button[13], 3, 5, 3, 4);
+        }
+
         private void NumKeyboard_SizeChanged(object sender, EventArgs e)
         {
             Button bt=(Button)sender;

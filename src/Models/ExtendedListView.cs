@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using it.dratefen.calibrator.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using Xamarin.Forms;
 
 namespace it.dratefen.calibrator.Models

@@ -9,7 +9,7 @@ using it.dratefen.calibrator.IOC;
 using SQLite;
 using it.dratefen.calibrator.UI;
 using it.dratefen.calibrator.Pages.Rampe;
-using it.dratefen.calibrator.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 
 namespace it.dratefen.calibrator.Models
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace it.dratefen.calibrator.Models
+namespace it.dratefen.calibrator.Models.ScaleRtd
 {
     /// <summary>
     /// Static lookup tables for the calibrator: measurement-type codes, plus coefficient arrays for
@@ -86,6 +86,15 @@ namespace it.dratefen.calibrator.Models
 
 
         static Dictionary<string, int> _ModelKey = null;
+
+        // Nominal resistances in ohm at 0 °C
+        public const float PT100 = 100f;
+        public const float PT500 = 500f;
+        public const float PT1000 = 1000f;
+        public const float CU50 = 50f;
+        public const float CU100 = 100f;
+        public const float NI100 = 100f;
+        public const float NI120 = 120f;
 
         // PT100 coefficients
         public readonly static double[] mPT100_1 = new double[] {

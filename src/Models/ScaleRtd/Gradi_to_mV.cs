@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using it.dratefen.calibrator.Converters;
 using static it.dratefen.calibrator.Models.ScaleRtd.Table_RTD;
-using static Settings;
+using static it.dratefen.calibrator.Models.Settings;
 using static System.Math;
 
 namespace it.dratefen.calibrator.Models.ScaleRtd {

@@ -15,6 +15,18 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private ISMSendMail ismSendMail;
 
+        public About()
+        {
+            InitializeComponent();
+            Title = I18n.get("info");
+            ismSendMail = DependencyService.Get<ISMSendMail>();
+
+            lbPhone.Text = DRATEFEN_PHONE_NUMBER;
+            lbRequestInfo.Text = MAIL_TO;
+            lbWebSite.Text = WEB_SITE;
+            lbPrivacy.Text = I18n.get("privacy");
+        }
+
         protected override bool OnBackButtonPressed()
         {
             // Navigation goes through the root page; returning true stops the default back
@@ -24,7 +36,7 @@ namespace it.dratefen.calibrator.Pages.Commons
         }
 
         /// <summary>
-        /// ismSendMail is never assigned in this class, so it must be set before this tap runs.
+        /// ismSendMail is taken from DependencyService in the constructor.
         /// </summary>
         private void OnLabelRequestInfoClicked()
         {

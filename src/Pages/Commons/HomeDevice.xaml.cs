@@ -10,7 +10,7 @@ using it.dratefen.calibrator.Models;
 using it.dratefen.calibrator.UI;
 using it.dratefen.calibrator.IOC;
 using it.dratefen.calibrator.Models.UI;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 
 namespace it.dratefen.calibrator.Pages.Commons
 {

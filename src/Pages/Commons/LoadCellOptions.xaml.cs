@@ -1,5 +1,5 @@
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -42,6 +42,29 @@ namespace it.dratefen.calibrator.Pages.Commons
             this.item = item;
             this.lastRead = lastRead;
             Init();
+        }
+
+        /// <summary>
+        /// Builds the view and fills it with the stored sensitivity, end scale and unit; setting
+        /// the entries runs their TextChanged handlers, which take m and es from them.
+        /// </summary>
+        private void Init()
+        {
+            InitializeComponent();
+            m = Settings.LoadCell_M(2, item.ID);
+            es = Settings.LoadCell_EndScale(10, item.ID);
+
+            lbLC_M.Text = I18n.get("lc_sensitivity");
+            lbLC_ES.Text = I18n.get("lc_end_scale");
+            lbLC_UMTitle.Text = I18n.get("lc_unit");
+            btTare.Text = I18n.get("tare");
+            btOK.Text = I18n.get("ok");
+            btCancel.Text = I18n.get("Cancel");
+            btTare.IsVisible = lbTare.IsVisible = IsMeasure;
+
+            etLC_M.Text = String.Format("{0}", m);
+            etLC_ES.Text = String.Format("{0}", es);
+            etLC_UM.Text = item.UM1;
         }
 
         /// <summary>

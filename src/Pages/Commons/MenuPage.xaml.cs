@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static it.dratefen.calibrator.Pages.Commons.MasterDetail;
+using MasterDetail;
 using it.dratefen.calibrator.Modbus;
 
 namespace it.dratefen.calibrator.Pages.Commons

@@ -1,6 +1,6 @@
 using it.dratefen.calibrator.Converters;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Models.ScaleRtd;
 using System;
 using System.Globalization;
@@ -43,6 +43,72 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         bool IsFreq { get; set; }
         string um;
+
+        /// <summary>
+        /// callback carries the values in use on the caller's page; it is null for the options of
+        /// a generation, which has neither filter nor cold junction here.
+        /// </summary>
+        public SetAVGFilter(SetFilter_Callback callback, CalibrateModel item)
+        {
+            InitializeComponent();
+            Item = item;
+            IsPulse = item.ID == PULSE_TRAIN_POS || item.ID == PULSE_TRAIN_NEG;
+            IsLoadCell = item.ID == LOAD_CELL;
+            IsFreq = item.ID == FREQUENCY;
+            um = item.UM1;
+            m = Settings.LoadCell_M(2, item.ID);
+            q = Settings.LoadCell_Q(0, item.ID);
+            es = Settings.LoadCell_EndScale(10, item.ID);
+
+            picker.Title = I18n.get("avg_filter");
+            lbTriggerLevel.Text = I18n.get("trigger_level");
+            lbPulseDivisor.Text = I18n.get("pulse_divisor");
+            lbSetCJ.Text = I18n.get("Set_ColdJunction");
+            lbLC_M.Text = I18n.get("lc_sensitivity");
+            lbLC_ES.Text = I18n.get("lc_end_scale");
+            lbLC_UMTitle.Text = I18n.get("lc_unit");
+            lbBTLevel.Text = I18n.get("bt_levels");
+            btOk.Text = I18n.get("ok");
+            btCancel.Text = I18n.get("Cancel");
+
+            // Filter, trigger level and pulse divisor are measure settings: the averaging filter
+            // for every measure but the pulse trains, the trigger level for the digital inputs.
+            picker.ItemsSource = filterLabels;
+            picker.IsVisible = item.IsMeasure && !IsPulse;
+            slTriggerLevel.IsVisible = item.IsMeasure && (IsPulse || IsFreq);
+            slPulseDivisor.IsVisible = item.IsMeasure && IsPulse;
+            if (item.IsMeasure)
+            {
+                picker.SelectedIndex = callback.AvgFilterValue.HasValue ? callback.AvgFilterValue.Value - 1 : 0;
+                // The entries of hidden fields stay empty, so OK sends nothing for them.
+                if (slTriggerLevel.IsVisible && callback.TriggerLevelValue.HasValue)
+                    etTriggerLevel.Text = string.Format(CultureInfo.InvariantCulture, "{0}", callback.TriggerLevelValue.Value);
+                if (IsPulse && callback.PulseDivisorValue.HasValue)
+                    etPulseDivisor.Text = string.Format(CultureInfo.InvariantCulture, "{0}", callback.PulseDivisorValue.Value);
+            }
+
+            // The switch on means a cold junction set by hand; the last reading, already in the
+            // user's temperature unit, is the placeholder that OK falls back to.
+            grdSetCJ.IsVisible = item.HasCJ;
+            if (item.HasCJ)
+            {
+                swCJ.IsToggled = callback.Must_Read_CJ == false;
+                if (callback.LastRead_Celsius_CJ.HasValue)
+                    eCJ.Placeholder = string.Format(CultureInfo.InvariantCulture, "{0:0.0}", callback.LastRead_Celsius_CJ.Value);
+            }
+
+            // The custom unit entry starts empty: OK keeps the stored unit unless one is typed.
+            grdLoadCell.IsVisible = IsLoadCell;
+            if (IsLoadCell)
+            {
+                lbLC_UM.Text = um;
+                etLC_M.Text = string.Format(CultureInfo.InvariantCulture, "{0}", m);
+                etLC_ES.Text = string.Format(CultureInfo.InvariantCulture, "{0}", es);
+            }
+
+            if (item.IsGenerate)
+                InitBtLevel();
+        }
 
         private void InitBtLevel()
         {

@@ -26,6 +26,18 @@ namespace it.dratefen.calibrator.Pages.Datalogger
 			InitializeComponent();
 		}
 
+		public Datalogger(ModbusComunication comunication)
+		{
+			InitializeComponent();
+			Title = I18n.get("datalogger");
+			butDownload.Text = I18n.get("download");
+			ConnectedDevice = comunication.ConnectedDevice;
+			this.comunication = comunication;
+			db = new Database();
+			listDLM = db.DataLoggers;
+			list.ItemsSource = listDLM;
+		}
+
 		/// <summary>
 		/// Work starts only when a device was set; otherwise the page stays idle and the waiter is
 		/// never shown.

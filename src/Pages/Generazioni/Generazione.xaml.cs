@@ -7,7 +7,7 @@ using it.dratefen.calibrator.Converters;
 using it.dratefen.calibrator.IOC;
 using it.dratefen.calibrator.Modbus;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Models.ScaleRtd;
 using it.dratefen.calibrator.Models.UI;
 using it.dratefen.calibrator.Pages.Commons;

@@ -3,7 +3,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Modbus;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using it.dratefen.calibrator.Pages.Commons;
@@ -31,6 +31,35 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
 		}
 
+		public GenerazionePulses (ModbusComunication comunication, CalibrateModel item) : this ()
+		{
+			Item = item;
+			this.comunication = comunication;
+			Settings.Last_CalibrateModel (item);
+			if (comunication.ConnectedDevice != null) {
+				Title = comunication.ConnectedDevice.Label;
+			}
+			Battery.Clicked += (object sender, EventArgs e) => {
+				var toast = DependencyService.Get<IOC.ISToast> ();
+				toast.Show (String.Format (System.Globalization.CultureInfo.InvariantCulture, "{0:0.00} V", BatteryLevelConverter.Level), IOC.TOAST_LENGHT.LONG);
+			};
+			alarmManager = new AlarmManager (ToolbarItems);
+			nKeyboard.NumDecimalChanged += (sender, e) => {
+				swipe.NumDecimal = e.NumDecimal;
+			};
+			nKeyboard.NumDecimal = item.NumDecimal1;
+			// The range is set before the handler is attached, so clamping the initial 0 does not
+			// overwrite the stored pulse count.
+			swipe.Min = item.Min1;
+			swipe.Max = item.Max1;
+			swipe.OnValueChanged += Swipe_OnValueChanged;
+			// The swipe clamps the typed value to its range.
+			nKeyboard.ValueChanged += (sender, e) => {
+				swipe.Value = e.Value;
+			};
+			swipe.Value = NumPulses;
+		}
+
 		public CalibrateModel Item { get; set; }
 
 		/// <summary>
@@ -52,7 +81,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 		private bool justTapped;
 		private bool isGenerating;
 
-		private ToolbarItem Battery;
+		private ToolbarItem Battery = new ToolbarItem { IconImageSource = BatteryLevelConverter.GetIcon (), Text = I18n.get ("batteryLevel") };
 
 
 		/// <summary>

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Modbus;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using it.dratefen.calibrator.IOC;

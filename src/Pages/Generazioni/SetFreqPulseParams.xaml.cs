@@ -1,5 +1,5 @@
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
@@ -31,8 +31,27 @@ namespace it.dratefen.calibrator.Pages.Generazioni
         /// </summary>
         public bool IsFreq => Item.ID == "Frequency";
 
-        private float tickBySec;
-        private float outVolt;
+        // The pulse-train time registers count milliseconds, and the levels are fractions of the
+        // output's 27 V full scale.
+        private float tickBySec = 1000f;
+        private float outVolt = 27f;
+
+        public SetFreqPulseParams(CalibrateModel item, SFPP_Callback callback)
+        {
+            InitializeComponent();
+            Item = item;
+            lbTimeON.Text = string.Format("{0} ON (s)", I18n.get("EditorPoint_Time"));
+            lbTimeOFF.Text = string.Format("{0} OFF (s)", I18n.get("EditorPoint_Time"));
+            lbValueON.Text = string.Format("{0} ON (V)", I18n.get("EditorPoint_Value"));
+            lbValueOFF.Text = string.Format("{0} OFF (V)", I18n.get("EditorPoint_Value"));
+            btCancel.Text = I18n.get("Cancel");
+            timeON.Text = GetStringNumTick(callback.TickOn);
+            timeOFF.Text = GetStringNumTick(callback.TickOff);
+            valueON.Text = GetStringVolt(callback.ValueOn);
+            valueOFF.Text = GetStringVolt(callback.ValueOff);
+            // The frequency sets its own times, so only the levels are edited.
+            slTime.IsVisible = !IsFreq;
+        }
 
         private void MyEntry_Unfocused(object sender, FocusEventArgs e)
         {

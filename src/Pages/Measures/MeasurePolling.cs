@@ -1,5 +1,5 @@
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Models.ScaleRtd;
 using it.dratefen.calibrator.Modbus;
 using System;

@@ -6,7 +6,7 @@ using it.dratefen.calibrator.Converters;
 using it.dratefen.calibrator.IOC;
 using it.dratefen.calibrator.Models;
 using it.dratefen.calibrator.Modbus;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.UI;
 using Plugin.Share;
@@ -508,7 +508,7 @@ namespace it.dratefen.calibrator.Pages.Measures
             base.OnAppearing();
 
 			// A page whose ID has no matching Measure cannot poll, so it navigates back.
-			Measure[] google = Measure.ListMeasures.Where(m => m.Key == item.ID).ToArray();
+			Measure[] google = Models.Measure.ListMeasures.Where(m => m.Key == item.ID).ToArray();
 			if (google.Length > 0)
             {
 				measure = google[0];

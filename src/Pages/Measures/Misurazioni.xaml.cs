@@ -3,7 +3,7 @@ using System.Globalization;
 using it.dratefen.calibrator.Converters;
 using it.dratefen.calibrator.IOC;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Modbus;
 using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.UI;

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Globalization;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Models.Calibrations;
+using static it.dratefen.calibrator.Models.Calibrations;
 using it.dratefen.calibrator.Modbus;
 using it.dratefen.calibrator.IOC;
 using System.Timers;
@@ -405,6 +405,26 @@ namespace it.dratefen.calibrator.Pages.Rampe
             {
                 if (RampIsRunning.Value && polling != null)
                     polling.SendData(RegisterMap.GenCMD, new int[] { CMD_List.PULSE, e.Value ? 11 : 10 });
+            }
+        }
+
+        /// <summary>
+        /// Adds the 10 rows of time and value entries below the column titles in row 0.
+        /// </summary>
+        private void InitGrdTable(Grid grid)
+        {
+            timeEntry = new MyEntry[10];
+            valueEntry = new MyEntry[10];
+            for (int i = 0; i < 10; i++)
+            {
+                timeEntry[i] = new MyEntry() { Keyboard = Keyboard.Numeric };
+                timeEntry[i].TextChanged += TPTime_TextChanged;
+                timeEntry[i].Unfocused += TablePointTime_LostFocus;
+                valueEntry[i] = new MyEntry() { Keyboard = Keyboard.Numeric };
+                valueEntry[i].TextChanged += TPValue_TextChanged;
+                valueEntry[i].Unfocused += TablePointValue_LostFocus;
+                grid.Children.Add(timeEntry[i], 0, i + 1);
+                grid.Children.Add(valueEntry[i], 1, i + 1);
             }
         }
 

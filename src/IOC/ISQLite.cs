@@ -1,0 +1,5 @@
+namespace it.dratefen.calibrator.IOC {
+    public interface ISQLite {
+        SQLite.SQLiteConnection GetConnection();
+    }
+}

@@ -1,0 +1,5 @@
+namespace it.dratefen.calibrator.IOC {
+    public interface IVibrate {
+        void Vibrate(int milliseconds);
+    }
+}

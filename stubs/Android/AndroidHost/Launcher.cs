@@ -1,0 +1,24 @@
+// Stands in for Android's activity start: the system creates the app's activity and calls its
+// OnCreate on the main thread.
+using System;
+using Android.App;
+
+namespace AndroidHost
+{
+    public static class Launcher
+    {
+        /// <summary>
+        /// Creates the activity and runs its OnCreate on the main thread; an exception from
+        /// OnCreate is rethrown here.
+        /// </summary>
+        public static T Start<T>() where T : Activity, new()
+        {
+            return MainThread.Invoke(() =>
+            {
+                var activity = new T();
+                activity.PerformCreate(null);
+                return activity;
+            });
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stands in for Xamarin.Forms' Android backend entry, Xamarin.Forms.Forms.Init: it hands
+// Xamarin.Forms (the real package) the platform's services, one main thread, the system
+// resources, and the dialogs that answer alerts and action sheets.
+using Android.Content;
+using Android.OS;
+using AndroidHost;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        private static bool initialized;
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            MainThread.Start();
+            Device.PlatformServices = new AndroidPlatformServices();
+            Device.Info = new AndroidDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            if (!initialized)
+                PopupManager.Subscribe();
+            initialized = true;
+        }
+    }
+}

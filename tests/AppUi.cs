@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Threading;
+using AndroidHost;
+using Host;
+using Xamarin.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Acts on the app as a user would: the app is started once for the whole test run through
+    /// the host stand-in (MainActivity.OnCreate), and every action runs on its main thread.
+    /// </summary>
+    public static class AppUi
+    {
+        private static readonly Lazy<HostSession> session = new Lazy<HostSession>(() => HostSession.Start(new HostOptions { Calibrators = 1 }));
+
+        public static HostSession Session { get { return session.Value; } }
+
+        public static Calibrator Calibrator { get { return Session.Calibrators[0]; } }
+
+        public static T OnMain<T>(Func<T> func)
+        {
+            return MainThread.Invoke(func);
+        }
+
+        public static void OnMain(Action action)
+        {
+            MainThread.Invoke(action);
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (DateTime.UtcNow < end)
+            {
+                if (OnMain(condition))
+                    return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Waits until a page of the type is on the screen and returns it.
+        /// </summary>
+        public static T WaitForPage<T>(int timeoutMs = 10000) where T : Page
+        {
+            _ = Session;
+            if (!WaitUntil(() => MainThread.ShownPage is T, timeoutMs))
+                throw new TimeoutException("expected page " + typeof(T).Name + ", shown: " + MainThread.ShownPage?.GetType().Name);
+            return (T)MainThread.ShownPage;
+        }
+
+        public static T Find<T>(Element page, string name) where T : Element
+        {
+            return OnMain(() => page.FindByName<T>(name));
+        }
+
+        public static string Text(Element page, string name)
+        {
+            return OnMain(() => page.FindByName<Label>(name).Text);
+        }
+
+        public static void Tap(Button button)
+        {
+            OnMain(() => ((IButtonController)button).SendClicked());
+        }
+
+        public static void TapRow(ListView list, int index)
+        {
+            OnMain(() => list.NotifyRowTapped(index, null));
+        }
+
+        public static bool ScreenShows(string text, int timeoutMs = 10000)
+        {
+            return Screen.WaitFor(line => line.Contains(text), timeoutMs);
+        }
+    }
+}
