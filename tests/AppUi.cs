@@ -4,6 +4,9 @@ using System.Threading;
 using AndroidHost;
 using Host;
 using Xamarin.Forms;
+using it.dratefen.calibrator;
+using it.dratefen.calibrator.Models;
+using it.dratefen.calibrator.Pages.Commons;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -72,6 +75,40 @@ namespace Tests
         public static void TapRow(ListView list, int index)
         {
             OnMain(() => list.NotifyRowTapped(index, null));
+        }
+
+        /// <summary>
+        /// Ends the link as a calibrator switched off would, and waits for the search page.
+        /// </summary>
+        public static Home Disconnect()
+        {
+            Calibrator connected = Session.Radio.Connected;
+            if (connected != null)
+            {
+                connected.SwitchOff();
+                WaitUntil(() => Session.Radio.Connected == null && !RootPage.Istance.Connected);
+                connected.SwitchOn();
+            }
+            return WaitForPage<Home>();
+        }
+
+        /// <summary>
+        /// From any state: disconnects, scans, taps the calibrator and waits for the device page
+        /// to show the calibrator's serial number.
+        /// </summary>
+        public static HomeDevice ConnectToDevicePage()
+        {
+            Home home = Disconnect();
+            Calibrator.SetRegister(RegisterMap.Status.Register, 0);
+            ListView list = Find<ListView>(home, "list");
+            if (!OnMain(() => Session.Radio.IsScanning))
+                Tap(Find<Button>(home, "buttonScan"));
+            WaitUntil(() => Session.Radio.Devices.Count > 0);
+            if (!(MainThread.ShownPage is HomeDevice))
+                TapRow(list, 0);
+            HomeDevice device = WaitForPage<HomeDevice>();
+            WaitUntil(() => !string.IsNullOrEmpty(device.FindByName<Label>("lbSerialNumber").Text));
+            return device;
         }
 
         public static bool ScreenShows(string text, int timeoutMs = 10000)

@@ -1,7 +1,5 @@
 using System.Linq;
 using AndroidHost;
-using it.dratefen.calibrator.Pages.Commons;
-using Xamarin.Forms;
 using Xunit;
 using static Tests.AppUi;
 
@@ -9,16 +7,21 @@ namespace Tests
 {
     public class StartTests
     {
+        /// <summary>
+        /// The app starts once per run, so the screen's log since the start tells what it showed
+        /// first, whichever test runs first.
+        /// </summary>
         [Fact]
         public void TheAppStartsOnHomeWithTranslatedTextsAndTheShortMenu()
         {
-            Home home = WaitForPage<Home>();
-
-            Assert.Equal("Dratefen SMC", OnMain(() => home.Title));
-            Assert.True(ScreenShows("button: "));
+            _ = Session;
+            string[] start = Screen.Lines.TakeWhile((line, i) => i == 0 || !line.StartsWith("PAGE")).ToArray();
+            Assert.Equal("PAGE Dratefen SMC", start[0]);
+            Assert.Contains("  button: Scan", start);
+            Assert.True(ScreenShows("MENU"));
+            string[] menu = Screen.Lines.SkipWhile(line => !line.StartsWith("MENU")).Skip(1).TakeWhile(line => line.StartsWith("  ")).ToArray();
+            Assert.Equal(new[] { "  label: Search device", "  label: Info" }, menu);
             Assert.DoesNotContain(Screen.Lines, line => line.Contains("E: ") || line.StartsWith("CRASH"));
-            var menu = OnMain(() => ((MasterDetailPage)Application.Current.MainPage).Master.FindByName<ListView>("list").ItemsSource.Cast<MasterDetail.MenuItem>().Select(i => i.Title).ToArray());
-            Assert.Equal(new[] { "Search device", "Info" }, menu);
         }
     }
 }

@@ -210,6 +210,14 @@ namespace Host
             SwitchedOff?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Switched on again: scans find it and it answers.
+        /// </summary>
+        public void SwitchOn()
+        {
+            IsOn = true;
+        }
+
         #endregion
 
         #region Modbus RTU slave
