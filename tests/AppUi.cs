@@ -82,6 +82,13 @@ namespace Tests
         /// </summary>
         public static Home Disconnect()
         {
+            OnMain(() =>
+            {
+                // A dialog left open by an earlier test is closed first, as a user would.
+                INavigation navigation = Application.Current.MainPage.Navigation;
+                while (navigation.ModalStack.Count > 0)
+                    navigation.PopModalAsync(false);
+            });
             Calibrator connected = Session.Radio.Connected;
             if (connected != null)
             {

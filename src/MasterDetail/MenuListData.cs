@@ -44,14 +44,14 @@ namespace MasterDetail
             mnuInfo
         };
         /// <summary>
-        /// Full menu once a device is connected; search is not in it and the datalogger item is in
-        /// neither list.
+        /// Full menu once a device is connected; search is not in it.
         /// </summary>
         public static List<MenuItem> connected = new List<MenuItem>
         {
             mnuDevice,
             mnuMeasure,
             mnuGeneration,
+            mnuDatalogger,
             mnuOptions,
             mnuInfo
         };

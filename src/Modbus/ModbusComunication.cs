@@ -34,6 +34,12 @@ namespace it.dratefen.calibrator.Modbus
         private readonly object transaction = new object();
         private readonly List<byte> received = new List<byte>();
         private readonly AutoResetEvent answer = new AutoResetEvent(false);
+        /// <summary>
+        /// The radio has one link; it belongs to the instance that called Connect last. One left
+        /// behind (a timed-out attempt, a second tap, a lost link whose pages still poll) no longer
+        /// takes the link's events, talks on it or drops it.
+        /// </summary>
+        private static ModbusComunication linked;
 
         public ModbusComunication()
         {
@@ -43,6 +49,7 @@ namespace it.dratefen.calibrator.Modbus
         public void Connect(IBLEDevice device)
         {
             this.device = device;
+            linked = this;
             ble.DeviceConnected += Ble_DeviceConnected;
             ble.DeviceDisconnected += Ble_DeviceDisconnected;
             ble.DataReceived += Ble_DataReceived;
@@ -51,7 +58,8 @@ namespace it.dratefen.calibrator.Modbus
 
         public void Disconnect()
         {
-            ble.Disconnect(device);
+            if (linked == this)
+                ble.Disconnect(device);
         }
 
         public void Dispose()
@@ -68,7 +76,7 @@ namespace it.dratefen.calibrator.Modbus
         /// </summary>
         private void Ble_DeviceConnected(object sender, IBLEDevice e)
         {
-            if (e.Address != device.Address)
+            if (linked != this || e.Address != device.Address)
                 return;
             Database db = new Database();
             if (db.Devices.ContainsKey(e.Address))
@@ -84,7 +92,7 @@ namespace it.dratefen.calibrator.Modbus
 
         private void Ble_DeviceDisconnected(object sender, IBLEDevice e)
         {
-            if (e.Address != device.Address)
+            if (linked != this || e.Address != device.Address)
                 return;
             OnDeviceDisconnected?.Invoke(this, EventArgs.Empty);
         }
@@ -163,12 +171,14 @@ namespace it.dratefen.calibrator.Modbus
 
         /// <summary>
         /// Sends the request and waits for its whole answer; an empty array on timeout, CRC error
-        /// or exception response.
+        /// or exception response, and at once when a later Connect took the link.
         /// </summary>
         private byte[] Transaction(byte[] request)
         {
             lock (transaction)
             {
+                if (linked != this)
+                    return new byte[0];
                 lock (received)
                 {
                     received.Clear();
