@@ -10,9 +10,10 @@ namespace it.dratefen.calibrator.Models
         /// <summary>
         /// Catalog of every selectable measurement. Code is not unique: the 4-20 current entries
         /// reuse codes 1 and 2, and both pulse train entries use 37, so a lookup by Code returns
-        /// the first match; look up by Key to tell them apart.
+        /// the first match; look up by Key to tell them apart. Built on every read, so the
+        /// temperature units follow the setting.
         /// </summary>
-        public static List<Measure> ListMeasures = new List<Measure>() {
+        public static List<Measure> ListMeasures => new List<Measure>() {
                 new Measure
                 {
                   // Key names the entry and is the only field that differs between entries sharing

@@ -89,8 +89,8 @@ namespace it.dratefen.calibrator.Pages.Commons
 
             // The switch on means a cold junction set by hand; the last reading, already in the
             // user's temperature unit, is the placeholder that OK falls back to.
-            grdSetCJ.IsVisible = item.HasCJ;
-            if (item.HasCJ)
+            grdSetCJ.IsVisible = item.HasCJ && callback != null;
+            if (grdSetCJ.IsVisible)
             {
                 swCJ.IsToggled = callback.Must_Read_CJ == false;
                 if (callback.LastRead_Celsius_CJ.HasValue)

@@ -86,7 +86,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         {
             this.measure = measure;
             this.modbusComunication = comunication;
-            this.item = CalibrateModels.GetModelItem(measure.Code);
+            this.item = CalibrateModels.GetModelItem(CalibrateModels.MeasureList, measure.Key);
             this.UM1 = item.UM1;
             this.UM2 = item.UM2;
             // A third unit exists only for measures with three readings; the others get an empty
@@ -320,6 +320,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 // primary value, not by reading a second register. The secondary
                                 // unit is refreshed to match that scaling.
                                 isScalable |= (measure.Key == "MeasurePassiveCurrent" | measure.Key == "MeasureActiveCurrent");
+                                isScalable |= (measure.Key == "MeasurePassiveCurrent420" | measure.Key == "MeasureActiveCurrent420");
                                 isScalable |= (measure.Key == "VoltageHi" | measure.Key == "VoltageLow");
                                 isScalable |= (measure.Key == "LoadCell");
                                 if (isScalable)
@@ -356,7 +357,8 @@ namespace it.dratefen.calibrator.Pages.Measures
                                         result.FltRead3 = ColdJunctionConvert.MilliVoltToCelsius(this.item.ID, flt);
                                     }
                                     var tmpUU = Settings.UnitOfTemp();
-                                    if (tmpUU == Settings.UnitOfTemperature.FAHRENHEIT)
+                                    // The item's conversion already gives the setting's unit.
+                                    if (result.ReadCJ && tmpUU == Settings.UnitOfTemperature.FAHRENHEIT)
                                     {
                                         result.FltRead3 = Converters.TemperatureConverter.ToFahrenheit((float)result.FltRead3);
                                     }
@@ -367,17 +369,17 @@ namespace it.dratefen.calibrator.Pages.Measures
 
                                 mr = Min;
                                 flt = ModbusRTU.FloatFromBytes(resultRaw, GetStartIndex(mr.Register), mr.Lenght * 2);
-                                result.FltMin = Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
+                                result.FltMin = InUnitOfTemp(Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1));
                                 result.Min = IsOnRange(result.FltMin);
 
                                 mr = Max;
                                 flt = ModbusRTU.FloatFromBytes(resultRaw, GetStartIndex(mr.Register), mr.Lenght * 2);
-                                result.FltMax = Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
+                                result.FltMax = InUnitOfTemp(Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1));
                                 result.Max = IsOnRange(result.FltMax);
 
                                 mr = AVG;
                                 flt = ModbusRTU.FloatFromBytes(resultRaw, GetStartIndex(mr.Register), mr.Lenght * 2);
-                                result.FltAvg = Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
+                                result.FltAvg = InUnitOfTemp(Math.Round(flt, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1));
                                 result.Avg = IsOnRange(result.FltAvg);
 
                                 mr = AnalogAvgFilter;
@@ -498,6 +500,16 @@ namespace it.dratefen.calibrator.Pages.Measures
             }
         }
         /// <summary>
+        /// Temperatures come in Celsius, as the limits in Ranges do; both are shown in the unit of
+        /// the setting.
+        /// </summary>
+        private double InUnitOfTemp(double val)
+        {
+            if (measure.Measures[0].IsTemperature && Settings.UnitOfTemp() == Settings.UnitOfTemperature.FAHRENHEIT)
+                return Converters.TemperatureConverter.ToFahrenheit((float)val);
+            return val;
+        }
+        /// <summary>
         /// Returns HI or LOW outside the limits stored in Ranges for this item's ID. Otherwise it
         /// formats the value with invariant culture, using pattern1 when no pattern is passed.
         /// </summary>
@@ -508,11 +520,11 @@ namespace it.dratefen.calibrator.Pages.Measures
                 pattern = pattern1;
             }
             Ranges rng = Ranges.List[item.ID];
-            if (val > rng.Max)
+            if (val > InUnitOfTemp(rng.Max))
             {
                 return HI;
             }
-            else if (val < rng.Min)
+            else if (val < InUnitOfTemp(rng.Min))
             {
                 return LOW;
             }
