@@ -300,7 +300,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             else
             {
                 mVCJ = arg.NTCSet;
-                celsiusCJ = MV_to_Gradi.MyTcRtd_m_gr_TC(item.ID, arg.NTCSet);
+                celsiusCJ = ColdJunctionConvert.MilliVoltToCelsius(item.ID, arg.NTCSet);
             }
             val = string.Format(CultureInfo.InvariantCulture, "{0:0.0} {1}", celsiusCJ, UnitOfMeasure.TEMPERATURE);
             val += "\n";

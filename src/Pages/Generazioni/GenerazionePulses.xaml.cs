@@ -35,6 +35,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 		{
 			Item = item;
 			this.comunication = comunication;
+			suspendPoolingInBackground = true;
 			Settings.Last_CalibrateModel (item);
 			if (comunication.ConnectedDevice != null) {
 				Title = comunication.ConnectedDevice.Label;
@@ -74,8 +75,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
 
 		/// <summary>
-		/// True only after a parameter dialog has closed; while the dialog is open it stays false
-		/// so OnDisappearing keeps polling alive.
+		/// False only while a parameter dialog is open, so OnDisappearing keeps polling alive.
 		/// </summary>
 		private bool suspendPoolingInBackground;
 		private bool justTapped;
