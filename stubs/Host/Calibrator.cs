@@ -194,6 +194,21 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// Empties the datalogger memory, as the erase command does.
+        /// </summary>
+        public void EraseRecords()
+        {
+            lock (image)
+                EraseRecordsUnlocked();
+        }
+
+        private void EraseRecordsUnlocked()
+        {
+            records.Clear();
+            SetLongUnlocked(REG_DATALOGGER_RECORD_LENGHT, 0);
+        }
+
         public string[] ReceivedLines()
         {
             lock (Received)
@@ -446,10 +461,7 @@ namespace Host
                     else if (aux1 == DL_STOP)
                         image[REG_FLAGS] &= unchecked((ushort)~MASK_DATA_LOGGER_STATE);
                     else if (aux1 == DL_ERASE_ALL)
-                    {
-                        records.Clear();
-                        SetLongUnlocked(REG_DATALOGGER_RECORD_LENGHT, 0);
-                    }
+                        EraseRecordsUnlocked();
                     break;
                 case CMD_PULSE:
                     Pulse(aux1);
