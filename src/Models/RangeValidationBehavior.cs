@@ -105,6 +105,13 @@ namespace it.dratefen.calibrator.Models
 
         }
 
+        protected override void OnAttachedTo(Xamarin.Forms.Entry entry)
+        {
+            entry.TextChanged += OnEntryTextChanged;
+            entry.Unfocused += Entry_Unfocused;
+            base.OnAttachedTo(entry);
+        }
+
         /// <summary>
         /// Must remove exactly the handlers added on attach, otherwise the Entry keeps a reference
         /// to this behavior.

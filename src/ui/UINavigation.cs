@@ -64,11 +64,11 @@ namespace it.dratefen.calibrator.ui {
         }
 
         /// <summary>
-        /// T is unconstrained here, so overload resolution binds this call back to
-        /// SaveSetting&lt;T&gt; itself and it recurses without end; call a typed overload.
+        /// The value goes as dynamic, so the call binds at run time to the typed overload of its
+        /// type (a non-generic overload wins over this one).
         /// </summary>
         public void SaveSetting<T>(string name ,T value) {
-            SaveSetting(name, value);
+            SaveSetting(name, (dynamic)value);
         }
 
         public bool LoadSetting(string name , bool def) {
@@ -100,11 +100,11 @@ namespace it.dratefen.calibrator.ui {
         }
 
         /// <summary>
-        /// Same as SaveSetting&lt;T&gt;: this call resolves to itself and recurses, so use the
-        /// typed overloads.
+        /// Same as SaveSetting&lt;T&gt;: the default goes as dynamic, so the typed overload reads
+        /// the value.
         /// </summary>
         public T LoadSetting<T>(string name ,T def) {
-            return LoadSetting(name, def);
+            return LoadSetting(name, (dynamic)def);
         }
         public bool isShowed() {
             return waiter.isShowed();

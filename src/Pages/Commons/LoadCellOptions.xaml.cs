@@ -53,6 +53,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             InitializeComponent();
             m = Settings.LoadCell_M(2, item.ID);
             es = Settings.LoadCell_EndScale(10, item.ID);
+            um = item.UM1;
 
             lbLC_M.Text = I18n.get("lc_sensitivity");
             lbLC_ES.Text = I18n.get("lc_end_scale");
@@ -119,8 +120,8 @@ namespace it.dratefen.calibrator.Pages.Commons
         }
 
         /// <summary>
-        /// Fallback unit shown when the custom-unit entry is empty; it starts as "" and is not
-        /// assigned anywhere in this class.
+        /// Fallback unit shown when the custom-unit entry is empty and in the tare preview while
+        /// M or ES is edited: the stored unit, taken in Init.
         /// </summary>
         string um = "";
         private void EtLC_UM_TextChanged(object sender, TextChangedEventArgs e)

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using System.Linq;
+using AndroidHost;
+using it.dratefen.calibrator.Models;
+using it.dratefen.calibrator.Pages.Generazioni;
+using Xamarin.Forms;
+using Xunit;
+using static it.dratefen.calibrator.Models.Calibrations;
+using static Tests.AppUi;
+
+namespace Tests
+{
+    public class SwipeTests
+    {
+        /// <summary>
+        /// A vertical swipe on the digit's label as the platform reports a pan: started, running
+        /// with the total offset, completed. Negative totalY is upward.
+        /// </summary>
+        private static void Swipe(SwipeNumbers swipe, int digit, double totalY)
+        {
+            OnMain(() =>
+            {
+                Label label = (Label)((Grid)swipe.Children[1 + 2 * digit]).Children[1];
+                var pan = (IPanGestureController)label.GestureRecognizers[0];
+                pan.SendPanStarted(label, 1);
+                pan.SendPan(label, 0, totalY, 1);
+                pan.SendPanCompleted(label, 1);
+            });
+        }
+
+        private static string Digits(SwipeNumbers swipe)
+        {
+            return OnMain(() => string.Concat(swipe.Children.OfType<Grid>().Select(grid => ((Label)grid.Children[1]).Text)));
+        }
+
+        [Fact]
+        public void SwipingADigitOnTheGenerationPageStepsTheValueAndVibrates()
+        {
+            OptionsTests.DevicePage();
+            OptionsTests.TapMenu("generation");
+            Generazioni list = WaitForPage<Generazioni>();
+            ExtendedListView eList = Find<ExtendedListView>(list, "eList");
+            CalibrateModel model = OnMain(() => eList.Items.SelectMany(group => group).First(item => item.ID == GEN_ACTIVE_CURRENT));
+            Calibrator.SetRegister(RegisterMap.GenStatus.Register, (ushort)RegisterMap.GENERATION_CODE_OFF);
+            OnMain(() => eList.NotifyItemSelected(model));
+            Generazione page = WaitForPage<Generazione>();
+            // The page has started generating (its polling runs) before the user swipes.
+            Assert.True(WaitUntil(() => Calibrator.GetRegister(RegisterMap.GenStatus.Register) != RegisterMap.GENERATION_CODE_OFF));
+            SwipeNumbers swipe = Find<SwipeNumbers>(page, "swipe");
+            Assert.Equal(0, OnMain(() => swipe.Value));
+            Settings.VibrationEnable(true);
+            int vibrations = Session.Vibrator.Count;
+
+            Swipe(swipe, 1, -40);
+            Assert.Equal(1, OnMain(() => swipe.Value), 6);
+            Assert.Equal("01000", Digits(swipe));
+            Assert.Equal(vibrations + 1, Session.Vibrator.Count);
+            Assert.Equal("5.00", Text(page, "disp2"));
+
+            Swipe(swipe, 2, 40);
+            Assert.Equal(0.9, OnMain(() => swipe.Value), 6);
+            Assert.Equal(vibrations + 2, Session.Vibrator.Count);
+
+            OnMain(() => page.SendBackButtonPressed());
+            WaitForPage<Generazioni>();
+        }
+
+        [Fact]
+        public void SwipesStayWithinMinMaxSmallOnesAreIgnoredAndVibrationOffIsQuiet()
+        {
+            _ = Session;
+            var values = new List<double>();
+            SwipeNumbers swipe = OnMain(() =>
+            {
+                var s = new SwipeNumbers { NumCifre = 5, NumDecimal = 2, Min = -10, Max = 150 };
+                s.Value = 145;
+                s.OnValueChanged += (sender, e) => values.Add(e.Value);
+                return s;
+            });
+            Settings.VibrationEnable(true);
+            int vibrations = Session.Vibrator.Count;
+
+            Swipe(swipe, 1, -40);
+            Assert.Equal(new[] { 150.0 }, values);
+            Assert.Equal("15000", Digits(swipe));
+            Swipe(swipe, 0, -40);
+            Assert.Equal(new[] { 150.0 }, values);
+            Assert.Equal("15000", Digits(swipe));
+            Swipe(swipe, 1, -5);
+            Assert.Equal(150, OnMain(() => swipe.Value));
+            Assert.Equal(vibrations + 2, Session.Vibrator.Count);
+
+            Settings.VibrationEnable(false);
+            try
+            {
+                OnMain(() => swipe.Value = -5);
+                values.Clear();
+                Swipe(swipe, 1, 40);
+                Assert.Equal(new[] { -10.0 }, values);
+                Assert.Equal(1.0, OnMain(() => ((Label)swipe.Children[0]).Opacity));
+                Assert.Equal(vibrations + 2, Session.Vibrator.Count);
+            }
+            finally
+            {
+                Settings.VibrationEnable(true);
+            }
+        }
+    }
+}
