@@ -119,7 +119,6 @@ namespace Host
     public class ScreenSize : IScreenSize
     {
         public double Width { get { return 360; } }
-        public double Height { get { return 640; } }
     }
 
     public class Vibrator : IVibrate
