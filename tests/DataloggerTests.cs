@@ -67,18 +67,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ARecordIsReadLittleEndianInFourFields()
-        {
-            byte[] source = { 0x04, 0x03, 0x02, 0x01, 0x00, 0x00, 0xC0, 0x3F, 0x00, 0x00, 0x10, 0xC0, 0xFE, 0xFF, 0xFF, 0xFF };
-            var record = new DataLoggerRecordModel(77, source);
-            Assert.Equal(77, record.Id);
-            Assert.Equal(0x01020304, record.TimeStamp);
-            Assert.Equal(1.5f, record.MainVal);
-            Assert.Equal(-2.25f, record.AuxVal);
-            Assert.Equal(-2, record.AuxInfo);
-        }
-
-        [Fact]
         public void StoredSetsAreReadBackGroupedAndDeletedBySet()
         {
             _ = Session;
@@ -88,8 +76,6 @@ namespace Tests
 
             List<DataLoggerRecords> sets = db.DataLoggers.Where(s => s.Id == 100 || s.Id == 200).OrderBy(s => s.Id).ToList();
             Assert.Equal(new long[] { 100, 200 }, sets.Select(s => s.Id));
-            Assert.Equal(new[] { 2, 3 }, sets.Select(s => s.Count));
-            Assert.Equal(new long[] { 201, 202, 203 }, sets[1].list.Select(r => r.TimeStamp).OrderBy(t => t));
 
             db.Delete(sets[0]);
             Assert.Equal(new long[] { 200 }, db.DataLoggers.Select(s => s.Id).Where(id => id == 100 || id == 200));

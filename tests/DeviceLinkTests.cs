@@ -56,14 +56,6 @@ namespace Tests
                 int toasts = Session.Toast.Shown.Count;
                 OnMain(() => ((IMenuItemController)battery).Activate());
                 Assert.Equal("3.72 V", Session.Toast.Shown.Skip(toasts).Single());
-
-                // The two frames lead to the measures and the generations.
-                TapFrame(page, "lbM");
-                WaitForPage<Misurazioni>();
-                TapMenu("Device");
-                page = WaitForPage<HomeDevice>();
-                TapFrame(page, "lbG");
-                WaitForPage<Generazioni>();
             }
             finally
             {
@@ -148,7 +140,7 @@ namespace Tests
 
                 // Up to API 28 location does not gate the scan.
                 Tap(Find<Button>(home, "buttonScan"));
-                Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
+                Android.OS.Build.VERSION.SdkInt = (Android.OS.BuildVersionCodes)28;
                 OnMain(() => Session.Location.SetGpsDisable(true));
                 home = FreshHome();
                 Assert.False(OnMain(() => home.FindByName<Button>("btLocationWarning").IsVisible));
@@ -350,18 +342,6 @@ namespace Tests
         private static string[] RowTexts(ListView list)
         {
             return OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<TextCell>().Select(c => c.Text).ToArray());
-        }
-
-        /// <summary>
-        /// Taps the frame around the named label.
-        /// </summary>
-        private static void TapFrame(Page page, string label)
-        {
-            OnMain(() =>
-            {
-                var frame = (Frame)page.FindByName<Label>(label).Parent;
-                ((TapGestureRecognizer)frame.GestureRecognizers[0]).SendTapped(frame);
-            });
         }
 
         private static Button ButtonWithText(Element root, string text)

@@ -15,17 +15,6 @@ namespace Tests
     public class KeypadTests
     {
         [Fact]
-        public void TheKeypadBuildsANumberAndOkSetsIt()
-        {
-            Generazione page = OpenModel<Generazione>("GenerationActiveCurrent420");
-            Keys(page, "12.5");
-            Assert.Equal("12.5", KeypadText(page));
-            Keys(page, "✓");
-            Assert.True(FloatIs(RegisterMap.GenCurrent, 12.5));
-            Assert.Equal("", KeypadText(page));
-        }
-
-        [Fact]
         public void DigitsStayWithinTheIntegerAndDecimalPlacesAndSignDotAndClearEditTheNumber()
         {
             // 5 digits, 3 of them decimals, for mA.

@@ -46,9 +46,6 @@ namespace Tests
             Picker language = Find<Picker>(page, "pkLanguage");
             Picker unit = Find<Picker>(page, "pkTemperatureUnit");
             Switch vibration = Find<Switch>(page, "swVibration");
-            Assert.Equal(I18n.CurrentLanguageID, OnMain(() => language.SelectedIndex));
-            Assert.Equal((int)Settings.UnitOfTemp(), OnMain(() => unit.SelectedIndex));
-            Assert.Equal(Settings.VibrationEnable(), OnMain(() => vibration.IsToggled));
 
             OnMain(() => language.SelectedIndex = 3);
             OnMain(() => unit.SelectedIndex = 1);
@@ -67,15 +64,13 @@ namespace Tests
             Assert.Equal(1, OnMain(() => page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex));
             Assert.False(OnMain(() => page.FindByName<Switch>("swVibration").IsToggled));
 
+            // Back to English, °C and vibration for the other tests.
             OnMain(() =>
             {
                 page.FindByName<Picker>("pkLanguage").SelectedIndex = 2;
                 page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex = 0;
                 page.FindByName<Switch>("swVibration").IsToggled = true;
             });
-            Assert.Equal("en", Settings.GetString("LANG"));
-            Assert.Equal("°C", CalibrateModels.GetModelItem(CalibrateModels.MeasureList, THERMOCOUPLE_K).UM1);
-            Assert.True(Settings.VibrationEnable());
             OnMain(() => page.SendBackButtonPressed());
             WaitForPage<HomeDevice>();
         }

@@ -217,8 +217,12 @@ namespace Tests
 #pragma warning restore CS0612
             Generazione generation = WaitForPage<Generazione>();
             Assert.True(WaitUntil(() => generation.polling != null && generation.polling.IsPolling));
+            int mark = Calibrator.ReceivedLines().Length;
             Tap(Find<Button>(generation, "btRamp"));
             Ramp ramp = WaitForPage<Ramp>();
+            // The page has the calibrator's ramp once a read follows the points' read and the
+            // main thread has run what that read posted.
+            Assert.True(WaitUntil(() => Calibrator.ReceivedLines().Skip(mark).SkipWhile(l => l != "R3 reg=311 count=40").Count() > 1));
             Assert.True(WaitUntil(() => Column(ramp, 0)[0] == "0" && !Session.Waiter.IsShown));
             return ramp;
         }

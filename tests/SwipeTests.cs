@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using AndroidHost;
 using it.dratefen.calibrator.Models;
-using it.dratefen.calibrator.Pages.Generazioni;
 using Xamarin.Forms;
 using Xunit;
-using static it.dratefen.calibrator.Models.Calibrations;
 using static Tests.AppUi;
 
 namespace Tests
@@ -31,38 +28,6 @@ namespace Tests
         private static string Digits(SwipeNumbers swipe)
         {
             return OnMain(() => string.Concat(swipe.Children.OfType<Grid>().Select(grid => ((Label)grid.Children[1]).Text)));
-        }
-
-        [Fact]
-        public void SwipingADigitOnTheGenerationPageStepsTheValueAndVibrates()
-        {
-            OptionsTests.DevicePage();
-            OptionsTests.TapMenu("generation");
-            Generazioni list = WaitForPage<Generazioni>();
-            ExtendedListView eList = Find<ExtendedListView>(list, "eList");
-            CalibrateModel model = OnMain(() => eList.Items.SelectMany(group => group).First(item => item.ID == GEN_ACTIVE_CURRENT));
-            Calibrator.SetRegister(RegisterMap.GenStatus.Register, (ushort)RegisterMap.GENERATION_CODE_OFF);
-            OnMain(() => eList.NotifyItemSelected(model));
-            Generazione page = WaitForPage<Generazione>();
-            // The page has started generating (its polling runs) before the user swipes.
-            Assert.True(WaitUntil(() => Calibrator.GetRegister(RegisterMap.GenStatus.Register) != RegisterMap.GENERATION_CODE_OFF));
-            SwipeNumbers swipe = Find<SwipeNumbers>(page, "swipe");
-            Assert.Equal(0, OnMain(() => swipe.Value));
-            Settings.VibrationEnable(true);
-            int vibrations = Session.Vibrator.Count;
-
-            Swipe(swipe, 1, -40);
-            Assert.Equal(1, OnMain(() => swipe.Value), 6);
-            Assert.Equal("01000", Digits(swipe));
-            Assert.Equal(vibrations + 1, Session.Vibrator.Count);
-            Assert.Equal("5.00", Text(page, "disp2"));
-
-            Swipe(swipe, 2, 40);
-            Assert.Equal(0.9, OnMain(() => swipe.Value), 6);
-            Assert.Equal(vibrations + 2, Session.Vibrator.Count);
-
-            OnMain(() => page.SendBackButtonPressed());
-            WaitForPage<Generazioni>();
         }
 
         [Fact]

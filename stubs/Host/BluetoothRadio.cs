@@ -16,18 +16,21 @@ namespace Host
         /// <summary>
         /// Milliseconds from Scan to the calibrators being found.
         /// </summary>
-        public int DiscoveryDelay { get; set; } = 300;
+        private const int DiscoveryDelay = 300;
         /// <summary>
         /// Milliseconds after which a scan ends by itself and raises TimeoutScanning.
         /// </summary>
-        public int ScanTime { get; set; } = 4000;
-        public int ConnectDelay { get; set; } = 200;
-        public int DisconnectDelay { get; set; } = 100;
+        private const int ScanTime = 4000;
+        private const int ConnectDelay = 200;
         /// <summary>
         /// Milliseconds before an answer starts coming back.
         /// </summary>
-        public int AnswerDelay { get; set; } = 5;
-        public const int NOTIFICATION_SIZE = 20;
+        private const int AnswerDelay = 5;
+        private const int NOTIFICATION_SIZE = 20;
+        /// <summary>
+        /// Milliseconds from a dropped link to DeviceDisconnected; a test may hold it back.
+        /// </summary>
+        public int DisconnectDelay { get; set; } = 100;
 
         public List<Calibrator> Calibrators { get; } = new List<Calibrator>();
 
@@ -108,14 +111,14 @@ namespace Host
 
         public void Connect(IBLEDevice device)
         {
-            var c = Calibrators.FirstOrDefault(x => x.Address == device.Address);
+            var c = Calibrators.First(x => x.Address == device.Address);
             int id;
             lock (sync)
             {
                 id = ++linkId;
                 connecting = c;
             }
-            if (c == null || !c.IsOn || c.NeverConnect)
+            if (!c.IsOn || c.NeverConnect)
                 return;
             Later(ConnectDelay, () => {
                 lock (sync)

@@ -3,6 +3,7 @@
 // and its datalogger memory. It keeps its own register numbers and 32-bit packing, as a device
 // does; measured inputs are whatever a test writes into the image.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -104,12 +105,7 @@ namespace Host
         /// </summary>
         public bool NeverConnect { get; set; }
         public bool IsOn { get; private set; } = true;
-        /// <summary>
-        /// One line per request, e.g. "R3 reg=101 count=97", "W6 reg=108 value=6",
-        /// "W16 reg=105 values=1,12", "R20 part=0 count=15", "BADCRC 01 03 ...". Lock it to read
-        /// while the app runs, or use ReceivedLines().
-        /// </summary>
-        public List<string> Received { get; } = new List<string>();
+        private readonly List<string> received = new List<string>();
 
         /// <summary>
         /// Raised when the calibrator is switched off; the radio drops the link.
@@ -180,13 +176,10 @@ namespace Host
         public void AddRecord(int timestamp, float main, float aux, int info)
         {
             var rec = new byte[RECORD_SIZE];
-            BitConverter.GetBytes(timestamp).CopyTo(rec, 0);
-            BitConverter.GetBytes(main).CopyTo(rec, 4);
-            BitConverter.GetBytes(aux).CopyTo(rec, 8);
-            BitConverter.GetBytes(info).CopyTo(rec, 12);
-            if (!BitConverter.IsLittleEndian)
-                for (int i = 0; i < RECORD_SIZE; i += 4)
-                    Array.Reverse(rec, i, 4);
+            BinaryPrimitives.WriteInt32LittleEndian(rec.AsSpan(0), timestamp);
+            BinaryPrimitives.WriteSingleLittleEndian(rec.AsSpan(4), main);
+            BinaryPrimitives.WriteSingleLittleEndian(rec.AsSpan(8), aux);
+            BinaryPrimitives.WriteInt32LittleEndian(rec.AsSpan(12), info);
             lock (image)
             {
                 records.Add(rec);
@@ -209,10 +202,14 @@ namespace Host
             SetLongUnlocked(REG_DATALOGGER_RECORD_LENGHT, 0);
         }
 
+        /// <summary>
+        /// One line per request, e.g. "R3 reg=101 count=97", "W6 reg=108 value=6",
+        /// "W16 reg=105 values=1,12", "R20 part=0 count=15", "BADCRC 01 03 ...".
+        /// </summary>
         public string[] ReceivedLines()
         {
-            lock (Received)
-                return Received.ToArray();
+            lock (received)
+                return received.ToArray();
         }
 
         /// <summary>
@@ -386,7 +383,7 @@ namespace Host
         /// <summary>
         /// CRC-16/MODBUS: polynomial 0xA001 reflected, initial value 0xFFFF.
         /// </summary>
-        public static int Crc16(byte[] data, int length)
+        private static int Crc16(byte[] data, int length)
         {
             int crc = 0xFFFF;
             for (int i = 0; i < length; i++)
@@ -400,8 +397,8 @@ namespace Host
 
         private void Log(string line)
         {
-            lock (Received)
-                Received.Add(line);
+            lock (received)
+                received.Add(line);
         }
 
         #endregion

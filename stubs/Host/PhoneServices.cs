@@ -23,13 +23,11 @@ namespace Host
     public class Waiter : ISWaiter
     {
         public bool IsShown { get; private set; }
-        public string Title { get; private set; }
         public string Text { get; private set; }
 
         public void Show(string title, string message)
         {
             IsShown = true;
-            Title = title;
             Text = message;
             Screen.Print(string.Format("WAITER {0}: {1}", title, message));
         }
@@ -59,14 +57,9 @@ namespace Host
 
     public class PreventSleep : IPreventSleep
     {
-        /// <summary>
-        /// Last state asked: false keeps the screen awake; null until the app asks.
-        /// </summary>
-        public bool? SleepEnabled { get; private set; }
-
         public void EnableSleepScreen(bool enable)
         {
-            SleepEnabled = enable;
+            // The host's printed screen never goes dark: there is nothing to keep awake.
         }
     }
 
@@ -124,12 +117,10 @@ namespace Host
     public class Vibrator : IVibrate
     {
         public int Count { get; private set; }
-        public int LastMilliseconds { get; private set; }
 
         public void Vibrate(int milliseconds)
         {
             Count++;
-            LastMilliseconds = milliseconds;
             Screen.Print("VIBRATE " + milliseconds);
         }
     }

@@ -25,7 +25,7 @@ namespace Android.Content
         {
             get
             {
-                return packageManager ?? (packageManager = new PackageManager(PackageName,
+                return packageManager ?? (packageManager = new PackageManager(
                     (string)Manifest.Attribute(XName.Get("versionName", AndroidNamespace))));
             }
         }

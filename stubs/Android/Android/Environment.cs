@@ -14,12 +14,7 @@ namespace Android.OS
 
         public static Java.IO.File ExternalStorageDirectory
         {
-            get
-            {
-                var root = new Java.IO.File(AndroidHost.Phone.DataDirectory + "/sdcard");
-                root.Mkdirs();
-                return root;
-            }
+            get { return new Java.IO.File(AndroidHost.Phone.DataDirectory + "/sdcard"); }
         }
     }
 }

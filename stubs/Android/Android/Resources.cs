@@ -19,15 +19,9 @@ namespace Android.Content.Res
         public Stream OpenRawResource(int id)
         {
             Type raw = app.GetTypes().First(t => t.FullName.EndsWith("Resource+Raw", StringComparison.Ordinal));
-            FieldInfo field = raw.GetFields(BindingFlags.Public | BindingFlags.Static)
-                .FirstOrDefault(f => f.FieldType == typeof(int) && (int)f.GetValue(null) == id);
-            if (field == null)
-                throw new FileNotFoundException(string.Format("Resource ID #0x{0:x}", id));
+            FieldInfo field = raw.GetFields().First(f => (int)f.GetValue(null) == id);
             string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "raw");
-            string path = Path.Combine(folder, field.Name);
-            if (!System.IO.File.Exists(path))
-                path = Directory.GetFiles(folder, field.Name + ".*").First();
-            return System.IO.File.OpenRead(path);
+            return System.IO.File.OpenRead(Directory.GetFiles(folder, field.Name + ".*").First());
         }
     }
 }

@@ -11,14 +11,9 @@ namespace AndroidHost
         /// Creates the activity and runs its OnCreate on the main thread; an exception from
         /// OnCreate is rethrown here.
         /// </summary>
-        public static T Start<T>() where T : Activity, new()
+        public static void Start<T>() where T : Activity, new()
         {
-            return MainThread.Invoke(() =>
-            {
-                var activity = new T();
-                activity.PerformCreate(null);
-                return activity;
-            });
+            MainThread.Invoke(() => new T().PerformCreate(null));
         }
     }
 }

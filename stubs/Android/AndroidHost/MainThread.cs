@@ -15,8 +15,6 @@ namespace AndroidHost
         private static readonly object gate = new object();
         private static readonly Queue<Action> queue = new Queue<Action>();
         private static Thread thread;
-        private static bool busy;
-        private static long idleCount;
 
         public static bool IsMainThread
         {
@@ -82,27 +80,6 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Waits (at most timeoutMs) until the main thread has run everything posted so far and
-        /// the screen tracker has looked at the result.
-        /// </summary>
-        public static void WaitIdle(int timeoutMs = 5000)
-        {
-            Start();
-            DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            lock (gate)
-            {
-                long start = idleCount;
-                while ((queue.Count > 0 || busy) && idleCount == start)
-                {
-                    int left = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
-                    if (left <= 0)
-                        return;
-                    Monitor.Wait(gate, left);
-                }
-            }
-        }
-
-        /// <summary>
         /// Keeps the app alive: blocks the calling thread for as long as the main thread runs.
         /// </summary>
         public static void Run()
@@ -111,7 +88,7 @@ namespace AndroidHost
             thread.Join();
         }
 
-        internal static void Start()
+        private static void Start()
         {
             lock (gate)
             {
@@ -131,17 +108,8 @@ namespace AndroidHost
                 lock (gate)
                 {
                     while (queue.Count == 0)
-                    {
-                        if (busy)
-                        {
-                            busy = false;
-                            idleCount++;
-                            Monitor.PulseAll(gate);
-                        }
                         Monitor.Wait(gate);
-                    }
                     action = queue.Dequeue();
-                    busy = true;
                 }
                 Run(action);
                 if (ScreenTracker.Started)

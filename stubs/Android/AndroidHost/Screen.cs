@@ -1,5 +1,5 @@
 // Stands in for the phone's screen: what it would show is printed as lines and kept in a log
-// that the host program and tests read.
+// that tests read.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,12 +31,6 @@ namespace AndroidHost
             }
         }
 
-        public static void Clear()
-        {
-            lock (log)
-                log.Clear();
-        }
-
         /// <summary>
         /// True as soon as a line in the log (one printed earlier too) matches; false when none
         /// does within the timeout.
@@ -59,18 +53,10 @@ namespace AndroidHost
 
         /// <summary>
         /// "PAGE title", then the texts of the visible labels and buttons (list rows too), in
-        /// the order of the page's visual tree.
+        /// the order of the page's visual tree; read on the main thread.
         /// </summary>
-        public static void PrintPage(Page page)
+        internal static List<string> PageLines(Page page)
         {
-            foreach (string line in PageLines(page))
-                Print(line);
-        }
-
-        public static List<string> PageLines(Page page)
-        {
-            if (!MainThread.IsMainThread)
-                return MainThread.Invoke(() => PageLines(page));
             List<string> lines = new List<string> { "PAGE " + page.Title };
             foreach (Element child in ((IElementController)page).LogicalChildren)
                 AddTexts(lines, child);

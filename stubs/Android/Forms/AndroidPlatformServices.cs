@@ -1,8 +1,7 @@
 // Stands in for Xamarin.Forms' Android IPlatformServices: the main thread (AndroidHost's
-// looper), timers and the animation ticker on it, named font sizes, native sizes for layout
-// and opening links.
+// looper), timers and the animation ticker on it, the default font size, native sizes for
+// layout and opening links.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -17,8 +16,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     internal class AndroidPlatformServices : IPlatformServices
     {
-        private static readonly HashSet<Timer> timers = new HashSet<Timer>();
-
         public bool IsInvokeRequired
         {
             get { return !MainThread.IsMainThread; }
@@ -62,31 +59,13 @@ namespace Xamarin.Forms.Platform.Android
             return hex.ToString();
         }
 
+        /// <summary>
+        /// Android's default text size: the app names no font size, so only the default (the
+        /// size of text without a FontSize) is asked for.
+        /// </summary>
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
-            switch (size)
-            {
-                case NamedSize.Micro:
-                    return 10;
-                case NamedSize.Small:
-                    return 12;
-                case NamedSize.Medium:
-                    return 17;
-                case NamedSize.Large:
-                    return 22;
-                case NamedSize.Body:
-                    return 16;
-                case NamedSize.Caption:
-                    return 12;
-                case NamedSize.Header:
-                    return 96;
-                case NamedSize.Subtitle:
-                    return 16;
-                case NamedSize.Title:
-                    return 24;
-                default:
-                    return 14;
-            }
+            return 14;
         }
 
         public Color GetNamedColor(string name)
@@ -94,13 +73,9 @@ namespace Xamarin.Forms.Platform.Android
             return Color.Default;
         }
 
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {
-            using (var client = new HttpClient())
-            {
-                HttpResponseMessage response = await client.GetAsync(uri, cancellationToken);
-                return new MemoryStream(await response.Content.ReadAsByteArrayAsync(cancellationToken));
-            }
+            return new HttpClient().GetStreamAsync(uri, cancellationToken);
         }
 
         public IIsolatedStorageFile GetUserStoreForApplication()
@@ -125,16 +100,10 @@ namespace Xamarin.Forms.Platform.Android
             timer = new Timer(_ => MainThread.Post(() =>
             {
                 if (callback())
-                {
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
-                    return;
-                }
-                lock (timers)
-                    timers.Remove(timer);
-                timer.Dispose();
+                else
+                    timer.Dispose();
             }));
-            lock (timers)
-                timers.Add(timer);
             timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 

@@ -3,7 +3,6 @@
 // resources, and the dialogs that answer alerts and action sheets.
 using Android.Content;
 using Android.OS;
-using AndroidHost;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
@@ -11,18 +10,13 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        private static bool initialized;
-
         public static void Init(Context activity, Bundle bundle)
         {
-            MainThread.Start();
             Device.PlatformServices = new AndroidPlatformServices();
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-            if (!initialized)
-                PopupManager.Subscribe();
-            initialized = true;
+            PopupManager.Subscribe();
         }
     }
 }

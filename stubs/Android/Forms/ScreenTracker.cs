@@ -86,8 +86,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The top modal page, else the main page, each taken down through the flyout's detail
-        /// and the navigation's current page; the pages on the way are on the screen (enabled).
+        /// The top modal page, else the main page, each taken down through the master-detail's
+        /// detail and the navigation's current page; the pages on the way are on the screen (enabled).
         /// </summary>
         private static Page ShownPage()
         {
@@ -101,9 +101,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 page.IsPlatformEnabled = true;
                 Page inner = null;
-                if (page is FlyoutPage flyout)
-                    inner = flyout.Detail;
-                else if (page is MasterDetailPage masterDetail)
+                if (page is MasterDetailPage masterDetail)
                     inner = masterDetail.Detail;
                 else if (page is IPageContainer<Page> container)
                     inner = container.CurrentPage;

@@ -1,6 +1,5 @@
 // Stands in for Java.IO.File: a path on the phone's storage, worked on through System.IO.
 using System.IO;
-using System.Text.RegularExpressions;
 
 namespace Java.IO
 {
@@ -10,14 +9,15 @@ namespace Java.IO
 
         public File(string path)
         {
-            // java.io.File normalizes its path: repeated separators collapse, a trailing one goes.
-            path = Regex.Replace(path, "/+", "/");
-            this.path = path.Length > 1 ? path.TrimEnd('/') : path;
+            this.path = path;
         }
 
+        /// <summary>
+        /// Paths on the phone's storage are absolute already.
+        /// </summary>
         public string AbsolutePath
         {
-            get { return Path.IsPathRooted(path) ? path : System.Environment.CurrentDirectory + "/" + path; }
+            get { return path; }
         }
 
         public bool Exists()
@@ -25,12 +25,9 @@ namespace Java.IO
             return System.IO.File.Exists(path) || Directory.Exists(path);
         }
 
-        public bool Mkdirs()
+        public void Mkdirs()
         {
-            if (Exists())
-                return false;
             Directory.CreateDirectory(path);
-            return true;
         }
     }
 }

@@ -35,10 +35,12 @@ namespace Java.IO
         }
     }
 
+    /// <summary>
+    /// The FileWriter's stream buffers already, so the text goes straight on to it.
+    /// </summary>
     public class BufferedWriter : Writer
     {
         private readonly Writer output;
-        private readonly StringBuilder buffer = new StringBuilder();
 
         public BufferedWriter(Writer output)
         {
@@ -47,13 +49,11 @@ namespace Java.IO
 
         public override void Write(string str)
         {
-            buffer.Append(str);
+            output.Write(str);
         }
 
         public override void Close()
         {
-            output.Write(buffer.ToString());
-            buffer.Clear();
             output.Close();
         }
     }
