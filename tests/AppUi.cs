@@ -82,6 +82,7 @@ namespace Tests
         /// </summary>
         public static Home Disconnect()
         {
+            _ = Session;
             OnMain(() =>
             {
                 // A dialog left open by an earlier test is closed first, as a user would.
