@@ -15,10 +15,10 @@ namespace Tests
         public void TheAppStartsOnHomeWithTranslatedTextsAndTheShortMenu()
         {
             _ = Session;
+            Assert.True(ScreenShows("MENU"));
             string[] start = Screen.Lines.TakeWhile((line, i) => i == 0 || !line.StartsWith("PAGE")).ToArray();
             Assert.Equal("PAGE Dratefen SMC", start[0]);
             Assert.Contains("  button: Scan", start);
-            Assert.True(ScreenShows("MENU"));
             string[] menu = Screen.Lines.SkipWhile(line => !line.StartsWith("MENU")).Skip(1).TakeWhile(line => line.StartsWith("  ")).ToArray();
             Assert.Equal(new[] { "  label: Search device", "  label: Info" }, menu);
             Assert.DoesNotContain(Screen.Lines, line => line.Contains("E: ") || line.StartsWith("CRASH"));
