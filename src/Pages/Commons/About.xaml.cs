@@ -24,7 +24,6 @@ namespace it.dratefen.calibrator.Pages.Commons
             lbPhone.Text = DRATEFEN_PHONE_NUMBER;
             lbRequestInfo.Text = MAIL_TO;
             lbWebSite.Text = WEB_SITE;
-            lbPrivacy.Text = I18n.get("privacy");
         }
 
         protected override bool OnBackButtonPressed()

@@ -55,12 +55,6 @@ namespace it.dratefen.calibrator.Pages.Commons
             es = Settings.LoadCell_EndScale(10, item.ID);
             um = item.UM1;
 
-            lbLC_M.Text = I18n.get("lc_sensitivity");
-            lbLC_ES.Text = I18n.get("lc_end_scale");
-            lbLC_UMTitle.Text = I18n.get("lc_unit");
-            btTare.Text = I18n.get("tare");
-            btOK.Text = I18n.get("ok");
-            btCancel.Text = I18n.get("Cancel");
             btTare.IsVisible = lbTare.IsVisible = IsMeasure;
 
             etLC_M.Text = String.Format("{0}", m);

@@ -18,10 +18,6 @@ namespace it.dratefen.calibrator.Pages.Commons
             this.comunication = comunication;
             Title = I18n.get("options");
 
-            lbLanguage.Text = I18n.get("language");
-            lbTemperatureUnit.Text = I18n.get("temperature_unit");
-            lbVibration.Text = I18n.get("vibration");
-
             pkLanguage.ItemsSource = I18n.Languages.Values.ToList();
             pkLanguage.SelectedIndex = I18n.CurrentLanguageID;
             // The index is the stored UnitOfTemperature value: 0 Celsius, 1 Fahrenheit.

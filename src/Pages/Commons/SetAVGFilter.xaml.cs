@@ -60,17 +60,6 @@ namespace it.dratefen.calibrator.Pages.Commons
             q = Settings.LoadCell_Q(0, item.ID);
             es = Settings.LoadCell_EndScale(10, item.ID);
 
-            picker.Title = I18n.get("avg_filter");
-            lbTriggerLevel.Text = I18n.get("trigger_level");
-            lbPulseDivisor.Text = I18n.get("pulse_divisor");
-            lbSetCJ.Text = I18n.get("Set_ColdJunction");
-            lbLC_M.Text = I18n.get("lc_sensitivity");
-            lbLC_ES.Text = I18n.get("lc_end_scale");
-            lbLC_UMTitle.Text = I18n.get("lc_unit");
-            lbBTLevel.Text = I18n.get("bt_levels");
-            btOk.Text = I18n.get("ok");
-            btCancel.Text = I18n.get("Cancel");
-
             // Filter, trigger level and pulse divisor are measure settings: the averaging filter
             // for every measure but the pulse trains, the trigger level for the digital inputs.
             picker.ItemsSource = filterLabels;

@@ -30,7 +30,6 @@ namespace it.dratefen.calibrator.Pages.Datalogger
 		{
 			InitializeComponent();
 			Title = I18n.get("datalogger");
-			butDownload.Text = I18n.get("download");
 			ConnectedDevice = comunication.ConnectedDevice;
 			this.comunication = comunication;
 			db = new Database();

@@ -44,7 +44,6 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             lbTimeOFF.Text = string.Format("{0} OFF (s)", I18n.get("EditorPoint_Time"));
             lbValueON.Text = string.Format("{0} ON (V)", I18n.get("EditorPoint_Value"));
             lbValueOFF.Text = string.Format("{0} OFF (V)", I18n.get("EditorPoint_Value"));
-            btCancel.Text = I18n.get("Cancel");
             timeON.Text = GetStringNumTick(callback.TickOn);
             timeOFF.Text = GetStringNumTick(callback.TickOff);
             valueON.Text = GetStringVolt(callback.ValueOn);
