@@ -23,10 +23,21 @@ namespace AndroidHost
 
         public static void Print(string line)
         {
+            Print(new[] { line });
+        }
+
+        /// <summary>
+        /// The lines stay together: what other threads print comes before or after them.
+        /// </summary>
+        public static void Print(IEnumerable<string> lines)
+        {
             lock (log)
             {
-                Console.Out.WriteLine(line);
-                log.Add(line);
+                foreach (string line in lines)
+                {
+                    Console.Out.WriteLine(line);
+                    log.Add(line);
+                }
                 Monitor.PulseAll(log);
             }
         }

@@ -81,8 +81,7 @@ namespace Xamarin.Forms.Platform.Android
             if (text == printedMenu)
                 return;
             printedMenu = text;
-            foreach (string line in lines)
-                Screen.Print(line);
+            Screen.Print(lines);
         }
 
         /// <summary>
@@ -122,8 +121,7 @@ namespace Xamarin.Forms.Platform.Android
             if (text == printed)
                 return;
             printed = text;
-            foreach (string line in lines)
-                Screen.Print(line);
+            Screen.Print(lines);
         }
 
         private static void ShowRows(Element element)
