@@ -134,8 +134,10 @@ namespace Tests
                 Assert.Equal(1, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
                 OnMain(() => repeat.IsToggled = true);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 2));
+                Assert.True(ReadAfterLastPulse(mark));
                 OnMain(() => repeat.IsToggled = false);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 3));
+                Assert.True(ReadAfterLastPulse(mark));
                 Tap(play);
                 Assert.True(WaitUntil(() => PlayShows(ramp, Play)));
                 Assert.Equal(0, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
@@ -241,6 +243,20 @@ namespace Tests
             Assert.True(WaitUntil(() => Screen.Lines.Skip(mark).Any(l => l.StartsWith("ACTIONSHEET Choose a ramp: Ramp on phone 1, "))));
             OnMain(() => { });
             OnMain(() => { });
+        }
+
+        /// <summary>
+        /// Waits until the page has read the calibrator after the last pulse command, as a user's
+        /// next tap comes after the page has taken the answer.
+        /// </summary>
+        private static bool ReadAfterLastPulse(int mark)
+        {
+            return WaitUntil(() =>
+            {
+                string[] lines = Calibrator.ReceivedLines().Skip(mark).ToArray();
+                int last = Array.FindLastIndex(lines, l => l.StartsWith("W16 reg=208 values=9,"));
+                return lines.Skip(last + 1).Contains("R3 reg=297 count=1");
+            });
         }
 
         private static string[] PulsesSince(int mark)

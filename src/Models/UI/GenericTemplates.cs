@@ -101,10 +101,11 @@ namespace it.dratefen.calibrator.Models.UI {
             }
             if (waiter != null && waiter.isShowed()) {
                 // This runs on the worker thread, not through the main thread dispatch used by
-                // Hide.
+                // Hide. Only a waiter still shown has timed out: one hidden meanwhile (a cancel
+                // lost to a Show that restarted the worker) raises nothing.
                 waiter.Hide();
+                TimeoutExpired?.Invoke(this, new EventArgs());
             }
-            TimeoutExpired?.Invoke(this, new EventArgs());
         }
     }
 
