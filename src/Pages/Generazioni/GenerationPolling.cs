@@ -149,7 +149,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     dts.Values = ModbusRTU.FromFloat(value[i].FloatsVal);
                 }
 
-                dataToSend.Add(dts);
+                lock (dataToSend) dataToSend.Add(dts);
             }
         }
 
@@ -175,7 +175,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
         public void SendData(ModbusRegister mr, int[] values, bool readStatus = false)
         {
-            dataToSend.Add(new DataToSend { Register = mr, Values = values });
+            lock (dataToSend) dataToSend.Add(new DataToSend { Register = mr, Values = values });
             if (readStatus)
             {
                 mustReadStatus = 1;
@@ -232,12 +232,13 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                             {
                                 if (stop)
                                     break;
-                                var dtt = dataToSend[0];
+                                DataToSend dtt;
+                                lock (dataToSend) dtt = dataToSend[0];
 
                                 var res = modbusComunication.WriteMultipleRegister(dtt.Register.Register, dtt.Values);
                                 if (res)
                                 {
-                                    dataToSend.RemoveAt(0);
+                                    lock (dataToSend) dataToSend.RemoveAt(0);
                                 }
 
                                 await Task.Delay(POLL_DELAY);

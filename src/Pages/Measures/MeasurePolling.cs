@@ -122,7 +122,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         /// </summary>
         public void SendData(ModbusRegister mr, int[] values)
         {
-            dataToSend.Add(new DataToSend() { Register = mr, Values = values });
+            lock (dataToSend) dataToSend.Add(new DataToSend() { Register = mr, Values = values });
         }
 
         public void SendData(ModbusRegister mr, int value)
@@ -137,7 +137,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         {
             for (int c = 0; c < mr.Length; c++)
             {
-                dataToSend.Add(new DataToSend() { Register = mr[c], Values = new int[] { value[c] } });
+                lock (dataToSend) dataToSend.Add(new DataToSend() { Register = mr[c], Values = new int[] { value[c] } });
             }
         }
 
@@ -145,7 +145,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         {
             for (int c = 0; c < mr.Length; c++)
             {
-                dataToSend.Add(new DataToSend() { Register = mr[c], Values = values[c] });
+                lock (dataToSend) dataToSend.Add(new DataToSend() { Register = mr[c], Values = values[c] });
             }
         }
 
@@ -157,7 +157,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         /// </summary>
         public void SendData(ModbusRegister mr, float value)
         {
-            dataToSend.Add(new DataToSend() { Register = mr, Values = ModbusRTU.FromFloat(value) });
+            lock (dataToSend) dataToSend.Add(new DataToSend() { Register = mr, Values = ModbusRTU.FromFloat(value) });
         }
 
         private void Polling()
@@ -236,11 +236,12 @@ namespace it.dratefen.calibrator.Pages.Measures
                             {
                                 if (stop)
                                     break;
-                                var dt = dataToSend[0];
+                                DataToSend dt;
+                                lock (dataToSend) dt = dataToSend[0];
                                 bool result = modbusComunication.WriteMultipleRegister(dt.Register.Register, dt.Values);
                                 if (result)
                                 {
-                                    dataToSend.RemoveAt(0);
+                                    lock (dataToSend) dataToSend.RemoveAt(0);
                                 }
                                 await Task.Delay(100);
                             }

@@ -92,7 +92,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
 
             sendRamp = true;
 
-            dataToSend.AddRange(new[]
+            lock (dataToSend) dataToSend.AddRange(new[]
             {
                 new DataToSend
                 {
@@ -122,7 +122,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
                 {
                     Register = Ramp_FirsPoint.Register + (i * num_register_for_point)
                 };
-                dataToSend.Add(new DataToSend
+                lock (dataToSend) dataToSend.Add(new DataToSend
                 {
                     Register = reg,
                     Values = list.ToArray()
@@ -135,7 +135,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
         /// </summary>
         public void SendData(ModbusRegister register, int[] values)
         {
-            dataToSend.Add(new DataToSend
+            lock (dataToSend) dataToSend.Add(new DataToSend
             {
                 Register = register,
                 Values = values
@@ -167,12 +167,13 @@ namespace it.dratefen.calibrator.Pages.Rampe
                               if (stop || missingData > 3)
                                   break;
 
-                              var d = dataToSend[0];
+                              DataToSend d;
+                              lock (dataToSend) d = dataToSend[0];
 
                               if (modbusComunication.WriteMultipleRegister(d.Register.Register, d.Values))
                               {
                                   missingData = 0;
-                                  dataToSend.RemoveAt(0);
+                                  lock (dataToSend) dataToSend.RemoveAt(0);
                               }
                               else
                               {
