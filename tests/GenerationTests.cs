@@ -261,12 +261,19 @@ namespace Tests
             try
             {
                 Generazione page = OpenModel<Generazione>("Pt100_2W");
+                // The range, and so the level buttons and the keypad's clamp, are in °F too.
+                Assert.EndsWith(" -328..1578.2 °F", Text(page, "lbRange"));
+                Tap(Find<Button>(page, "bt5"));
+                Assert.True(FloatIs(RegisterMap.GenRtd, 859, 0.01));
+                Keys(page, "-300✓");
+                Assert.True(FloatIs(RegisterMap.GenRtd, -184.44, 0.01));
                 Keys(page, "212✓");
                 Assert.True(FloatIs(RegisterMap.GenRtd, 100, 0.01));
                 Assert.Equal("138.51", Text(page, "disp2"));
                 Assert.Equal("Ohm", Text(page, "dispUM2"));
 
                 page = OpenModel<Generazione>("ThermocoupleK");
+                Assert.EndsWith(" -454..2501.6 °F", Text(page, "lbRange"));
                 Keys(page, "212✓");
                 Assert.True(FloatIs(RegisterMap.GenTC, 100, 0.01));
                 // With a measured cold junction of 0 mV, K at 100 °C gives 4.096 mV.

@@ -94,6 +94,19 @@ namespace it.dratefen.calibrator.Models
             public string Lb_UM_2 { get; set; }
             public double Min1 { get; set; }
             public double Max1 { get; set; }
+            /// <summary>
+            /// Min1 and Max1 of a temperature are in Celsius; a limit is given back in the unit of
+            /// the setting, as the pages show and clamp it.
+            /// </summary>
+            public double InUnitOfTemp(double limit)
+            {
+                ModbusRegister first = IsGenerate
+                    ? Generation.ListGenerations.FirstOrDefault(g => g.Key == ID)?.Generations[0]
+                    : Measure.ListMeasures.FirstOrDefault(m => m.Key == ID)?.Measures[0];
+                if (first != null && first.IsTemperature && Settings.UnitOfTemp() == Settings.UnitOfTemperature.FAHRENHEIT)
+                    return Math.Round(Converters.TemperatureConverter.ToFahrenheit((float)limit), 2);
+                return limit;
+            }
             private int numDecimal1;
             public int NumDecimal1 { get { return Settings.GenerationScaleDecimal(numDecimal1, ID, 1); } set { numDecimal1 = value; } }
             private string um2 = "";

@@ -65,7 +65,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 this.Title = comunication.ConnectedDevice.Label;
             }
 
-            string rg = string.Format(Constants.RangePattern(item.ID), item.Name, item.Min1, item.Max1, item.UM1);
+            string rg = string.Format(Constants.RangePattern(item.ID), item.Name, item.InUnitOfTemp(item.Min1), item.InUnitOfTemp(item.Max1), item.UM1);
             if (IsLoadCell)
             {
                 LC_m = Settings.LoadCell_M(2, item.ID);
@@ -90,8 +90,8 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             nKeyboard.NumDecimal = item.NumDecimal1;
             // The load-cell swipe works in kg, so the mV limits of the item are converted with the
             // stored calibration.
-            swipe.Min = IsLoadCell ? LoadCell_mV_to_Kg(item.Min1) : item.Min1;
-            swipe.Max = IsLoadCell ? LoadCell_mV_to_Kg(item.Max1) : item.Max1;
+            swipe.Min = IsLoadCell ? LoadCell_mV_to_Kg(item.Min1) : item.InUnitOfTemp(item.Min1);
+            swipe.Max = IsLoadCell ? LoadCell_mV_to_Kg(item.Max1) : item.InUnitOfTemp(item.Max1);
             swipe.OnValueChanged += Swipe_OnValueChanged;
             nKeyboard.ValueChanged += NKeyboard_OnValueChange;
             nKeyboard.ButtonSizeChange += NKeyboard_ButtonSizeChange;
@@ -526,8 +526,8 @@ namespace it.dratefen.calibrator.Pages.Generazioni
         /// </summary>
         void GetLevelRange(out double min, out double max)
         {
-            min = IsShowGen1 ? item.Min1 : item.Min2;
-            max = IsShowGen1 ? item.Max1 : item.Max2;
+            min = IsShowGen1 ? item.InUnitOfTemp(item.Min1) : item.Min2;
+            max = IsShowGen1 ? item.InUnitOfTemp(item.Max1) : item.Max2;
             switch (item.ID)
             {
                 
@@ -715,8 +715,8 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 }
             } else
             {
-                swipe.Min = IsShowGen1 ? item.Min1 : item.Min2;
-                swipe.Max = IsShowGen1 ? item.Max1 : item.Max2;
+                swipe.Min = IsShowGen1 ? item.InUnitOfTemp(item.Min1) : item.Min2;
+                swipe.Max = IsShowGen1 ? item.InUnitOfTemp(item.Max1) : item.Max2;
             }
             string lb = I18n.get(swIsLoad ? item.Lb_UM_2 : item.Lb_UM_1);
             if (IsLoadCell)

@@ -78,8 +78,8 @@ namespace it.dratefen.calibrator.Pages.Measures
 				CultureInfo.InvariantCulture,
 				Constants.RangePattern(item.ID),
 				item.Name,
-				item.Min1,
-				item.Max1,
+				item.InUnitOfTemp(item.Min1),
+				item.InUnitOfTemp(item.Max1),
 				item.UM1
 			);
 

@@ -66,8 +66,8 @@ namespace it.dratefen.calibrator.Pages.Rampe
 
             // A load cell is edited in kilograms from 0 up to its end scale. Other items use their
             // first range.
-            min = (float)(IsLoadCell ? 0 : Item.Min1);
-            max = (float)(IsLoadCell ? LC_es : Item.Max1);
+            min = (float)(IsLoadCell ? 0 : Item.InUnitOfTemp(Item.Min1));
+            max = (float)(IsLoadCell ? LC_es : Item.InUnitOfTemp(Item.Max1));
             string range = string.Format(Constants.RangePattern(Item.ID), Item.Name, min, max, Item.UM1);
             lbRange.Text = range;
 
