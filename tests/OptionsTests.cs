@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using AndroidHost;
 using it.dratefen.calibrator;
 using it.dratefen.calibrator.Models;
@@ -47,32 +48,64 @@ namespace Tests
             Picker unit = Find<Picker>(page, "pkTemperatureUnit");
             Switch vibration = Find<Switch>(page, "swVibration");
 
-            OnMain(() => language.SelectedIndex = 3);
-            OnMain(() => unit.SelectedIndex = 1);
-            OnMain(() => vibration.IsToggled = false);
-            Assert.Equal("it", Settings.GetString("LANG"));
-            Assert.Equal(Settings.UnitOfTemperature.FAHRENHEIT, Settings.UnitOfTemp());
-            Assert.Equal("°F", CalibrateModels.GetModelItem(CalibrateModels.MeasureList, THERMOCOUPLE_K).UM1);
-            Assert.False(Settings.VibrationEnable());
-
-            // Back to the device page; opened again, the page shows what was stored.
-            OnMain(() => page.SendBackButtonPressed());
-            WaitForPage<HomeDevice>();
-            TapMenu("options");
-            page = WaitForPage<Options>();
-            Assert.Equal(3, OnMain(() => page.FindByName<Picker>("pkLanguage").SelectedIndex));
-            Assert.Equal(1, OnMain(() => page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex));
-            Assert.False(OnMain(() => page.FindByName<Switch>("swVibration").IsToggled));
-
-            // Back to English, °C and vibration for the other tests.
-            OnMain(() =>
+            try
             {
-                page.FindByName<Picker>("pkLanguage").SelectedIndex = 2;
-                page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex = 0;
-                page.FindByName<Switch>("swVibration").IsToggled = true;
-            });
-            OnMain(() => page.SendBackButtonPressed());
-            WaitForPage<HomeDevice>();
+                OnMain(() => language.SelectedIndex = 3);
+                OnMain(() => unit.SelectedIndex = 1);
+                OnMain(() => vibration.IsToggled = false);
+                Assert.Equal("it", Settings.GetString("LANG"));
+                Assert.Equal(Settings.UnitOfTemperature.FAHRENHEIT, Settings.UnitOfTemp());
+                Assert.Equal("°F", CalibrateModels.GetModelItem(CalibrateModels.MeasureList, THERMOCOUPLE_K).UM1);
+                Assert.False(Settings.VibrationEnable());
+
+                // Back to the device page, built again in Italian; opened again, the options page
+                // shows what was stored, in Italian.
+                OnMain(() => page.SendBackButtonPressed());
+                Assert.Equal("Misura", Text(WaitForPage<HomeDevice>(), "lbM"));
+                TapMenu("options");
+                page = WaitForPage<Options>();
+                Assert.Equal("Lingua", Text(page, "lbLanguage"));
+                Assert.Equal(3, OnMain(() => page.FindByName<Picker>("pkLanguage").SelectedIndex));
+                Assert.Equal(1, OnMain(() => page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex));
+                Assert.False(OnMain(() => page.FindByName<Switch>("swVibration").IsToggled));
+
+                // Back to English, °C and vibration for the other tests.
+                OnMain(() =>
+                {
+                    page.FindByName<Picker>("pkLanguage").SelectedIndex = 2;
+                    page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex = 0;
+                    page.FindByName<Switch>("swVibration").IsToggled = true;
+                });
+                OnMain(() => page.SendBackButtonPressed());
+                Assert.Equal("Measure", Text(WaitForPage<HomeDevice>(), "lbM"));
+            }
+            finally
+            {
+                // The other tests read English texts, also when an assertion above failed.
+                if (Settings.GetString("LANG") != "en")
+                    OnMain(() => I18n.SetLanguage("en"));
+            }
+        }
+
+        [Fact]
+        public void EachLanguageTableHasTheKeysOfEnglishInItsOrder()
+        {
+            string[] english = TableKeys("en");
+            Assert.NotEmpty(english);
+            foreach (string code in I18n.Languages.Keys)
+                Assert.Equal(english, TableKeys(code));
+        }
+
+        /// <summary>
+        /// The keys of the language's table embedded in the app, in the table's order.
+        /// </summary>
+        private static string[] TableKeys(string code)
+        {
+            using (var stream = typeof(App).Assembly.GetManifestResourceStream("it.dratefen.calibrator.I18n." + code + ".xml"))
+            {
+                Assert.True(stream != null, "no table for " + code);
+                return XDocument.Load(stream).Root.Elements("Locale").Select(l => (string)l.Attribute("key")).ToArray();
+            }
         }
 
         [Fact]
