@@ -26,6 +26,7 @@ namespace Host
         public const int REG_VALUE_ISTANT_FILTRED = 137;
         public const int REG_DATALOGGER_SAMPLE_RATE_ID = 141;
         public const int REG_REAL_TIME_CLOCK = 145;
+        public const int REG_ANALOG_AVG_FILTER = 148;
         public const int REG_AVG = 171;
         public const int REG_BATTERY_LEVEL = 175;
         public const int REG_TRIGGER_LEVEL = 193;
@@ -125,6 +126,7 @@ namespace Host
             SetFloatUnlocked(REG_BATTERY_LEVEL, 3.9f);
             image[REG_FLAGS] = MASK_MEASURE_PAUSE;
             image[REG_DATALOGGER_SAMPLE_RATE_ID] = 1;
+            image[REG_ANALOG_AVG_FILTER] = 1;
             image[REG_GEN_STATUS] = GENERATION_CODE_OFF;
             SetLongUnlocked(REG_REAL_TIME_CLOCK, (int)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds);
 
