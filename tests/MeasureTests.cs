@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using AndroidHost;
 using it.dratefen.calibrator;
@@ -206,17 +207,20 @@ namespace Tests
                 Phone.AlertAnswers.Enqueue(false);
             Tap(clear);
             Assert.True(WaitUntil(() => Shown("ALERT Attention: Erase all the recorded data? [Yes/No]") > alerts));
+            // The label follows the erase from 0% up to its end, then shows the free memory again.
+            Label memory = Find<Label>(page, "lbDataLogger");
+            var shown = new List<string>();
+            OnMain(() => memory.PropertyChanged += (s, e) => { if (e.PropertyName == Label.TextProperty.PropertyName) shown.Add(memory.Text); });
             lock (Phone.AlertAnswers)
                 Phone.AlertAnswers.Enqueue(true);
             Tap(clear);
-            Assert.True(WaitUntil(() => c.GetLong(RegisterMap.DataLoggerRecordLenght.Register) == 0));
+            Assert.True(WaitUntil(() => shown.SkipWhile(l => l != "Datalogger\r\nErasing memory (0%)").Any(l => l.StartsWith("Datalogger\r\nFree memory: "))));
             Assert.Equal(erases + 1, Received("W16 reg=108 values=3,10,255"));
-            Assert.True(WaitUntil(() => Display(page, "lbDataLogger") == "Datalogger\r\nErasing memory (0%)"));
-            // The calibrator counts Aux2 down to 0 as it erases.
-            c.SetRegister(RegisterMap.Aux2.Register, 128);
-            Assert.True(WaitUntil(() => Display(page, "lbDataLogger") == "Datalogger\r\nErasing memory (49%)"));
-            c.SetRegister(RegisterMap.Aux2.Register, 0);
-            Assert.True(WaitUntil(() => Display(page, "lbDataLogger").StartsWith("Datalogger\r\nFree memory: ")));
+            Assert.Equal(0, c.GetLong(RegisterMap.DataLoggerRecordLenght.Register));
+            int[] progress = OnMain(() => shown.SkipWhile(l => l != "Datalogger\r\nErasing memory (0%)").TakeWhile(l => l.StartsWith("Datalogger\r\nErasing memory (")).Select(l => int.Parse(l.Split('(', '%')[1])).ToArray());
+            Assert.Equal(progress.OrderBy(p => p), progress);
+            Assert.Contains(progress, p => p > 0 && p < 100);
+            Assert.Equal(100, progress.Last());
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Host
         private readonly List<byte> pending = new List<byte>();
         private DateTime lastReceive = DateTime.MinValue;
         private bool pulseRunning;
+        private int eraseStep;
         private int ticks;
         private readonly Timer timer;
 
@@ -460,7 +461,12 @@ namespace Host
                     else if (aux1 == DL_STOP)
                         image[REG_FLAGS] &= unchecked((ushort)~MASK_DATA_LOGGER_STATE);
                     else if (aux1 == DL_ERASE_ALL)
+                    {
+                        // The erase shows its progress in Aux2, counted down from the written
+                        // value to 0 in about 20 ticks.
                         EraseRecordsUnlocked();
+                        eraseStep = (aux2 + 19) / 20;
+                    }
                     break;
                 case CMD_PULSE:
                     Pulse(aux1);
@@ -497,8 +503,8 @@ namespace Host
         }
 
         /// <summary>
-        /// Every 100 ms a running, unpaused pulse train counts one down; every second the clock
-        /// counts one up.
+        /// Every 100 ms a running, unpaused pulse train counts one down and an erase counts Aux2
+        /// down; every second the clock counts one up.
         /// </summary>
         private void Tick(object state)
         {
@@ -511,6 +517,12 @@ namespace Host
                         SetLongUnlocked(REG_GEN_PULSE_COUNTER_REMAINING, remaining - 1);
                     else
                         pulseRunning = false;
+                }
+                if (eraseStep > 0)
+                {
+                    image[REG_AUX2] = (ushort)Math.Max(0, image[REG_AUX2] - eraseStep);
+                    if (image[REG_AUX2] == 0)
+                        eraseStep = 0;
                 }
                 if (++ticks % 10 == 0)
                     SetLongUnlocked(REG_REAL_TIME_CLOCK, GetLongUnlocked(REG_REAL_TIME_CLOCK) + 1);
