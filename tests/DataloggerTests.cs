@@ -5,6 +5,7 @@ using System.Linq;
 using it.dratefen.calibrator.Models;
 using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.Pages.Datalogger;
+using it.dratefen.calibrator.Pages.Measures;
 using Xamarin.Forms;
 using Xunit;
 using static Tests.AppUi;
@@ -16,28 +17,39 @@ namespace Tests
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         [Fact]
-        public void DownloadingSavesTheRecordsAsOneListedSetAndReopeningKeepsTheButtonOff()
+        public void RecordsMadeOnAMeasurePageDownloadAsOneListedSetAndReopeningKeepsTheButtonOff()
         {
-            ConnectToDevicePage();
             Calibrator.EraseRecords();
-            const int first = 1750000000;
-            for (int i = 0; i < 40; i++)
-                Calibrator.AddRecord(first + i, 1.5f + i, -2.25f, i);
+            Calibrator.SetRegister(RegisterMap.Flags.Register, Host.Calibrator.MASK_MEASURE_PAUSE);
+            Calibrator.SetFloat(RegisterMap.ValueIstantFiltred.Register, 12.5f);
+
+            // The datalogger runs on a measure page until more than one part of 15 is recorded.
+            Misurazione measure = MeasureTests.OpenMeasure(Calibrations.MEAS_PASSIVE_CURRENT_420);
+            Button logger = Find<Button>(measure, "btDataLogger");
+            Assert.True(WaitUntil(() => logger.IsEnabled && (logger.ImageSource as FileImageSource)?.File == "baseline_fiber_manual_record_white.png"));
+            Tap(logger);
+            Assert.True(WaitUntil(() => logger.IsEnabled && ((FileImageSource)logger.ImageSource).File == "ic_stop_white.png"));
+            Assert.True(WaitUntil(() => Calibrator.GetLong(RegisterMap.DataLoggerRecordLenght.Register) > 15, 20000));
+            Tap(logger);
+            Assert.True(WaitUntil(() => logger.IsEnabled && ((FileImageSource)logger.ImageSource).File == "baseline_fiber_manual_record_white.png"));
+            int made = Calibrator.GetLong(RegisterMap.DataLoggerRecordLenght.Register);
 
             Datalogger page = OpenDatalogger();
             Button download = Find<Button>(page, "butDownload");
             Assert.True(WaitUntil(() => download.IsEnabled && !Session.Waiter.IsShown));
             Assert.Equal("Download", OnMain(() => download.Text));
 
+            ListView list = Find<ListView>(page, "list");
+            int sets = Rows(list).Count;
             int sent = Calibrator.ReceivedLines().Length;
             Tap(download);
-            ListView list = Find<ListView>(page, "list");
-            Assert.True(WaitUntil(() => Rows(list).Any(r => r.Id == first) && !Session.Waiter.IsShown, 15000));
+            Assert.True(WaitUntil(() => Rows(list).Count == sets + 1 && !Session.Waiter.IsShown, 15000));
             string[] parts = Calibrator.ReceivedLines().Skip(sent).Where(l => l.StartsWith("R20")).ToArray();
-            Assert.Equal(new[] { "R20 part=0 count=15", "R20 part=1 count=15", "R20 part=2 count=10" }, parts);
+            Assert.Equal(Enumerable.Range(0, (made + 14) / 15).Select(i => string.Format("R20 part={0} count={1}", i, Math.Min(15, made - i * 15))), parts);
+            long first = Rows(list).Last().Id;
             TextCell row = OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<TextCell>().Single(c => ((DataLoggerRecords)c.BindingContext).Id == first));
             Assert.Equal(Epoch.AddSeconds(first).ToString(), OnMain(() => row.Text));
-            Assert.Equal("40", OnMain(() => row.Detail));
+            Assert.Equal(made.ToString(), OnMain(() => row.Detail));
             Assert.False(OnMain(() => download.IsEnabled));
 
             OnMain(() => page.SendBackButtonPressed());
@@ -48,8 +60,9 @@ namespace Tests
             Assert.True(WaitUntil(() => !Session.Waiter.IsShown));
             Assert.False(OnMain(() => download.IsEnabled));
             DataLoggerRecords stored = Rows(Find<ListView>(page, "list")).Single(r => r.Id == first);
-            Assert.Equal(Enumerable.Range(first, 40).Select(t => (long)t), stored.list.Select(r => r.TimeStamp).OrderBy(t => t));
-            Assert.Equal(new[] { 40.5f, -2.25f, 39 }, stored.list.Where(r => r.TimeStamp == first + 39).Select(r => new[] { r.MainVal, r.AuxVal, r.AuxInfo }).Single());
+            Assert.Equal(made, stored.list.Count);
+            Assert.Equal(first, stored.list.Min(r => r.TimeStamp));
+            Assert.All(stored.list, r => Assert.Equal(12.5f, r.MainVal));
         }
 
         [Fact]

@@ -355,7 +355,7 @@ namespace Tests
             return WaitForPage<Misurazioni>();
         }
 
-        private static Misurazione OpenMeasure(string id)
+        internal static Misurazione OpenMeasure(string id)
         {
             ExtendedListView eList = Find<ExtendedListView>(OpenList(), "eList");
             OnMain(() => eList.NotifyItemSelected(eList.Items.SelectMany(g => g).First(m => m.ID == id)));

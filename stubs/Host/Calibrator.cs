@@ -25,6 +25,7 @@ namespace Host
         public const int REG_MAX = 135;
         public const int REG_VALUE_ISTANT_FILTRED = 137;
         public const int REG_DATALOGGER_SAMPLE_RATE_ID = 141;
+        public const int REG_DATALOGGER_SAMPLE_RATE_DATA = 142;
         public const int REG_REAL_TIME_CLOCK = 145;
         public const int REG_ANALOG_AVG_FILTER = 148;
         public const int REG_AVG = 171;
@@ -91,6 +92,7 @@ namespace Host
         private DateTime lastReceive = DateTime.MinValue;
         private bool pulseRunning;
         private int eraseStep;
+        private int sinceSample;
         private int ticks;
         private readonly Timer timer;
 
@@ -457,7 +459,10 @@ namespace Host
                     break;
                 case CMD_DATALOGGER:
                     if (aux1 == DL_START)
+                    {
                         image[REG_FLAGS] |= MASK_DATA_LOGGER_STATE;
+                        sinceSample = 0;
+                    }
                     else if (aux1 == DL_STOP)
                         image[REG_FLAGS] &= unchecked((ushort)~MASK_DATA_LOGGER_STATE);
                     else if (aux1 == DL_ERASE_ALL)
@@ -504,7 +509,9 @@ namespace Host
 
         /// <summary>
         /// Every 100 ms a running, unpaused pulse train counts one down and an erase counts Aux2
-        /// down; every second the clock counts one up.
+        /// down; every sample period a running datalogger records, while measuring, the filtered
+        /// value (the running function's reading on every page with a datalogger); every second
+        /// the clock counts one up.
         /// </summary>
         private void Tick(object state)
         {
@@ -524,9 +531,26 @@ namespace Host
                     if (image[REG_AUX2] == 0)
                         eraseStep = 0;
                 }
+                const int logging = MASK_DATA_LOGGER_STATE | MASK_MEASURE_PAUSE;
+                if ((image[REG_FLAGS] & logging) == logging && (sinceSample += 100) >= SamplePeriod())
+                {
+                    sinceSample -= SamplePeriod();
+                    AddRecord(GetLongUnlocked(REG_REAL_TIME_CLOCK), BitConverter.Int32BitsToSingle(GetLongUnlocked(REG_VALUE_ISTANT_FILTRED)), 0f, 0);
+                }
                 if (++ticks % 10 == 0)
                     SetLongUnlocked(REG_REAL_TIME_CLOCK, GetLongUnlocked(REG_REAL_TIME_CLOCK) + 1);
             }
+        }
+
+        /// <summary>
+        /// Milliseconds between records: the rate data in seconds when not 0, else 250, 500 or
+        /// 1000 for rate id 1, 2 or 3.
+        /// </summary>
+        private int SamplePeriod()
+        {
+            if (image[REG_DATALOGGER_SAMPLE_RATE_DATA] != 0)
+                return image[REG_DATALOGGER_SAMPLE_RATE_DATA] * 1000;
+            return new[] { 250, 500, 1000 }[Math.Clamp((int)image[REG_DATALOGGER_SAMPLE_RATE_ID], 1, 3) - 1];
         }
 
         #endregion
