@@ -8,12 +8,21 @@ namespace AndroidHost
     public static class Launcher
     {
         /// <summary>
+        /// The activity on the screen: the one started last.
+        /// </summary>
+        public static Activity Activity { get; private set; }
+
+        /// <summary>
         /// Creates the activity and runs its OnCreate on the main thread; an exception from
         /// OnCreate is rethrown here.
         /// </summary>
         public static void Start<T>() where T : Activity, new()
         {
-            MainThread.Invoke(() => new T().PerformCreate(null));
+            MainThread.Invoke(() =>
+            {
+                Activity = new T();
+                Activity.PerformCreate(null);
+            });
         }
     }
 }

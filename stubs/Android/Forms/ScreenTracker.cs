@@ -90,12 +90,10 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         private static Page ShownPage()
         {
-            Page main = Application.Current?.MainPage;
-            if (main == null)
+            Page page = TopPage();
+            if (page == null)
                 return null;
-            main.IsPlatformEnabled = true;
-            IReadOnlyList<Page> modals = main.Navigation.ModalStack;
-            Page page = modals.Count > 0 ? modals[modals.Count - 1] : main;
+            Application.Current.MainPage.IsPlatformEnabled = true;
             while (true)
             {
                 page.IsPlatformEnabled = true;
@@ -108,6 +106,16 @@ namespace Xamarin.Forms.Platform.Android
                     return page;
                 page = inner;
             }
+        }
+
+        /// <summary>
+        /// The top modal page, else the main page (null before the app sets one).
+        /// </summary>
+        public static Page TopPage()
+        {
+            Page main = Application.Current?.MainPage;
+            IReadOnlyList<Page> modals = main?.Navigation.ModalStack;
+            return modals?.Count > 0 ? modals[modals.Count - 1] : main;
         }
 
         private static string printed;
