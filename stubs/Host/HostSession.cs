@@ -1,13 +1,15 @@
 // Stands in for the phone starting the app: Android gives the app's process its data folder and
 // API level, the phone's services (the Android head's IOC implementations and the Bluetooth radio
-// with the calibrators in reach) are registered, and the system creates MainActivity and calls its
-// OnCreate on the main thread. The host program and the tests start the app through here.
+// with the calibrators in reach, and the renderer of the app's own list view) are registered, and
+// the system creates MainActivity and calls its OnCreate on the main thread. The host program and
+// the tests start the app through here.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using AndroidHost;
 using it.dratefen.calibrator.Droid;
 using it.dratefen.calibrator.IOC;
+using it.dratefen.calibrator.Models;
 using Xamarin.Forms;
 
 namespace Host
@@ -73,6 +75,8 @@ namespace Host
             DependencyService.RegisterSingleton<IVibrate>(session.Vibrator);
             DependencyService.RegisterSingleton<IBLEDevices>(session.Radio);
 
+            // The Android head's renderer of its own view.
+            Screen.Render<ExtendedListView>(ExtendedListViewRenderer.Draw);
             Launcher.Start<MainActivity>();
             return session;
         }
