@@ -1,5 +1,6 @@
 // Stands in for the phone the app runs on: its launcher starts the app and the main thread keeps
-// it running; the stand-in screen prints what the phone would show.
+// it running; the stand-in screen prints what the phone would show, and each line on the standard
+// input is one action of its user (UserInput).
 // Options: --calibrators N (calibrators in reach, default 1), --sdk N (Android API level),
 // --gps-off (location services off), --data DIR (the phone's data folder; default a fresh temp
 // folder).
@@ -35,7 +36,8 @@ namespace Host
                 }
             }
 
-            HostSession.Start(options);
+            HostSession session = HostSession.Start(options);
+            UserInput.Start(session, Console.In);
             MainThread.Run();
             return 0;
         }
