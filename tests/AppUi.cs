@@ -67,16 +67,6 @@ namespace Tests
             return OnMain(() => page.FindByName<Label>(name).Text);
         }
 
-        public static void Tap(Button button)
-        {
-            OnMain(() => ((IButtonController)button).SendClicked());
-        }
-
-        public static void TapRow(ListView list, int index)
-        {
-            OnMain(() => list.NotifyRowTapped(index, null));
-        }
-
         /// <summary>
         /// Ends the link as a calibrator switched off would, and waits for the search page.
         /// </summary>
@@ -110,10 +100,10 @@ namespace Tests
             Calibrator.SetRegister(RegisterMap.Status.Register, 0);
             ListView list = Find<ListView>(home, "list");
             if (!OnMain(() => Session.Radio.IsScanning))
-                Tap(Find<Button>(home, "buttonScan"));
+                Touch.Tap(Find<Button>(home, "buttonScan"));
             WaitUntil(() => Session.Radio.Devices.Count > 0);
             if (!(MainThread.ShownPage is HomeDevice))
-                TapRow(list, 0);
+                Touch.TapRow(list, 0);
             HomeDevice device = WaitForPage<HomeDevice>();
             WaitUntil(() => !string.IsNullOrEmpty(device.FindByName<Label>("lbSerialNumber").Text));
             return device;

@@ -7,6 +7,7 @@ using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.Pages.Datalogger;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -40,7 +41,7 @@ namespace Tests
             Assert.Equal("40", OnMain(() => row.Detail));
             Assert.False(OnMain(() => download.IsEnabled));
 
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
             page = OpenDatalogger();
             download = Find<Button>(page, "butDownload");

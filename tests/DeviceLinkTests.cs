@@ -11,6 +11,7 @@ using it.dratefen.calibrator.Pages.Generazioni;
 using it.dratefen.calibrator.Pages.Measures;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -54,7 +55,7 @@ namespace Tests
                 ToolbarItem battery = OnMain(() => page.ToolbarItems.Single());
                 Assert.True(WaitUntil(() => battery.IconImageSource is FileImageSource icon && icon.File == "ic_battery_80_white.png"));
                 int toasts = Session.Toast.Shown.Count;
-                OnMain(() => ((IMenuItemController)battery).Activate());
+                Tap(battery);
                 Assert.Equal("3.72 V", Session.Toast.Shown.Skip(toasts).Single());
             }
             finally
@@ -180,7 +181,7 @@ namespace Tests
             // Info, then back: the search page comes again and scans by itself.
             TapMenu("Info");
             About about = WaitForPage<About>();
-            OnMain(() => about.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>(15000);
             Assert.Same(Calibrator, Session.Radio.Connected);
         }
@@ -234,11 +235,11 @@ namespace Tests
         public void TheButtonTheBackKeyAndALostLinkAllDisconnect()
         {
             HomeDevice page = ConnectToDevicePage();
-            Tap(ButtonWithText(page, "Disconnect"));
+            TapButton(page, "Disconnect");
             AssertDisconnected();
 
             page = ConnectToDevicePage();
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             AssertDisconnected();
 
             ConnectToDevicePage();
@@ -308,7 +309,7 @@ namespace Tests
         private static void Rename(HomeDevice page, string label)
         {
             OnMain(() => page.FindByName<Entry>("lbName").Text = label);
-            Tap(ButtonWithText(page, "Rename"));
+            TapButton(page, "Rename");
         }
 
         private static string StoredLabel(string address)
@@ -344,18 +345,9 @@ namespace Tests
             return OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<TextCell>().Select(c => c.Text).ToArray());
         }
 
-        private static Button ButtonWithText(Element root, string text)
+        private static void TapButton(Page page, string text)
         {
-            return OnMain(() => Buttons(root).Single(b => b.Text == text));
-        }
-
-        private static IEnumerable<Button> Buttons(Element element)
-        {
-            if (element is Button button)
-                yield return button;
-            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
-                foreach (Button b in Buttons(child))
-                    yield return b;
+            OnMain(() => Screen.Things(page).Single(thing => thing.Element is Button && thing.Text == text).Tap());
         }
     }
 }

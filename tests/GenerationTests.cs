@@ -8,6 +8,7 @@ using it.dratefen.calibrator;
 using it.dratefen.calibrator.Models;
 using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.Pages.Generazioni;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 #pragma warning disable CS0612 // ExtendedListView.NotifyItemSelected is for its renderer, as a tap here
@@ -99,37 +100,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// A vertical swipe over one digit of the swipe (0 = leftmost), as the pan gesture reports it.
+        /// An upward swipe over the second digit of the page's swipe.
         /// </summary>
-        internal static void SwipeDigit(Page page, int digit, bool up)
+        internal static void SwipeUp(Page page)
         {
             SwipeNumbers swipe = Find<SwipeNumbers>(page, "swipe");
-            OnMain(() =>
-            {
-                Label label = swipe.Children.OfType<Grid>().ElementAt(digit).Children.OfType<Label>().First();
-                var pan = (IPanGestureController)label.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-                pan.SendPanStarted(label, 1);
-                pan.SendPan(label, 0, up ? -40 : 40, 1);
-                pan.SendPanCompleted(label, 1);
-            });
-        }
-
-        internal static void ToolbarTap(Page page, string name)
-        {
-            OnMain(() => ((IMenuItemController)page.FindByName<ToolbarItem>(name)).Activate());
-        }
-
-        /// <summary>
-        /// Types into an entry and leaves it, as the platform reports focus going away.
-        /// </summary>
-        internal static void TypeAndLeave(Entry entry, string text)
-        {
-            OnMain(() =>
-            {
-                entry.SetValue(VisualElement.IsFocusedPropertyKey, true);
-                entry.Text = text;
-                entry.SetValue(VisualElement.IsFocusedPropertyKey, false);
-            });
+            Pan(OnMain(() => swipe.Children.OfType<Grid>().ElementAt(1).Children.OfType<Label>().First()), -40);
         }
 
         // ---- job 1: the generation list ----
@@ -139,11 +115,7 @@ namespace Tests
         {
             HomeDevice device = ConnectToDevicePage();
             Label lbG = Find<Label>(device, "lbG");
-            OnMain(() =>
-            {
-                var frame = (View)lbG.Parent;
-                ((TapGestureRecognizer)frame.GestureRecognizers[0]).SendTapped(frame);
-            });
+            Tap(OnMain(() => (View)lbG.Parent));
             Generazioni list = WaitForPage<Generazioni>();
             ExtendedListView eList = Find<ExtendedListView>(list, "eList");
             string[] groups = CalibrateModels.GenerateList.Select(g => g.Category).ToArray();
@@ -156,7 +128,7 @@ namespace Tests
             Assert.Equal("Voltage 0..27 V", Text(page, "lbRange"));
             Assert.True(Received(mark, "W16 reg=208 values=1,103"));
 
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             list = WaitForPage<Generazioni>();
             eList = Find<ExtendedListView>(list, "eList");
             var first = OnMain(() => eList.Items[0]);
@@ -208,7 +180,7 @@ namespace Tests
             Assert.True(FloatIs(RegisterMap.GenCurrent, 4));
             Assert.Equal("0.00", Text(page, "disp2"));
 
-            SwipeDigit(page, 1, true);
+            SwipeUp(page);
             Assert.True(FloatIs(RegisterMap.GenCurrent, 5));
             Assert.Equal("6.25", Text(page, "disp2"));
             Assert.Equal("%", Text(page, "dispUM2"));
@@ -227,7 +199,7 @@ namespace Tests
             Assert.Equal(25, OnMain(() => Find<SwipeNumbers>(page, "swipe").Value), 3);
             Assert.Equal("8.000", Text(page, "disp2"));
             Assert.Equal("mA", Text(page, "dispUM2"));
-            SwipeDigit(page, 1, true);
+            SwipeUp(page);
             Assert.True(FloatIs(RegisterMap.GenCurrent, 9.6));
             Tap(Find<Button>(page, "btChangeUM"));
             Assert.Equal("Current (mA)", Text(page, "lbUM"));
@@ -290,7 +262,7 @@ namespace Tests
                 Assert.True(WaitUntil(() => page.FindByName<Label>("coldJunctionLabel").Text == "Cold junction (measured)"));
 
                 StackLayout cj = Find<StackLayout>(page, "slColdJunction");
-                OnMain(() => ((TapGestureRecognizer)cj.GestureRecognizers[0]).SendTapped(cj));
+                Tap(cj);
                 SetAVGFilter dialog = WaitForPage<SetAVGFilter>();
                 Assert.False(OnMain(() => dialog.FindByName<Switch>("swCJ").IsToggled));
                 int mark = Calibrator.ReceivedLines().Length;
@@ -306,7 +278,7 @@ namespace Tests
                 Assert.True(WaitUntil(() => page.FindByName<Label>("coldJunctionLabel").Text == "Cold junction (set)"));
                 Assert.True(WaitUntil(() => page.FindByName<Label>("lbColdJunctionValue").Text == "77.0 °F\n1.000 mV"), Text(page, "lbColdJunctionValue"));
 
-                OnMain(() => ((TapGestureRecognizer)cj.GestureRecognizers[0]).SendTapped(cj));
+                Tap(cj);
                 dialog = WaitForPage<SetAVGFilter>();
                 Assert.True(OnMain(() => dialog.FindByName<Switch>("swCJ").IsToggled));
                 Assert.Equal("77.0", OnMain(() => dialog.FindByName<Entry>("eCJ").Placeholder));
@@ -330,7 +302,7 @@ namespace Tests
             Generazione page = OpenModel<Generazione>("GenerationActiveCurrent420");
             try
             {
-                ToolbarTap(page, "tbOptions");
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
                 SetAVGFilter dialog = WaitForPage<SetAVGFilter>();
                 Assert.Equal("25", OnMain(() => dialog.FindByName<Entry>("etBt2").Placeholder));
                 OnMain(() => dialog.FindByName<Entry>("etBt2").Text = "40");
@@ -363,7 +335,7 @@ namespace Tests
                 Assert.True(FloatIs(RegisterMap.GenLoadCell, 1));
                 Assert.Equal("1.0000", Text(page, "disp2"));
 
-                ToolbarTap(page, "tbOptions");
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
                 SetAVGFilter dialog = WaitForPage<SetAVGFilter>();
                 Assert.True(OnMain(() => dialog.FindByName<Grid>("grdLoadCell").IsVisible));
                 OnMain(() =>
@@ -432,13 +404,13 @@ namespace Tests
             Assert.True(Received(mark, "W16 reg=255 values=3333,0,3334,0"));
             Assert.Equal("3.0", Text(page, "disp2"));
 
-            ToolbarTap(page, "tbOptions");
+            Tap(Find<ToolbarItem>(page, "tbOptions"));
             SetFreqPulseParams dialog = WaitForPage<SetFreqPulseParams>();
             Assert.False(OnMain(() => dialog.FindByName<StackLayout>("slTime").IsVisible));
             Assert.Equal("13.500", OnMain(() => dialog.FindByName<Entry>("valueON").Text));
             Assert.Equal("0.000", OnMain(() => dialog.FindByName<Entry>("valueOFF").Text));
-            TypeAndLeave(dialog.FindByName<Entry>("valueON"), "5.4");
-            TypeAndLeave(dialog.FindByName<Entry>("valueOFF"), "2.7");
+            Type(dialog.FindByName<Entry>("valueON"), "5.4");
+            Type(dialog.FindByName<Entry>("valueOFF"), "2.7");
             Tap(Find<Button>(dialog, "btOk"));
             WaitForPage<Generazione>();
 
@@ -515,16 +487,16 @@ namespace Tests
             GenerazionePulses page = OpenModel<GenerazionePulses>("PulseTrainPos");
             try
             {
-                ToolbarTap(page, "tbOptions");
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
                 SetFreqPulseParams dialog = WaitForPage<SetFreqPulseParams>();
                 Assert.True(OnMain(() => dialog.FindByName<StackLayout>("slTime").IsVisible));
                 Assert.Equal("2", OnMain(() => dialog.FindByName<Entry>("timeON").Text));
                 Assert.Equal("2", OnMain(() => dialog.FindByName<Entry>("timeOFF").Text));
                 Assert.Equal("13.500", OnMain(() => dialog.FindByName<Entry>("valueON").Text));
-                TypeAndLeave(dialog.FindByName<Entry>("timeON"), "600");
-                TypeAndLeave(dialog.FindByName<Entry>("timeOFF"), "0,1");
-                TypeAndLeave(dialog.FindByName<Entry>("valueON"), "30");
-                TypeAndLeave(dialog.FindByName<Entry>("valueOFF"), "-1");
+                Type(dialog.FindByName<Entry>("timeON"), "600");
+                Type(dialog.FindByName<Entry>("timeOFF"), "0,1");
+                Type(dialog.FindByName<Entry>("valueON"), "30");
+                Type(dialog.FindByName<Entry>("valueOFF"), "-1");
                 Assert.Equal("500", OnMain(() => dialog.FindByName<Entry>("timeON").Text));
                 Assert.Equal("0.5", OnMain(() => dialog.FindByName<Entry>("timeOFF").Text));
                 Assert.Equal("27", OnMain(() => dialog.FindByName<Entry>("valueON").Text));
@@ -544,7 +516,7 @@ namespace Tests
                 // While a train runs the parameters cannot change.
                 Assert.True(WaitUntil(() => !page.FindByName<Button>("btStart").IsEnabled));
                 int toasts = Session.Toast.Shown.Count;
-                ToolbarTap(page, "tbOptions");
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
                 Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Contains("Option not available now")));
                 Assert.IsType<GenerazionePulses>(MainThread.ShownPage);
                 Tap(Find<Button>(page, "btStop"));
@@ -563,7 +535,7 @@ namespace Tests
         public void LeavingThePulsePageEndsItsPolling()
         {
             GenerazionePulses page = OpenModel<GenerazionePulses>("PulseTrainPos");
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<Generazioni>();
             System.Threading.Thread.Sleep(1000);
             int mark = Calibrator.ReceivedLines().Length;

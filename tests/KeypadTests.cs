@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xunit;
 using it.dratefen.calibrator.Models;
 using it.dratefen.calibrator.Pages.Generazioni;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 using static Tests.GenerationTests;
 

@@ -9,6 +9,7 @@ using it.dratefen.calibrator.UI;
 using Xamarin.Forms;
 using Xunit;
 using static it.dratefen.calibrator.Models.Calibrations;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -48,11 +49,11 @@ namespace Tests
             {
                 ToolbarItem battery = OnMain(() => list.ToolbarItems.First(t => t.Text == "Battery level"));
                 Assert.True(WaitUntil(() => ((FileImageSource)battery.IconImageSource).File == "ic_battery_20_white.png"));
-                OnMain(() => ((IMenuItemController)battery).Activate());
+                Tap(battery);
                 Assert.True(WaitUntil(() => Shown("TOAST 3.40 V") > toasts));
                 Assert.True(WaitUntil(() => list.ToolbarItems.Any(t => t.Text == "Alarm")));
                 toasts = Shown("TOAST Measure error");
-                OnMain(() => ((IMenuItemController)list.ToolbarItems.First(t => t.Text == "Alarm")).Activate());
+                Tap(OnMain(() => list.ToolbarItems.First(t => t.Text == "Alarm")));
                 Assert.True(WaitUntil(() => Shown("TOAST Measure error") > toasts));
             }
             finally
@@ -151,10 +152,10 @@ namespace Tests
 
             // Tapping the secondary display swaps the readings, and back.
             StackLayout second = Find<StackLayout>(page, "slDisp2");
-            OnMain(() => ((TapGestureRecognizer)second.GestureRecognizers[0]).SendTapped(second));
+            Tap(second);
             Assert.True(WaitUntil(() => Display(page, "disp1") == "1.0000" && Display(page, "disp2") == "5.000"));
             Assert.Equal("Signal (mV/V)", Display(page, "dispUM1"));
-            OnMain(() => ((TapGestureRecognizer)second.GestureRecognizers[0]).SendTapped(second));
+            Tap(second);
             Assert.True(WaitUntil(() => Display(page, "disp1") == "5.000" && Display(page, "dispUM1") == "Weight (Kg)"));
 
             // Tare: the net weight starts from zero, the gross weight stays.
@@ -340,14 +341,13 @@ namespace Tests
             bool linked = OnMain(() => RootPage.Istance.Connected) && Session.Radio.Connected != null;
             if (linked && shown is Misurazione)
             {
-                OnMain(() => shown.SendBackButtonPressed());
+                Back();
                 return WaitForPage<Misurazioni>();
             }
             if (linked && shown is Misurazioni)
                 return (Misurazioni)shown;
             HomeDevice device = ConnectToDevicePage();
-            Frame measures = Find<Frame>(device, "frmM");
-            OnMain(() => ((TapGestureRecognizer)measures.GestureRecognizers[0]).SendTapped(measures));
+            Tap(Find<Frame>(device, "frmM"));
             return WaitForPage<Misurazioni>();
         }
 
@@ -362,17 +362,8 @@ namespace Tests
 
         private static SetAVGFilter OpenOptions(Misurazione page)
         {
-            OnMain(() => ((IMenuItemController)page.FindByName<ToolbarItem>("tbOptions")).Activate());
+            Tap(Find<ToolbarItem>(page, "tbOptions"));
             return WaitForPage<SetAVGFilter>();
-        }
-
-        private static void Type(Entry entry, string text)
-        {
-            OnMain(() =>
-            {
-                entry.Text = text;
-                ((IEntryController)entry).SendCompleted();
-            });
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using it.dratefen.calibrator.Modbus;
 using it.dratefen.calibrator.Pages.Commons;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests

@@ -7,6 +7,7 @@ using it.dratefen.calibrator.Pages.Commons;
 using Xamarin.Forms;
 using Xunit;
 using static it.dratefen.calibrator.Models.Calibrations;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -56,7 +57,7 @@ namespace Tests
             Assert.False(Settings.VibrationEnable());
 
             // Back to the device page; opened again, the page shows what was stored.
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
             TapMenu("options");
             page = WaitForPage<Options>();
@@ -71,7 +72,7 @@ namespace Tests
                 page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex = 0;
                 page.FindByName<Switch>("swVibration").IsToggled = true;
             });
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
         }
 
@@ -87,14 +88,13 @@ namespace Tests
 
             foreach (string name in new[] { "lbRequestInfo", "lbWebSite", "lbPrivacy" })
             {
-                Label label = Find<Label>(page, name);
-                OnMain(() => ((TapGestureRecognizer)label.GestureRecognizers[0]).SendTapped(label));
+                Tap(Find<Label>(page, name));
             }
             Assert.Equal("info@devicemaker.example", Session.Mail.Addresses.Last());
             string[] opened = OnMain(() => Phone.OpenedUris.ToArray());
             Assert.Equal(new[] { "http://www.devicemaker.example/", "http://www.devicemaker.example/mobile/privacy/italiano.html" }, opened.Skip(opened.Length - 2));
 
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
         }
 

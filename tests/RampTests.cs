@@ -7,6 +7,7 @@ using it.dratefen.calibrator.Pages.Generazioni;
 using it.dratefen.calibrator.Pages.Rampe;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -207,11 +208,7 @@ namespace Tests
         {
             HomeDevice device = ConnectToDevicePage();
             onDevicePage?.Invoke();
-            OnMain(() =>
-            {
-                View frame = (View)device.FindByName<Label>("lbG").Parent;
-                ((TapGestureRecognizer)frame.GestureRecognizers[0]).SendTapped(frame);
-            });
+            Tap(OnMain(() => (View)device.FindByName<Label>("lbG").Parent));
             Generazioni list = WaitForPage<Generazioni>();
             ExtendedListView eList = Find<ExtendedListView>(list, "eList");
 #pragma warning disable CS0612
@@ -306,12 +303,6 @@ namespace Tests
         private static void Leave(Entry entry)
         {
             OnMain(() => entry.SetValue(VisualElement.IsFocusedPropertyKey, false));
-        }
-
-        private static void Type(Entry entry, string text)
-        {
-            TypeInto(entry, text);
-            Leave(entry);
         }
 
         private class Near : System.Collections.Generic.IEqualityComparer<float>

@@ -3,6 +3,7 @@ using System.Linq;
 using it.dratefen.calibrator.Models;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -15,14 +16,7 @@ namespace Tests
         /// </summary>
         private static void Swipe(SwipeNumbers swipe, int digit, double totalY)
         {
-            OnMain(() =>
-            {
-                Label label = (Label)((Grid)swipe.Children[1 + 2 * digit]).Children[1];
-                var pan = (IPanGestureController)label.GestureRecognizers[0];
-                pan.SendPanStarted(label, 1);
-                pan.SendPan(label, 0, totalY, 1);
-                pan.SendPanCompleted(label, 1);
-            });
+            Pan(OnMain(() => (Label)((Grid)swipe.Children[1 + 2 * digit]).Children[1]), totalY);
         }
 
         private static string Digits(SwipeNumbers swipe)
