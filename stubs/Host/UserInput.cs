@@ -62,28 +62,31 @@ namespace Host
             switch (command)
             {
                 case "tap":
-                    return rest == "" ? Usage : MainThread.Invoke(() => Tap(rest));
+                    return rest == "" ? Usage : Touching(session, () => Tap(rest));
                 case "type":
-                    return On<Entry>("entry", n, entry => Touch.Type(entry, arg));
+                    return Touching(session, () => On<Entry>("entry", n, entry => Touch.Type(entry, arg)));
                 case "pick":
-                    return On<Picker>("picker", n, picker =>
+                    return Touching(session, () => On<Picker>("picker", n, picker =>
                     {
                         if (!picker.Items.Contains(arg))
                             return "the picker has " + string.Join(", ", picker.Items);
-                        picker.SelectedIndex = picker.Items.IndexOf(arg);
+                        Touch.Pick(picker, picker.Items.IndexOf(arg));
                         return null;
-                    });
+                    }));
                 case "switch":
                     if (arg != "on" && arg != "off")
                         return Usage;
-                    return On<Switch>("switch", n, toggle => toggle.IsToggled = arg == "on");
+                    return Touching(session, () => On<Switch>("switch", n, toggle => Touch.Toggle(toggle, arg == "on")));
                 case "swipe":
                     if (arg != "up" && arg != "down")
                         return Usage;
-                    return On<Label>("digit", n, digit => Touch.Pan(digit, arg == "up" ? -40 : 40));
+                    return Touching(session, () => On<Label>("digit", n, digit => Touch.Pan(digit, arg == "up" ? -40 : 40)));
                 case "back":
-                    Touch.Back();
-                    return null;
+                    return Touching(session, () =>
+                    {
+                        Touch.Back();
+                        return null;
+                    });
                 case "answer":
                     if (rest == "")
                         return Usage;
@@ -110,6 +113,26 @@ namespace Host
                     return null;
                 default:
                     return Usage;
+            }
+        }
+
+        /// <summary>
+        /// The waiter is a modal progress dialog: it takes the touches and the back key, so a
+        /// touch waits (up to 20 s) until no waiter is shown, as the user would; then it runs on
+        /// the main thread.
+        /// </summary>
+        private static string Touching(HostSession session, Func<string> touch)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
+            while (true)
+            {
+                bool covered = false;
+                string error = MainThread.Invoke(() => (covered = session.Waiter.IsShown) ? null : touch());
+                if (!covered)
+                    return error;
+                if (DateTime.UtcNow > end)
+                    return "the waiter covers the screen";
+                Thread.Sleep(100);
             }
         }
 

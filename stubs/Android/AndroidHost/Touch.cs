@@ -1,17 +1,28 @@
 // Stands in for the phone's touch screen and back key, as Xamarin.Forms' Android renderers
 // report a user's touch to the app: a tap on a button, a tap gesture, a list row or a toolbar
-// item; typing into an entry; a pan over a view; the back key to the activity. Each runs on the
-// main thread.
+// item; typing into an entry; a picker's choice; a switch toggled; a pan over a view; the back
+// key to the activity. Each runs on the main thread, and the screen shows at once what it changed.
+using System;
 using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 
 namespace AndroidHost
 {
     public static class Touch
     {
+        private static void Run(Action touch)
+        {
+            MainThread.Invoke(() =>
+            {
+                touch();
+                ScreenTracker.Redraw();
+            });
+        }
+
         public static void Tap(Button button)
         {
-            MainThread.Invoke(() => ((IButtonController)button).SendClicked());
+            Run(() => ((IButtonController)button).SendClicked());
         }
 
         /// <summary>
@@ -19,17 +30,17 @@ namespace AndroidHost
         /// </summary>
         public static void Tap(View view)
         {
-            MainThread.Invoke(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+            Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
         }
 
         public static void Tap(ToolbarItem item)
         {
-            MainThread.Invoke(() => ((IMenuItemController)item).Activate());
+            Run(() => ((IMenuItemController)item).Activate());
         }
 
         public static void TapRow(ListView list, int index)
         {
-            MainThread.Invoke(() => list.NotifyRowTapped(index, null));
+            Run(() => list.NotifyRowTapped(index, null));
         }
 
         /// <summary>
@@ -37,7 +48,7 @@ namespace AndroidHost
         /// </summary>
         public static void Type(Entry entry, string text)
         {
-            MainThread.Invoke(() =>
+            Run(() =>
             {
                 entry.SetValue(VisualElement.IsFocusedPropertyKey, true);
                 entry.Text = text;
@@ -46,13 +57,23 @@ namespace AndroidHost
             });
         }
 
+        public static void Pick(Picker picker, int index)
+        {
+            Run(() => picker.SelectedIndex = index);
+        }
+
+        public static void Toggle(Switch toggle, bool on)
+        {
+            Run(() => toggle.IsToggled = on);
+        }
+
         /// <summary>
         /// A vertical swipe over the view as the pan gesture reports it: started, running with the
         /// total offset (negative is upward), completed.
         /// </summary>
         public static void Pan(View view, double totalY)
         {
-            MainThread.Invoke(() =>
+            Run(() =>
             {
                 foreach (IPanGestureController pan in view.GestureRecognizers.OfType<PanGestureRecognizer>())
                 {
@@ -68,7 +89,7 @@ namespace AndroidHost
         /// </summary>
         public static void Back()
         {
-            MainThread.Invoke(() => Launcher.Activity.OnBackPressed());
+            Run(() => Launcher.Activity.OnBackPressed());
         }
     }
 }

@@ -121,6 +121,14 @@ namespace Xamarin.Forms.Platform.Android
         private static string printed;
         private static System.DateTime printedAt;
 
+        /// <summary>
+        /// After a touch the page is printed at once if its texts changed.
+        /// </summary>
+        public static void Redraw()
+        {
+            printedAt = System.DateTime.MinValue;
+        }
+
         private static void Print(Page page)
         {
             printedAt = System.DateTime.UtcNow;
