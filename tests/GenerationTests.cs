@@ -283,7 +283,7 @@ namespace Tests
                 Assert.True(OnMain(() => dialog.FindByName<Switch>("swCJ").IsToggled));
                 Assert.Equal("77.0", OnMain(() => dialog.FindByName<Entry>("eCJ").Placeholder));
                 mark = Calibrator.ReceivedLines().Length;
-                OnMain(() => dialog.FindByName<Switch>("swCJ").IsToggled = false);
+                Toggle(dialog.FindByName<Switch>("swCJ"), false);
                 Tap(Find<Button>(dialog, "btOk"));
                 WaitForPage<Generazione>();
                 Assert.True(Received(mark, "W16 reg=208 values=2,2,1"));

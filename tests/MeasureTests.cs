@@ -243,7 +243,7 @@ namespace Tests
                 Entry cj = Find<Entry>(options, "eCJ");
                 Assert.False(OnMain(() => sw.IsToggled));
                 Assert.Equal("77.0", OnMain(() => cj.Placeholder));
-                OnMain(() => picker.SelectedIndex = 4);
+                Pick(picker, 4);
                 Type(cj, "86");
                 Assert.True(OnMain(() => sw.IsToggled));
                 Tap(Find<Button>(options, "btOk"));
@@ -256,7 +256,7 @@ namespace Tests
                 // Cancel sends nothing.
                 int lines = c.ReceivedLines().Length;
                 options = OpenOptions(page);
-                OnMain(() => Find<Picker>(options, "picker").SelectedIndex = 0);
+                Pick(Find<Picker>(options, "picker"), 0);
                 Tap(Find<Button>(options, "btCancel"));
                 WaitForPage<Misurazione>();
                 Assert.True(WaitUntil(() => c.ReceivedLines().Skip(lines).Count(l => l.StartsWith("R3 reg=101 ")) >= 3));
@@ -264,7 +264,7 @@ namespace Tests
 
                 // Back to the measured cold junction.
                 options = OpenOptions(page);
-                OnMain(() => Find<Switch>(options, "swCJ").IsToggled = false);
+                Toggle(Find<Switch>(options, "swCJ"), false);
                 Tap(Find<Button>(options, "btOk"));
                 Assert.True(WaitUntil(() => Display(page, "lbCJTitle") == "Cold junction (measured)" && Display(page, "disp3") == "77.00"));
                 Assert.Equal(0, c.GetRegister(RegisterMap.Flags.Register) & MASK_MEAS_CJ);

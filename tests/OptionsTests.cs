@@ -48,9 +48,9 @@ namespace Tests
             Picker unit = Find<Picker>(page, "pkTemperatureUnit");
             Switch vibration = Find<Switch>(page, "swVibration");
 
-            OnMain(() => language.SelectedIndex = 3);
-            OnMain(() => unit.SelectedIndex = 1);
-            OnMain(() => vibration.IsToggled = false);
+            Pick(language, 3);
+            Pick(unit, 1);
+            Toggle(vibration, false);
             Assert.Equal("it", Settings.GetString("LANG"));
             Assert.Equal(Settings.UnitOfTemperature.FAHRENHEIT, Settings.UnitOfTemp());
             Assert.Equal("°F", CalibrateModels.GetModelItem(CalibrateModels.MeasureList, THERMOCOUPLE_K).UM1);

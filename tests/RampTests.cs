@@ -95,7 +95,7 @@ namespace Tests
             Type(e[3], "8");
             Type(e[4], "40");
             Type(e[5], "12");
-            OnMain(() => repeat.IsToggled = true);
+            Toggle(repeat, true);
 
             ChooseSlot(ramp, "btSave", "Ramp on phone 4");
             Assert.Equal(new[] { 0, 20, 40 }, Settings.MultiRamp(Current, "Ramp on phone 4").Select(p => p.Time));
@@ -104,7 +104,7 @@ namespace Tests
 
             Type(e[3], "16");
             Type(e[4], "");
-            OnMain(() => repeat.IsToggled = false);
+            Toggle(repeat, false);
             ChooseSlot(ramp, "btSave", null);
             ChooseSlot(ramp, "btLoadFromFile", null);
             Assert.Equal(new[] { 8f }, Settings.MultiRamp(Current, "Ramp on phone 4").Skip(1).Take(1).Select(p => p.Level));
@@ -133,16 +133,16 @@ namespace Tests
                 Assert.False(OnMain(() => play.IsEnabled));
                 Assert.True(WaitUntil(() => PlayShows(ramp, Pause)));
                 Assert.Equal(1, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
-                OnMain(() => repeat.IsToggled = true);
+                Toggle(repeat, true);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 2));
                 Assert.True(ReadAfterLastPulse(mark));
-                OnMain(() => repeat.IsToggled = false);
+                Toggle(repeat, false);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 3));
                 Assert.True(ReadAfterLastPulse(mark));
                 Tap(play);
                 Assert.True(WaitUntil(() => PlayShows(ramp, Play)));
                 Assert.Equal(0, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
-                OnMain(() => repeat.IsToggled = true);
+                Toggle(repeat, true);
                 Tap(play);
                 Assert.True(WaitUntil(() => PlayShows(ramp, Pause)));
                 Assert.Equal(new[] { "9,10", "9,11", "9,10", "9,13", "9,11" }, PulsesSince(mark));
