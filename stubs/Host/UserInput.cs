@@ -90,9 +90,11 @@ namespace Host
                 case "answer":
                     if (rest == "")
                         return Usage;
-                    if (rest.Equals("yes", StringComparison.OrdinalIgnoreCase) || rest.Equals("no", StringComparison.OrdinalIgnoreCase))
+                    // Yes and No answer an alert; any other text is an action sheet's button.
+                    string answer = rest.ToLowerInvariant();
+                    if (answer == "yes" || answer == "no")
                         lock (Phone.AlertAnswers)
-                            Phone.AlertAnswers.Enqueue(rest.Equals("yes", StringComparison.OrdinalIgnoreCase));
+                            Phone.AlertAnswers.Enqueue(answer == "yes");
                     else
                         lock (Phone.ActionSheetAnswers)
                             Phone.ActionSheetAnswers.Enqueue(rest);
@@ -100,9 +102,9 @@ namespace Host
                 case "calibrator":
                     return Signal(session.Radio.Connected ?? session.Calibrators[0], args.FirstOrDefault(), arg);
                 case "wait":
-                    if (rest == "" || Screen.WaitFor(l => l.Contains(rest), 20000, mark))
-                        return rest == "" ? Usage : null;
-                    return "not shown in 20 s";
+                    if (rest == "")
+                        return Usage;
+                    return Screen.WaitFor(line => line.Contains(rest), 20000, mark) ? null : "not shown in 20 s";
                 case "sleep":
                     if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds) || seconds < 0)
                         return Usage;

@@ -1,5 +1,5 @@
 // Stands in for the phone's screen: what it would show is printed as lines and kept in a log
-// that tests read.
+// that tests read; each thing a page shows keeps what a tap on it does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,7 +120,7 @@ namespace AndroidHost
             else if (element is Entry entry)
                 things.Add(new Shown(Numbered(things, "entry"), entry.Text + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")"), entry, null));
             else if (element is Picker picker)
-                things.Add(new Shown(Numbered(things, "picker"), (string.IsNullOrEmpty(picker.Title) ? "" : picker.Title + " = ") + picker.SelectedItem, picker, null));
+                things.Add(new Shown(Numbered(things, "picker"), (string.IsNullOrEmpty(picker.Title) ? "" : picker.Title + " = ") + (picker.SelectedIndex < 0 ? "" : picker.Items[picker.SelectedIndex]), picker, null));
             else if (element is Switch toggle)
                 things.Add(new Shown(Numbered(things, "switch"), toggle.IsToggled ? "on" : "off", toggle, null));
             if (element is ListView list)
