@@ -8,6 +8,7 @@ using it.dratefen.calibrator.Pages.Datalogger;
 using it.dratefen.calibrator.Pages.Measures;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -52,7 +53,7 @@ namespace Tests
             Assert.Equal(made.ToString(), OnMain(() => row.Detail));
             Assert.False(OnMain(() => download.IsEnabled));
 
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
             page = OpenDatalogger();
             download = Find<Button>(page, "butDownload");

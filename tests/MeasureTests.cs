@@ -10,6 +10,7 @@ using it.dratefen.calibrator.UI;
 using Xamarin.Forms;
 using Xunit;
 using static it.dratefen.calibrator.Models.Calibrations;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -49,11 +50,11 @@ namespace Tests
             {
                 ToolbarItem battery = OnMain(() => list.ToolbarItems.First(t => t.Text == "Battery level"));
                 Assert.True(WaitUntil(() => ((FileImageSource)battery.IconImageSource).File == "ic_battery_20_white.png"));
-                OnMain(() => ((IMenuItemController)battery).Activate());
+                Tap(battery);
                 Assert.True(WaitUntil(() => Shown("TOAST 3.40 V") > toasts));
                 Assert.True(WaitUntil(() => list.ToolbarItems.Any(t => t.Text == "Alarm")));
                 toasts = Shown("TOAST Measure error");
-                OnMain(() => ((IMenuItemController)list.ToolbarItems.First(t => t.Text == "Alarm")).Activate());
+                Tap(OnMain(() => list.ToolbarItems.First(t => t.Text == "Alarm")));
                 Assert.True(WaitUntil(() => Shown("TOAST Measure error") > toasts));
             }
             finally
@@ -152,10 +153,10 @@ namespace Tests
 
             // Tapping the secondary display swaps the readings, and back.
             StackLayout second = Find<StackLayout>(page, "slDisp2");
-            OnMain(() => ((TapGestureRecognizer)second.GestureRecognizers[0]).SendTapped(second));
+            Tap(second);
             Assert.True(WaitUntil(() => Display(page, "disp1") == "1.0000" && Display(page, "disp2") == "5.000"));
             Assert.Equal("Signal (mV/V)", Display(page, "dispUM1"));
-            OnMain(() => ((TapGestureRecognizer)second.GestureRecognizers[0]).SendTapped(second));
+            Tap(second);
             Assert.True(WaitUntil(() => Display(page, "disp1") == "5.000" && Display(page, "dispUM1") == "Weight (Kg)"));
 
             // Tare: the net weight starts from zero, the gross weight stays.
@@ -246,7 +247,7 @@ namespace Tests
                 Entry cj = Find<Entry>(options, "eCJ");
                 Assert.False(OnMain(() => sw.IsToggled));
                 Assert.Equal("77.0", OnMain(() => cj.Placeholder));
-                OnMain(() => picker.SelectedIndex = 4);
+                Pick(picker, 4);
                 Type(cj, "86");
                 Assert.True(OnMain(() => sw.IsToggled));
                 Tap(Find<Button>(options, "btOk"));
@@ -259,7 +260,7 @@ namespace Tests
                 // Cancel sends nothing.
                 int lines = c.ReceivedLines().Length;
                 options = OpenOptions(page);
-                OnMain(() => Find<Picker>(options, "picker").SelectedIndex = 0);
+                Pick(Find<Picker>(options, "picker"), 0);
                 Tap(Find<Button>(options, "btCancel"));
                 WaitForPage<Misurazione>();
                 Assert.True(WaitUntil(() => c.ReceivedLines().Skip(lines).Count(l => l.StartsWith("R3 reg=101 ")) >= 3));
@@ -267,7 +268,7 @@ namespace Tests
 
                 // Back to the measured cold junction.
                 options = OpenOptions(page);
-                OnMain(() => Find<Switch>(options, "swCJ").IsToggled = false);
+                Toggle(Find<Switch>(options, "swCJ"), false);
                 Tap(Find<Button>(options, "btOk"));
                 Assert.True(WaitUntil(() => Display(page, "lbCJTitle") == "Cold junction (measured)" && Display(page, "disp3") == "77.00"));
                 Assert.Equal(0, c.GetRegister(RegisterMap.Flags.Register) & MASK_MEAS_CJ);
@@ -344,14 +345,13 @@ namespace Tests
             bool linked = OnMain(() => RootPage.Istance.Connected) && Session.Radio.Connected != null;
             if (linked && shown is Misurazione)
             {
-                OnMain(() => shown.SendBackButtonPressed());
+                Back();
                 return WaitForPage<Misurazioni>();
             }
             if (linked && shown is Misurazioni)
                 return (Misurazioni)shown;
             HomeDevice device = ConnectToDevicePage();
-            Frame measures = Find<Frame>(device, "frmM");
-            OnMain(() => ((TapGestureRecognizer)measures.GestureRecognizers[0]).SendTapped(measures));
+            Tap(Find<Frame>(device, "frmM"));
             return WaitForPage<Misurazioni>();
         }
 
@@ -366,17 +366,8 @@ namespace Tests
 
         private static SetAVGFilter OpenOptions(Misurazione page)
         {
-            OnMain(() => ((IMenuItemController)page.FindByName<ToolbarItem>("tbOptions")).Activate());
+            Tap(Find<ToolbarItem>(page, "tbOptions"));
             return WaitForPage<SetAVGFilter>();
-        }
-
-        private static void Type(Entry entry, string text)
-        {
-            OnMain(() =>
-            {
-                entry.Text = text;
-                ((IEntryController)entry).SendCompleted();
-            });
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using it.dratefen.calibrator.Pages.Commons;
 using Xamarin.Forms;
 using Xunit;
 using static it.dratefen.calibrator.Models.Calibrations;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -50,9 +51,9 @@ namespace Tests
 
             try
             {
-                OnMain(() => language.SelectedIndex = 3);
-                OnMain(() => unit.SelectedIndex = 1);
-                OnMain(() => vibration.IsToggled = false);
+                Pick(language, 3);
+                Pick(unit, 1);
+                Toggle(vibration, false);
                 Assert.Equal("it", Settings.GetString("LANG"));
                 Assert.Equal(Settings.UnitOfTemperature.FAHRENHEIT, Settings.UnitOfTemp());
                 Assert.Equal("°F", CalibrateModels.GetModelItem(CalibrateModels.MeasureList, THERMOCOUPLE_K).UM1);
@@ -60,7 +61,7 @@ namespace Tests
 
                 // Back to the device page, built again in Italian; opened again, the options page
                 // shows what was stored, in Italian.
-                OnMain(() => page.SendBackButtonPressed());
+                Back();
                 Assert.Equal("Misura", Text(WaitForPage<HomeDevice>(), "lbM"));
                 TapMenu("options");
                 page = WaitForPage<Options>();
@@ -76,7 +77,7 @@ namespace Tests
                     page.FindByName<Picker>("pkTemperatureUnit").SelectedIndex = 0;
                     page.FindByName<Switch>("swVibration").IsToggled = true;
                 });
-                OnMain(() => page.SendBackButtonPressed());
+                Back();
                 Assert.Equal("Measure", Text(WaitForPage<HomeDevice>(), "lbM"));
             }
             finally
@@ -120,14 +121,13 @@ namespace Tests
 
             foreach (string name in new[] { "lbRequestInfo", "lbWebSite", "lbPrivacy" })
             {
-                Label label = Find<Label>(page, name);
-                OnMain(() => ((TapGestureRecognizer)label.GestureRecognizers[0]).SendTapped(label));
+                Tap(Find<Label>(page, name));
             }
             Assert.Equal("info@devicemaker.example", Session.Mail.Addresses.Last());
             string[] opened = OnMain(() => Phone.OpenedUris.ToArray());
             Assert.Equal(new[] { "http://www.devicemaker.example/", "http://www.devicemaker.example/mobile/privacy/italiano.html" }, opened.Skip(opened.Length - 2));
 
-            OnMain(() => page.SendBackButtonPressed());
+            Back();
             WaitForPage<HomeDevice>();
         }
 

@@ -7,6 +7,7 @@ using it.dratefen.calibrator.Pages.Generazioni;
 using it.dratefen.calibrator.Pages.Rampe;
 using Xamarin.Forms;
 using Xunit;
+using static AndroidHost.Touch;
 using static Tests.AppUi;
 
 namespace Tests
@@ -94,7 +95,7 @@ namespace Tests
             Type(e[3], "8");
             Type(e[4], "40");
             Type(e[5], "12");
-            OnMain(() => repeat.IsToggled = true);
+            Toggle(repeat, true);
 
             ChooseSlot(ramp, "btSave", "Ramp on phone 4");
             Assert.Equal(new[] { 0, 20, 40 }, Settings.MultiRamp(Current, "Ramp on phone 4").Select(p => p.Time));
@@ -103,7 +104,7 @@ namespace Tests
 
             Type(e[3], "16");
             Type(e[4], "");
-            OnMain(() => repeat.IsToggled = false);
+            Toggle(repeat, false);
             ChooseSlot(ramp, "btSave", null);
             ChooseSlot(ramp, "btLoadFromFile", null);
             Assert.Equal(new[] { 8f }, Settings.MultiRamp(Current, "Ramp on phone 4").Skip(1).Take(1).Select(p => p.Level));
@@ -132,16 +133,16 @@ namespace Tests
                 Assert.False(OnMain(() => play.IsEnabled));
                 Assert.True(WaitUntil(() => PlayShows(ramp, Pause)));
                 Assert.Equal(1, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
-                OnMain(() => repeat.IsToggled = true);
+                Toggle(repeat, true);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 2));
                 Assert.True(ReadAfterLastPulse(mark));
-                OnMain(() => repeat.IsToggled = false);
+                Toggle(repeat, false);
                 Assert.True(WaitUntil(() => PulsesSince(mark).Length == 3));
                 Assert.True(ReadAfterLastPulse(mark));
                 Tap(play);
                 Assert.True(WaitUntil(() => PlayShows(ramp, Play)));
                 Assert.Equal(0, Calibrator.GetRegister(RegisterMap.Ramp_Flags.Register));
-                OnMain(() => repeat.IsToggled = true);
+                Toggle(repeat, true);
                 Tap(play);
                 Assert.True(WaitUntil(() => PlayShows(ramp, Pause)));
                 Assert.Equal(new[] { "9,10", "9,11", "9,10", "9,13", "9,11" }, PulsesSince(mark));
@@ -207,11 +208,7 @@ namespace Tests
         {
             HomeDevice device = ConnectToDevicePage();
             onDevicePage?.Invoke();
-            OnMain(() =>
-            {
-                View frame = (View)device.FindByName<Label>("lbG").Parent;
-                ((TapGestureRecognizer)frame.GestureRecognizers[0]).SendTapped(frame);
-            });
+            Tap(OnMain(() => (View)device.FindByName<Label>("lbG").Parent));
             Generazioni list = WaitForPage<Generazioni>();
             ExtendedListView eList = Find<ExtendedListView>(list, "eList");
 #pragma warning disable CS0612
@@ -306,12 +303,6 @@ namespace Tests
         private static void Leave(Entry entry)
         {
             OnMain(() => entry.SetValue(VisualElement.IsFocusedPropertyKey, false));
-        }
-
-        private static void Type(Entry entry, string text)
-        {
-            TypeInto(entry, text);
-            Leave(entry);
         }
 
         private class Near : System.Collections.Generic.IEqualityComparer<float>
