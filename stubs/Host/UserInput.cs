@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AndroidHost;
-using it.dratefen.calibrator.Models;
 using Xamarin.Forms;
 
 namespace Host
@@ -180,12 +179,12 @@ namespace Host
 
         /// <summary>
         /// Writes the calibrator's register image: a value with a decimal point is a float over
-        /// two registers, else one register. The register is a number or a RegisterMap name.
+        /// two registers, else one register.
         /// </summary>
         private static string Signal(Calibrator calibrator, string register, string value)
         {
             if (!int.TryParse(register, out int reg))
-                reg = (typeof(RegisterMap).GetField(register ?? "")?.GetValue(null) as ModbusRegister)?.Register ?? -1;
+                reg = -1;
             bool isFloat = value.Contains('.');
             if (reg < 0 || reg + (isFloat ? 1 : 0) >= Calibrator.IMAGE_SIZE)
                 return "no register " + register;
