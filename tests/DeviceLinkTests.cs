@@ -6,6 +6,7 @@ using System.Linq;
 using AndroidHost;
 using it.dratefen.calibrator;
 using it.dratefen.calibrator.Models;
+using it.dratefen.calibrator.Models.UI;
 using it.dratefen.calibrator.Pages.Commons;
 using it.dratefen.calibrator.Pages.Generazioni;
 using it.dratefen.calibrator.Pages.Measures;
@@ -348,6 +349,35 @@ namespace Tests
         private static void TapButton(Page page, string text)
         {
             OnMain(() => Screen.Things(page).Single(thing => thing.Element is Button && thing.Text == text).Tap());
+        }
+
+        /// <summary>
+        /// The device page hides the connecting waiter and at once shows its own, as here: the
+        /// new one still hides itself at its timeout and reports it.
+        /// </summary>
+        [Fact]
+        public void AWaiterShownRightAfterAHideStillTimesOut()
+        {
+            StoppedHome();
+            int expired = 0;
+            EventHandler<EventArgs> count = (sender, e) => System.Threading.Interlocked.Increment(ref expired);
+            MyWaiter.Istance.TimeoutExpired += count;
+            try
+            {
+                MyWaiter.Istance.Show("Connection", "first", 10000);
+                Assert.True(WaitUntil(() => Session.Waiter.IsShown));
+                OnMain(() =>
+                {
+                    MyWaiter.Istance.Hide();
+                    MyWaiter.Istance.Show("Connection", "second", 1000);
+                });
+                Assert.True(WaitUntil(() => Session.Waiter.Text == "second"));
+                Assert.True(WaitUntil(() => !Session.Waiter.IsShown && expired == 1));
+            }
+            finally
+            {
+                MyWaiter.Istance.TimeoutExpired -= count;
+            }
         }
     }
 }

@@ -36,12 +36,20 @@ namespace it.dratefen.calibrator.Models.UI {
         private const int TIMEOUT = 10000;
         private const int DELAY = 250;
         private int timeOut;
+        private bool restart;
 
         public event EventHandler<EventArgs> TimeoutExpired = (c, d) => { };
         private MyWaiter() {
             waiter = DependencyService.Get<IOC.ISWaiter>();
             bw = new BackgroundWorker() { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
             bw.DoWork += new DoWorkEventHandler(Bw_DoWork);
+            // Runs on the main thread, where Show started the worker.
+            bw.RunWorkerCompleted += (sender, e) => {
+                if (restart) {
+                    restart = false;
+                    bw.RunWorkerAsync();
+                }
+            };
         }
 
         public static MyWaiter Istance {
@@ -82,9 +90,12 @@ namespace it.dratefen.calibrator.Models.UI {
                 waiter.Show(title, message);
                 this.timeOut = timeOut;
                 // A running countdown is not restarted; a new Show only updates timeOut, which the
-                // running loop reads on each check.
+                // running loop reads on each check. One that Hide cancelled starts again once it
+                // has ended.
                 if (!bw.IsBusy)
                     bw.RunWorkerAsync();
+                else if (bw.CancellationPending)
+                    restart = true;
             });
         }
 
