@@ -111,10 +111,12 @@ namespace it.dratefen.calibrator.Models.UI {
                 }
             }
             if (waiter != null && waiter.isShowed()) {
-                // This runs on the worker thread, not through the main thread dispatch used by
-                // Hide. Only a waiter still shown has timed out: one hidden meanwhile (a cancel
-                // lost to a Show that restarted the worker) raises nothing.
-                waiter.Hide();
+                // The waiter is hidden on the main thread, as Hide does. Only a waiter still shown
+                // has timed out: one hidden meanwhile (a cancel lost to a Show that restarted the
+                // worker) raises nothing.
+                Device.BeginInvokeOnMainThread(() => {
+                    waiter.Hide();
+                });
                 TimeoutExpired?.Invoke(this, new EventArgs());
             }
         }
