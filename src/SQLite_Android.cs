@@ -27,7 +27,19 @@ namespace it.dratefen.calibrator {
                 // absent, so the copy starts from an empty file.
                 FileStream outputStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
 
-                ReadWriteStream(inputStream, outputStream);
+                try {
+                    ReadWriteStream(inputStream, outputStream);
+                } catch (Exception) {
+                    // A copy that fails partway, e.g. on a full disk, closes both streams and
+                    // leaves no partial file, so the next run copies the database again.
+                    inputStream.Close();
+                    try {
+                        outputStream.Close();
+                    } finally {
+                        File.Delete(path);
+                    }
+                    throw;
+                }
             }
             
             try {
