@@ -381,11 +381,18 @@ namespace it.dratefen.calibrator.Models
 			return null;
 		}
 
+		/// <summary>
+		/// A null model tells neither list, so it clears the last measure and the last generation.
+		/// </summary>
 		public static void Last_CalibrateModel(CalibrateModel model)
 		{
 			if (model != null)
 				AppSettings.AddOrUpdateValue(model.IsMeasure ? LAST_MEASURE : LAST_GENERATION, model.ID);
-			else AppSettings.Remove(model.IsMeasure ? LAST_MEASURE : LAST_GENERATION);
+			else
+			{
+				AppSettings.Remove(LAST_MEASURE);
+				AppSettings.Remove(LAST_GENERATION);
+			}
 		}
 
 		public enum UnitOfTemperature{CELSIUS, FAHRENHEIT}
