@@ -11,7 +11,7 @@ namespace it.dratefen.calibrator.Models
     {
         /// <summary>
         /// Start/length pairs describe the block reads: options 107-143, measurement 101-197,
-        /// generation 201-266.
+        /// generation 201-266, ramp 293-350.
         /// </summary>
         public static readonly int OPT_START_REG = 107;
         public static readonly int OPT_REG_LEN = 37;
@@ -21,11 +21,11 @@ namespace it.dratefen.calibrator.Models
         public static readonly int GEN_START_REG = 201;
         public static readonly int GEN_REG_LENGTH = 66;
         /// <summary>
-        /// The ramp block uses the same start and length as the measurement block, so both reads
-        /// cover registers 101-197.
+        /// The ramp block runs from Ramp_Type at 293 to the end of the ten points from
+        /// Ramp_FirsPoint at 311, four registers each.
         /// </summary>
-        public static readonly int RAMP_START_REG = 101;
-        public static readonly int RAMP_REG_LENGTH = 97;
+        public static readonly int RAMP_START_REG = 293;
+        public static readonly int RAMP_REG_LENGTH = 58;
 
         /// <summary>
         /// Shared timing and command constants; their units and meaning are defined by the code
@@ -558,8 +558,7 @@ namespace it.dratefen.calibrator.Models
         };
 
         /// <summary>
-        /// The ramp registers from 293 onward lie outside both RAMP_START_REG plus RAMP_REG_LENGTH
-        /// and the generation block, so block reads as defined do not fetch them.
+        /// The ramp registers from 293 onward lie in the ramp block, outside the generation block.
         /// </summary>
         public static readonly ModbusRegister Ramp_Type = new ModbusRegister
         {
