@@ -439,20 +439,19 @@ namespace it.dratefen.calibrator.Models
         };
 
         /// <summary>
-        /// In the generation block IsTemperature sits on GenNTCmV rather than GenNTC, unlike the
-        /// measurement block pairing of NTCmV and NTC.
+        /// As in the measurement block, GenNTC is the temperature and GenNTCmV its millivolts.
         /// </summary>
         public static readonly ModbusRegister GenNTCmV = new ModbusRegister
         {
             Register = 225,
-            MeasureType = typeof(float),
-            IsTemperature = true
+            MeasureType = typeof(float)
         };
 
         public static readonly ModbusRegister GenNTC = new ModbusRegister
         {
             Register = 227,
-            MeasureType = typeof(float)
+            MeasureType = typeof(float),
+            IsTemperature = true
         };
 
         public static readonly ModbusRegister GenRtd = new ModbusRegister
