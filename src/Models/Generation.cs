@@ -126,7 +126,7 @@ namespace it.dratefen.calibrator.Models
                 UM = new List<string>(){ "mV/V" } },
             new Generation(){ Key = "Frequency", Code = 136, Type = 5, Chanel = 0,
                 Generations = new List<ModbusRegister>(){ RegisterMap.GenPulseTimeON, RegisterMap.GenPulseTimeOFF, RegisterMap.GenPulseHi, RegisterMap.GenPulseLow },
-                UM = new List<string>(){ "Hz", "1/s" } },
+                UM = new List<string>(){ "", "", "%", "%" } },
             new Generation(){ Key = "PulseTrain", Code = 137, Type = 6, Chanel = 2,
                 Generations = new List<ModbusRegister>(){ RegisterMap.GenPulseCount, RegisterMap.GenPulseTimeON, RegisterMap.GenPulseTimeOFF, RegisterMap.GenPulseHi, RegisterMap.GenPulseLow },
                 UM = new List<string>(){ "", "ms", "ms", "%", "%" } },
