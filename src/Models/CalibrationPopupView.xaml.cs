@@ -216,9 +216,9 @@ namespace it.dratefen.calibrator.Models
 
         private void KeyOKPressed()
         {
-            // OK on an empty entry does nothing. Otherwise it reports the Value from the last
-            // parse and clears the entry.
-            if (label.Text.Length > 0)
+            // OK on an empty entry or a lone minus does nothing. Otherwise it reports the Value
+            // from the last parse and clears the entry.
+            if (label.Text.Length > 0 && label.Text != KEY_NEG)
             {
                 if (floatingPoint) SettingNumDecimal(GetDecimal(), floatingPoint);
                 RaiseEvent();
@@ -256,6 +256,7 @@ namespace it.dratefen.calibrator.Models
                     label.Text += "0" + KEY_DOT;
                 else
                     label.Text += KEY_DOT;
+                UpdateValue();
             }
         }
 
