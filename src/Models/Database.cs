@@ -137,7 +137,7 @@ namespace it.dratefen.calibrator.Models
                 preset.Id = db.ExecuteScalar<int>("select last_insert_rowid()");
             }
 
-            return preset.Id;
+            return preset != null ? preset.Id : 0;
         }
 
         public void Update(TablePreset preset)
@@ -172,7 +172,7 @@ namespace it.dratefen.calibrator.Models
                 preset.Id = db.ExecuteScalar<int>("select last_insert_rowid()");
             }
 
-            return preset.Id;
+            return preset != null ? preset.Id : 0;
         }
 
         public void Update(RowPreset preset)
@@ -210,7 +210,7 @@ namespace it.dratefen.calibrator.Models
                 _devices.Add(device.Address, device);
             }
 
-            return device.Id;
+            return device != null ? device.Id : 0;
         }
 
         public void Update(IBLEDevice device)
