@@ -124,16 +124,15 @@ namespace it.dratefen.calibrator.Models
         }
 
         /// <summary>
-        /// Only the last character is dropped, so a paste with an invalid character earlier in the
-        /// string is trimmed once per TextChanged event; setting Text re-raises this handler until
-        /// the text is valid or empty.
+        /// The invalid characters are dropped wherever they are, so a paste or an insert in the
+        /// middle keeps its valid digits.
         /// </summary>
         private void OnEntryTextChanged(object sender, Xamarin.Forms.TextChangedEventArgs args)
         {
             if (!string.IsNullOrWhiteSpace(args.NewTextValue))
             {
                 bool isValid = args.NewTextValue.ToCharArray().All(IsDigit);
-                ((Xamarin.Forms.Entry)sender).Text = isValid ? args.NewTextValue : args.NewTextValue.Remove(args.NewTextValue.Length - 1);
+                ((Xamarin.Forms.Entry)sender).Text = isValid ? args.NewTextValue : new string(args.NewTextValue.Where(IsDigit).ToArray());
             }
         }
 
