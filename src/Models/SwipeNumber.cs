@@ -150,6 +150,8 @@ namespace it.dratefen.calibrator.Models
 		void OnPanUpdated(object sender, PanUpdatedEventArgs e) {
 			switch (e.StatusType) {
 				case GestureStatus.Started:
+					// A pan with no running update, a tap, keeps no offset from an earlier swipe.
+					y = 0;
 					BackgroundColor = highlightedColor;
 				label.TextColor = labelhighlightedColor;
 					break;
