@@ -47,8 +47,11 @@ namespace it.dratefen.calibrator {
             // FileWriter replaces any existing file of the same name rather than appending.
             FileWriter fileWriter = new FileWriter(System.IO.Path.Combine(dir.AbsolutePath, filename));
             BufferedWriter output = new BufferedWriter(fileWriter);
-            output.Write(data);
-            output.Close();
+            try {
+                output.Write(data);
+            } finally {
+                output.Close();
+            }
             // Returns true whenever no exception is thrown; the result of Mkdirs is not checked.
             return true;
         }
