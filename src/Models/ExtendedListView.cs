@@ -11,14 +11,15 @@ namespace it.dratefen.calibrator.Models
 	public class ExtendedListView : View
 	{
 		/// <summary>
-		/// Every instance that never sets Items shares this one default collection.
+		/// Every instance that never sets Items gets a default collection of its own.
 		/// </summary>
 		public static readonly BindableProperty ItemsProperty =
 			BindableProperty.Create("Items"
 			                        , typeof(ObservableCollection<CalibrateModelGroup>),
 			                        typeof(ExtendedListView),
-			                        new ObservableCollection<CalibrateModelGroup>(),
-			                        BindingMode.OneWay);
+			                        null,
+			                        BindingMode.OneWay,
+			                        defaultValueCreator: bindable => new ObservableCollection<CalibrateModelGroup>());
 
 		public ObservableCollection<CalibrateModelGroup> Items
 		{
