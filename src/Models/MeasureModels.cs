@@ -243,7 +243,7 @@ namespace it.dratefen.calibrator.Models
                   Type=(int)MeasureType.Frequency,
                   Chanel=(int)ChanelType._All,
                   Measures=new List<ModbusRegister>() {Frequency,Period },
-                  UM=new List<string>{"Hz","1/s"}
+                  UM=new List<string>{"Hz","s"}
                 },
                 new Measure
                 {
