@@ -26,8 +26,10 @@ namespace it.dratefen.calibrator.Models
             }
             set
             {
-                // Each assignment subscribes the new collection, so every later change to it is
-                // saved through this handler.
+                // Each assignment moves the handler to the new collection, so every later change
+                // to it, and none to the one before, is saved through this handler.
+                if (_Points != null)
+                    _Points.CollectionChanged -= OnPresetsRowsChanged;
                 _Points = value;
                 _Points.CollectionChanged += OnPresetsRowsChanged;
             }
