@@ -126,5 +126,28 @@ namespace Tests
             return WaitForPage<Datalogger>();
         }
 
+        [Fact]
+        public void ADownloadWhoseReadFailsSaysSoAndCanBeTriedAgain()
+        {
+            ConnectToDevicePage();
+            Calibrator.SetRegister(RegisterMap.Flags.Register, Host.Calibrator.MASK_MEASURE_PAUSE);
+            Calibrator.EraseRecords();
+            for (int i = 1; i <= 20; i++)
+                Calibrator.AddRecord(5000 + i, i, 0f, 0);
+
+            Datalogger page = OpenDatalogger();
+            Button download = Find<Button>(page, "butDownload");
+            Assert.True(WaitUntil(() => download.IsEnabled && !Session.Waiter.IsShown));
+            ListView list = Find<ListView>(page, "list");
+            int sets = Rows(list).Count;
+            int toasts = Session.Toast.Shown.Count;
+
+            // The records are gone from the calibrator (erased on it) when the download reads them.
+            Calibrator.EraseRecords();
+            Tap(download);
+            Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Contains("Communication error\nCheck that the device is on and in range.")));
+            Assert.True(WaitUntil(() => download.IsEnabled && !Session.Waiter.IsShown));
+            Assert.Equal(sets, Rows(list).Count);
+        }
     }
 }

@@ -138,6 +138,18 @@ namespace it.dratefen.calibrator.Pages.Datalogger
 						reqLen = (int)dlRecLenght % reqLen;
 					}
 					rawData = comunication.ReadPartOfFile(i, reqLen);
+					// A failed or short read ends the download unsaved: the user is told and may
+					// try again.
+					if (rawData.Length != reqLen * 16)
+					{
+						Device.BeginInvokeOnMainThread(() =>
+						{
+							MyWaiter.Istance.Hide();
+							DependencyService.Get<ISToast>().Show(I18n.get("ComunicationErrorTitle") + "\n" + I18n.get("ComunicationError"), TOAST_LENGHT.LONG);
+							butDownload.IsEnabled = true;
+						});
+						return;
+					}
 					for (int j = 0; j < reqLen; j++)
 					{
 						if (j == 0 & i == 0)
