@@ -419,5 +419,24 @@ namespace Tests
         }
 
         #endregion
+
+        [Fact]
+        public void AWriteThatCannotGoOutStillEndsInTheCommunicationError()
+        {
+            Misurazione page = OpenMeasure(MEAS_PASSIVE_CURRENT_420);
+            Button pause = Find<Button>(page, "btMeasurePause");
+            Assert.True(WaitUntil(() => pause.IsEnabled && Display(page, "disp1") != ""));
+
+            // The calibrator goes silent as the pause is tapped, the radio tells of it only later:
+            // the pause's write never goes out, and the page still reports the error.
+            int toasts = Shown("TOAST Communication error");
+            Session.Radio.DisconnectDelay = 20000;
+            AppUi.Calibrator.SwitchOff();
+            Session.Radio.DisconnectDelay = 100;
+            Tap(pause);
+            AppUi.Calibrator.SwitchOn();
+            Assert.True(WaitUntil(() => Shown("TOAST Communication error") > toasts, 18000));
+            WaitForPage<Home>(30000);
+        }
     }
 }

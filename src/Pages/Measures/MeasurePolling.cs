@@ -224,9 +224,9 @@ namespace it.dratefen.calibrator.Pages.Measures
                     try
                     {
                         // Pending writes go before the read, so the next reading already reflects
-                        // them. A write is removed only when it succeeds, so a failing entry is
-                        // retried at the head of the queue. Entries left when stop is requested
-                        // stay queued.
+                        // them. A write is removed only when it succeeds; a failing one counts as a
+                        // miss and lets the read go first, then is retried at the head of the
+                        // queue. Entries left when stop is requested stay queued.
                         if (dataToSend.Count > 0)
                         {
                             // Auto power-off is reset before each batch of user writes.
@@ -242,6 +242,11 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 if (result)
                                 {
                                     lock (dataToSend) dataToSend.RemoveAt(0);
+                                }
+                                else
+                                {
+                                    missingData++;
+                                    break;
                                 }
                                 await Task.Delay(100);
                             }
