@@ -349,5 +349,25 @@ namespace Tests
         {
             OnMain(() => Screen.Things(page).Single(thing => thing.Element is Button && thing.Text == text).Tap());
         }
+
+        [Fact]
+        public void TheDevicePageShownAgainPollsTheCalibratorOnce()
+        {
+            HomeDevice page = ConnectToDevicePage();
+            // Info, then back: the same device page comes again.
+            TapMenu("Info");
+            WaitForPage<About>();
+            Back();
+            Assert.Same(page, WaitForPage<HomeDevice>());
+
+            // Once the pass that the leaving cut short has ended, one polling loop reads the clock
+            // and the battery in turn; two would read one of them twice in a row.
+            int sent = Calibrator.ReceivedLines().Length;
+            string[] Polled() => Calibrator.ReceivedLines().Skip(sent).Where(l => l == "R3 reg=145 count=2" || l == "R3 reg=175 count=2").ToArray();
+            Assert.True(WaitUntil(() => Polled().Length >= 20));
+            string[] polled = Polled().Skip(8).ToArray();
+            for (int i = 1; i < polled.Length; i++)
+                Assert.NotEqual(polled[i - 1], polled[i]);
+        }
     }
 }

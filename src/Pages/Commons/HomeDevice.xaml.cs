@@ -18,7 +18,12 @@ namespace it.dratefen.calibrator.Pages.Commons
     public partial class HomeDevice : ContentPage
     {
         private readonly ModbusComunication comunication;
-        private bool checkDL, pooling, fwRead;
+        private bool checkDL, fwRead;
+        /// <summary>
+        /// Number of the polling loop that may run; a loop ends once it is no longer the current
+        /// one.
+        /// </summary>
+        private int pooling;
         private readonly int pollingTime;
         private readonly ToolbarItem Battery;
         private const int DELAY_COMUNICATION = 2500;
@@ -121,9 +126,9 @@ namespace it.dratefen.calibrator.Pages.Commons
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Clearing this flag ends the polling loop after its current pass. Reads already
-            // started still complete.
-            pooling = false;
+            // A new number ends the polling loop after its current pass. Reads already started
+            // still complete.
+            pooling++;
             comunication.OnDeviceDisconnected -= Event_DeviceDisconnected;
         }
         protected override bool OnBackButtonPressed()
@@ -228,13 +233,13 @@ namespace it.dratefen.calibrator.Pages.Commons
         {
             // A single pass spaces every read by pollingTime (200 ms). Reading firmware and
             // hardware adds 400 ms.
+            int loop = ++pooling;
             Task.Run(async () =>
             {
-                pooling = true;
                 // missingData is reset only by a good clock read, so failed firmware, hardware or
                 // battery reads still add up while the clock responds.
                 int missingData = 0;
-                while (pooling)
+                while (loop == pooling)
                 {
                     try
                     {
