@@ -263,14 +263,19 @@ namespace it.dratefen.calibrator.Pages.Measures
 					if (polling != null)
 						Unregist();
 
+					// The handler is attached, once, before Disconnect is called, so a notification
+					// raised during the call is not missed.
+					comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+					comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
 					comunication.Disconnect();
-
-					// The handler is attached after Disconnect is called. Each communication
-					// interrupt adds one more handler.
-					comunication.OnDeviceDisconnected += delegate (object sender2, EventArgs args2) { RootPage.Istance.Disconnect(); };
 				}
 				catch (Exception) { }
 			});
+		}
+
+		void Comunication_OnDeviceDisconnected(object sender, EventArgs e)
+		{
+			RootPage.Istance.Disconnect();
 		}
 
         void Pooling_OnAlarm(object sender, int errorCode)

@@ -169,8 +169,8 @@ namespace it.dratefen.calibrator.Pages.Measures
         }
 
         /// <summary>
-        /// The handler is registered after Disconnect is called, so it only fires if the disconnect
-        /// notification arrives after this point.
+        /// The disconnect handler is attached, once, before Disconnect is called, so a notification
+        /// raised during the call still takes the app to the search page.
         /// </summary>
         private void Polling_OnComunicationInterupt(object sender, EventArgs e)
         {
@@ -191,11 +191,9 @@ namespace it.dratefen.calibrator.Pages.Measures
                         Unregist();
                     }
 
+                    comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+                    comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
                     comunication.Disconnect();
-                    comunication.OnDeviceDisconnected += (sender2, args2) =>
-                    {
-                        RootPage.Istance.Disconnect();
-                    };
                 }
                 catch (Exception)
                 {
@@ -204,6 +202,11 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 
             });
+        }
+
+        private void Comunication_OnDeviceDisconnected(object sender, EventArgs e)
+        {
+            RootPage.Istance.Disconnect();
         }
     }
 }
