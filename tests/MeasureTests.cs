@@ -438,5 +438,30 @@ namespace Tests
             Assert.True(WaitUntil(() => Shown("TOAST Communication error") > toasts, 18000));
             WaitForPage<Home>(30000);
         }
+
+        [Fact]
+        public void ALoadCellOfSixDigitFullScaleTares()
+        {
+            ResetModelSettings(LOAD_CELL);
+            AppUi.Calibrator.SetRegister(RegisterMap.Flags.Register, Host.Calibrator.MASK_MEASURE_PAUSE);
+            AppUi.Calibrator.SetFloat(RegisterMap.ValueIstantFiltred.Register, 1f);
+            try
+            {
+                // A full scale of six digits stores -1 decimals for the weight.
+                Misurazione page = OpenMeasure(LOAD_CELL);
+                SetAVGFilter options = OpenOptions(page);
+                Type(Find<Entry>(options, "etLC_ES"), "100000");
+                Tap(Find<Button>(options, "btOk"));
+                WaitForPage<Misurazione>();
+                Assert.True(WaitUntil(() => Display(page, "disp1") == "50,000"), Display(page, "disp1"));
+
+                Tap(Find<Button>(page, "btTare"));
+                Assert.True(WaitUntil(() => Display(page, "disp1") == "0" && Display(page, "disp3") == "50,000"));
+            }
+            finally
+            {
+                ResetModelSettings(LOAD_CELL);
+            }
+        }
     }
 }

@@ -109,7 +109,7 @@ namespace it.dratefen.calibrator.Pages.Commons
 
                 // Tare preview: with lastRead 1.2, es 50 and m 2, this gives 1.2 * 50 / 2 = 30,
                 // rounded to NumDecimal1 places.
-                lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1), um);
+                lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1), um);
             }
         }
 
@@ -126,7 +126,7 @@ namespace it.dratefen.calibrator.Pages.Commons
 
                 if (IsMeasure)
                 {
-                    lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1), etLC_UM.Text);
+                    lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1), etLC_UM.Text);
                 }
                 
             } else
@@ -135,7 +135,7 @@ namespace it.dratefen.calibrator.Pages.Commons
 
                 if (IsMeasure)
                 {
-                    lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1), um);
+                    lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1), um);
                 }
 
             }
@@ -150,7 +150,7 @@ namespace it.dratefen.calibrator.Pages.Commons
         private void BtTare_Clicked(object sender, EventArgs e)
         {
             ((Button)sender).IsEnabled = false;
-            q = Math.Round(lastRead * es / m, item.NumDecimal1);
+            q = Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
             Settings.LoadCell_Q(item.ID, q);
         }
 

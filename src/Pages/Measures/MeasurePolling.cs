@@ -332,7 +332,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 if (isScalable)
                                 {
                                     result.FltRead2 = Converters.ScaleSecondary.ScaleMeasure((float)result.FltRead1, this.item);
-                                    result.FltRead2 = Math.Round(result.FltRead2, item.NumDecimal2);
+                                    result.FltRead2 = Math.Round(result.FltRead2, item.NumDecimal2 < 0 ? 0 : item.NumDecimal2);
                                     result.Read2 = string.Format(CultureInfo.InvariantCulture, pattern2, result.FltRead2);
                                     this.UM2 = Converters.ScaleSecondary.GetSecondaryUM(this.item);
                                 }

@@ -594,7 +594,7 @@ namespace it.dratefen.calibrator.Pages.Measures
 			// The tare stores the current scaled reading as the offset, rounded to the display
 			// decimals. The next reading of the same load then shows zero. Example: raw 1.0, es
 			// 10, m 2 gives q = 5.
-			LC_q = Math.Round(fltRead1 * LC_es / LC_m, item.NumDecimal1);
+			LC_q = Math.Round(fltRead1 * LC_es / LC_m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
 			Settings.LoadCell_Q(item.ID, LC_q);
 		}
 
