@@ -369,5 +369,36 @@ namespace Tests
             for (int i = 1; i < polled.Length; i++)
                 Assert.NotEqual(polled[i - 1], polled[i]);
         }
+
+        [Fact]
+        public void TheRememberedCalibratorIsConnectedOnceAfterTheSearchPageCameBackWithoutIt()
+        {
+            ConnectToDevicePage();
+            Home home = StoppedHome();
+            Calibrator.SwitchOff();
+            try
+            {
+                Tap(Find<Button>(home, "buttonScan"));
+                Assert.True(WaitUntil(() => !Session.Radio.IsScanning && Session.Radio.Devices.Count == 0));
+                Settings.SetString(LAST_DEVICE, Calibrator.Address);
+                // Info, then back, twice: the search page comes again and scans, finding nothing.
+                for (int i = 0; i < 2; i++)
+                {
+                    TapMenu("Info");
+                    WaitForPage<About>();
+                    Back();
+                    Assert.Same(home, WaitForPage<Home>());
+                }
+                Assert.True(WaitUntil(() => !Session.Radio.IsScanning));
+            }
+            finally
+            {
+                Calibrator.SwitchOn();
+            }
+            int shown = Screen.Lines.Length;
+            Tap(Find<Button>(home, "buttonScan"));
+            WaitForPage<HomeDevice>(15000);
+            Assert.Single(Screen.Lines.Skip(shown), l => l == "WAITER Connection: Connecting to the device...");
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             if (startScan)
             {
                 // Auto-reconnect only runs on a fresh scan; the handler detaches itself once the
-                // last device appears.
+                // last device appears, or when the page goes.
                 list.ItemAppearing += List_ItemAppearing;
                 ButtonScanClick(this, new EventArgs());
             }
@@ -85,6 +85,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             base.OnDisappearing();
 
             list.ItemTapped -= List_ItemTapped;
+            list.ItemAppearing -= List_ItemAppearing;
             iblDevices.TimeoutScanning -= IblDevices_TimeoutScanning;
 
             // Returning to this page always starts a new scan.
