@@ -138,6 +138,8 @@ namespace it.dratefen.calibrator.Pages.Commons
             };
 
 
+            // An earlier attempt that failed or is still pending lets go of the radio first.
+            comunication?.Dispose();
             comunication = new ModbusComunication();
             comunication.Connect(item);
             // The handler is attached after Connect; a connect event raised during Connect would
