@@ -141,10 +141,10 @@ namespace it.dratefen.calibrator.Pages.Commons
             // An earlier attempt that failed or is still pending lets go of the radio first.
             comunication?.Dispose();
             comunication = new ModbusComunication();
-            comunication.Connect(item);
-            // The handler is attached after Connect; a connect event raised during Connect would
-            // be missed.
+            // The handler is attached before Connect, so a connect event raised during Connect is
+            // not missed.
             comunication.OnDeviceConnected += IblDevices_DeviceConnected;
+            comunication.Connect(item);
 
         }
 
