@@ -10,8 +10,7 @@ namespace it.dratefen.calibrator.Pages.Commons
     public partial class LoadCellOptions : ContentPage
     {
         /// <summary>
-        /// Message object for "genOptions"; the receiver reads Cancel, which is false on both OK
-        /// and cancel.
+        /// Message object for "genOptions"; the receiver reads Cancel, true on cancel and back.
         /// </summary>
         public class LoadCellOptionsCallback
         {
@@ -109,13 +108,12 @@ namespace it.dratefen.calibrator.Pages.Commons
 
                 // Tare preview: with lastRead 1.2, es 50 and m 2, this gives 1.2 * 50 / 2 = 30,
                 // rounded to NumDecimal1 places.
-                lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1), um);
+                lbTare.Text = String.Format("{0} ({1})", Math.Round(lastRead * es / m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1), lbLC_UM.Text);
             }
         }
 
         /// <summary>
-        /// Fallback unit shown when the custom-unit entry is empty and in the tare preview while
-        /// M or ES is edited: the stored unit, taken in Init.
+        /// Fallback unit shown when the custom-unit entry is empty: the stored unit, taken in Init.
         /// </summary>
         string um = "";
         private void EtLC_UM_TextChanged(object sender, TextChangedEventArgs e)
@@ -156,7 +154,7 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void BtCancel_Clicked(object sender, EventArgs e)
         {
-            MessagingCenter.Send(new LoadCellOptionsCallback(), "genOptions");
+            MessagingCenter.Send(new LoadCellOptionsCallback { Cancel = true }, "genOptions");
             Navigation.PopModalAsync();
         }
 
