@@ -58,10 +58,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             {
                 var locationManager = DependencyService.Get<ILocationManager>();
 
-                locationManager.IsGpsDisabled += (sender, isGpsDisable) =>
-                {
-                    btLocationWarning.IsVisible = isGpsDisable;
-                };
+                locationManager.IsGpsDisabled += LocationManager_IsGpsDisabled;
 
                 btLocationWarning.IsVisible = locationManager.IsGpsDisable;
 
@@ -87,6 +84,9 @@ namespace it.dratefen.calibrator.Pages.Commons
             list.ItemTapped -= List_ItemTapped;
             list.ItemAppearing -= List_ItemAppearing;
             iblDevices.TimeoutScanning -= IblDevices_TimeoutScanning;
+            MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
+            if (Device.RuntimePlatform == Device.Android && (int)Android.OS.Build.VERSION.SdkInt > 28)
+                DependencyService.Get<ILocationManager>().IsGpsDisabled -= LocationManager_IsGpsDisabled;
 
             // Returning to this page always starts a new scan.
             startScan = true;
@@ -121,21 +121,9 @@ namespace it.dratefen.calibrator.Pages.Commons
                 MyWaiter.Istance.Show(I18n.get("Connection_Title"), I18n.get("Connection_Message"), TIMEOUT_CONNECTION);
 
 
-            // A new handler is added on every tap and never removed, so earlier ones run again on
-            // later timeouts.
-            MyWaiter.Istance.TimeoutExpired += (sender2, arg) =>
-            {
-                Device.BeginInvokeOnMainThread(() => {
-                
-                    if (!Connected)
-                    {
-                        list.SelectedItem = null;
-                        // On timeout without a connection the list is cleared so stale devices
-                        // cannot be tapped.
-                        iblDevices.Devices.Clear();
-                    }
-                });
-            };
+            // One handler, whatever the taps; it goes with the page.
+            MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
+            MyWaiter.Istance.TimeoutExpired += Waiter_TimeoutExpired;
 
 
             // An earlier attempt that failed or is still pending lets go of the radio first.
@@ -146,6 +134,25 @@ namespace it.dratefen.calibrator.Pages.Commons
             comunication.OnDeviceConnected += IblDevices_DeviceConnected;
             comunication.Connect(item);
 
+        }
+
+        private void Waiter_TimeoutExpired(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() => {
+            
+                if (!Connected)
+                {
+                    list.SelectedItem = null;
+                    // On timeout without a connection the list is cleared so stale devices
+                    // cannot be tapped.
+                    iblDevices.Devices.Clear();
+                }
+            });
+        }
+
+        private void LocationManager_IsGpsDisabled(object sender, bool isGpsDisable)
+        {
+            btLocationWarning.IsVisible = isGpsDisable;
         }
 
         private void IblDevices_DeviceConnected(object sender, EventArgs e)
