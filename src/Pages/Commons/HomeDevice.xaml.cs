@@ -83,12 +83,9 @@ namespace it.dratefen.calibrator.Pages.Commons
                 checkDL = false;
 
                 MyWaiter.Istance.Show(I18n.get("Connection_Title"), I18n.get("Reading_Message"), 10000);
-                // A timeout of the 10 s waiter disconnects the device. A new handler is added each
-                // time this branch runs.
-                MyWaiter.Istance.TimeoutExpired += (sender, e) =>
-                {
-                    Disconnect_Clicked(sender, new EventArgs());
-                };
+                // A timeout of the 10 s waiter disconnects the device; the handler goes with the
+                // page, so a later waiter elsewhere does not.
+                MyWaiter.Istance.TimeoutExpired += Waiter_TimeoutExpired;
                 CheckDataLogger();
             }
             else
@@ -130,6 +127,11 @@ namespace it.dratefen.calibrator.Pages.Commons
             // still complete.
             pooling++;
             comunication.OnDeviceDisconnected -= Event_DeviceDisconnected;
+            MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
+        }
+        private void Waiter_TimeoutExpired(object sender, EventArgs e)
+        {
+            Disconnect_Clicked(sender, new EventArgs());
         }
         protected override bool OnBackButtonPressed()
         {
