@@ -34,9 +34,10 @@ namespace it.dratefen.calibrator.Pages.Commons
         public void Start()
         {
             stop = false;
+            missingData = 0;
 
-            // Start while a loop is still running only clears the stop flag, so it never starts a
-            // second loop.
+            // Start while a loop is still running only clears the stop flag and the misses, so it
+            // never starts a second loop.
             if (!isPooling)
                 Pooling();
         }
