@@ -287,8 +287,6 @@ namespace it.dratefen.calibrator.Pages.Measures
 		{
 			if (disp1 == null) { return; }
 
-			isMeasuring = arg.IsMeasuring;
-
 			string strTime = I18n.get("EditorPoint_Time");
 
 			// infos de estado de medida e mínimos/máximos/médio
@@ -450,8 +448,11 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 			Device.BeginInvokeOnMainThread(delegate
 			{
-				// Pause re-enables only when the device's measuring flag matches the local one. It
-				// stays disabled until the device confirms the toggle.
+				// The device's measuring flag is taken unless a toggle waits for it. Pause re-enables
+				// only when the flag matches the local one, so it stays disabled until the device
+				// confirms the toggle.
+				if (btMeasurePause.IsEnabled)
+					isMeasuring = arg.IsMeasuring;
 				btMeasurePause.IsEnabled = isMeasuring == arg.IsMeasuring;
 
 				// While paused, the readings stay frozen on screen. Power-off and data-logger info
