@@ -97,14 +97,15 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 
         /// <summary>
-        /// Clears the stop request. A new loop is launched only when no loop has reached its
-        /// polling phase.
+        /// Clears the stop request. A new loop is launched only when no loop runs, handshake
+        /// included.
         /// </summary>
         public void Start()
         {
             this.stop = false;
             if (!this.isPolling)
             {
+                this.isPolling = true;
                 this.Polling();
             }
         }
@@ -179,6 +180,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                         if (missingData > 5)
                         {
                             stop = true;
+                            isPolling = false;
                             OnComunicationInterupt?.Invoke(this, new EventArgs());
                             return;
                         }
@@ -200,6 +202,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                             if (missingData > 5)
                             {
                                 stop = true;
+                                isPolling = false;
                                 OnComunicationInterupt?.Invoke(this, new EventArgs());
                                 return;
                             }
