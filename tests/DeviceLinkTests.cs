@@ -379,5 +379,56 @@ namespace Tests
                 MyWaiter.Istance.TimeoutExpired -= count;
             }
         }
+
+        [Fact]
+        public void TheDevicePageShownAgainPollsTheCalibratorOnce()
+        {
+            HomeDevice page = ConnectToDevicePage();
+            // Info, then back: the same device page comes again.
+            TapMenu("Info");
+            WaitForPage<About>();
+            Back();
+            Assert.Same(page, WaitForPage<HomeDevice>());
+
+            // Once the pass that the leaving cut short has ended, one polling loop reads the clock
+            // and the battery in turn; two would read one of them twice in a row.
+            int sent = Calibrator.ReceivedLines().Length;
+            string[] Polled() => Calibrator.ReceivedLines().Skip(sent).Where(l => l == "R3 reg=145 count=2" || l == "R3 reg=175 count=2").ToArray();
+            Assert.True(WaitUntil(() => Polled().Length >= 20));
+            string[] polled = Polled().Skip(8).ToArray();
+            for (int i = 1; i < polled.Length; i++)
+                Assert.NotEqual(polled[i - 1], polled[i]);
+        }
+
+        [Fact]
+        public void TheRememberedCalibratorIsConnectedOnceAfterTheSearchPageCameBackWithoutIt()
+        {
+            ConnectToDevicePage();
+            Home home = StoppedHome();
+            Calibrator.SwitchOff();
+            try
+            {
+                Tap(Find<Button>(home, "buttonScan"));
+                Assert.True(WaitUntil(() => !Session.Radio.IsScanning && Session.Radio.Devices.Count == 0));
+                Settings.SetString(LAST_DEVICE, Calibrator.Address);
+                // Info, then back, twice: the search page comes again and scans, finding nothing.
+                for (int i = 0; i < 2; i++)
+                {
+                    TapMenu("Info");
+                    WaitForPage<About>();
+                    Back();
+                    Assert.Same(home, WaitForPage<Home>());
+                }
+                Assert.True(WaitUntil(() => !Session.Radio.IsScanning));
+            }
+            finally
+            {
+                Calibrator.SwitchOn();
+            }
+            int shown = Screen.Lines.Length;
+            Tap(Find<Button>(home, "buttonScan"));
+            WaitForPage<HomeDevice>(15000);
+            Assert.Single(Screen.Lines.Skip(shown), l => l == "WAITER Connection: Connecting to the device...");
+        }
     }
 }

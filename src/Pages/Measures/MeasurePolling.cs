@@ -97,14 +97,15 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 
         /// <summary>
-        /// Clears the stop request. A new loop is launched only when no loop has reached its
-        /// polling phase.
+        /// Clears the stop request. A new loop is launched only when no loop runs, handshake
+        /// included.
         /// </summary>
         public void Start()
         {
             this.stop = false;
             if (!this.isPolling)
             {
+                this.isPolling = true;
                 this.Polling();
             }
         }
@@ -179,6 +180,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                         if (missingData > 5)
                         {
                             stop = true;
+                            isPolling = false;
                             OnComunicationInterupt?.Invoke(this, new EventArgs());
                             return;
                         }
@@ -200,6 +202,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                             if (missingData > 5)
                             {
                                 stop = true;
+                                isPolling = false;
                                 OnComunicationInterupt?.Invoke(this, new EventArgs());
                                 return;
                             }
@@ -224,9 +227,9 @@ namespace it.dratefen.calibrator.Pages.Measures
                     try
                     {
                         // Pending writes go before the read, so the next reading already reflects
-                        // them. A write is removed only when it succeeds, so a failing entry is
-                        // retried at the head of the queue. Entries left when stop is requested
-                        // stay queued.
+                        // them. A write is removed only when it succeeds; a failing one counts as a
+                        // miss and lets the read go first, then is retried at the head of the
+                        // queue. Entries left when stop is requested stay queued.
                         if (dataToSend.Count > 0)
                         {
                             // Auto power-off is reset before each batch of user writes.
@@ -242,6 +245,11 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 if (result)
                                 {
                                     lock (dataToSend) dataToSend.RemoveAt(0);
+                                }
+                                else
+                                {
+                                    missingData++;
+                                    break;
                                 }
                                 await Task.Delay(100);
                             }
@@ -327,7 +335,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 if (isScalable)
                                 {
                                     result.FltRead2 = Converters.ScaleSecondary.ScaleMeasure((float)result.FltRead1, this.item);
-                                    result.FltRead2 = Math.Round(result.FltRead2, item.NumDecimal2);
+                                    result.FltRead2 = Math.Round(result.FltRead2, item.NumDecimal2 < 0 ? 0 : item.NumDecimal2);
                                     result.Read2 = string.Format(CultureInfo.InvariantCulture, pattern2, result.FltRead2);
                                     this.UM2 = Converters.ScaleSecondary.GetSecondaryUM(this.item);
                                 }

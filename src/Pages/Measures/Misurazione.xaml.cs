@@ -263,14 +263,19 @@ namespace it.dratefen.calibrator.Pages.Measures
 					if (polling != null)
 						Unregist();
 
+					// The handler is attached, once, before Disconnect is called, so a notification
+					// raised during the call is not missed.
+					comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+					comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
 					comunication.Disconnect();
-
-					// The handler is attached after Disconnect is called. Each communication
-					// interrupt adds one more handler.
-					comunication.OnDeviceDisconnected += delegate (object sender2, EventArgs args2) { RootPage.Istance.Disconnect(); };
 				}
 				catch (Exception) { }
 			});
+		}
+
+		void Comunication_OnDeviceDisconnected(object sender, EventArgs e)
+		{
+			RootPage.Istance.Disconnect();
 		}
 
         void Pooling_OnAlarm(object sender, int errorCode)
@@ -281,8 +286,6 @@ namespace it.dratefen.calibrator.Pages.Measures
 		void Pooling_OnReadValue(object sender, MeasurePolling.OnReadValueArgs arg)
 		{
 			if (disp1 == null) { return; }
-
-			isMeasuring = arg.IsMeasuring;
 
 			string strTime = I18n.get("EditorPoint_Time");
 
@@ -445,8 +448,11 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 			Device.BeginInvokeOnMainThread(delegate
 			{
-				// Pause re-enables only when the device's measuring flag matches the local one. It
-				// stays disabled until the device confirms the toggle.
+				// The device's measuring flag is taken unless a toggle waits for it. Pause re-enables
+				// only when the flag matches the local one, so it stays disabled until the device
+				// confirms the toggle.
+				if (btMeasurePause.IsEnabled)
+					isMeasuring = arg.IsMeasuring;
 				btMeasurePause.IsEnabled = isMeasuring == arg.IsMeasuring;
 
 				// While paused, the readings stay frozen on screen. Power-off and data-logger info
@@ -589,7 +595,7 @@ namespace it.dratefen.calibrator.Pages.Measures
 			// The tare stores the current scaled reading as the offset, rounded to the display
 			// decimals. The next reading of the same load then shows zero. Example: raw 1.0, es
 			// 10, m 2 gives q = 5.
-			LC_q = Math.Round(fltRead1 * LC_es / LC_m, item.NumDecimal1);
+			LC_q = Math.Round(fltRead1 * LC_es / LC_m, item.NumDecimal1 < 0 ? 0 : item.NumDecimal1);
 			Settings.LoadCell_Q(item.ID, LC_q);
 		}
 
