@@ -550,5 +550,32 @@ namespace Tests
             Assert.True(Received(mark, "R3 reg=175 count=2"));
             Assert.DoesNotContain("R3 reg=201 count=66", LinesSince(mark));
         }
+
+        // ---- the link goes silent ----
+
+        /// <summary>
+        /// The calibrator goes silent while a write waits in the queue, after the options dialog
+        /// was opened and closed twice; the radio tells of the lost link only after 20 s.
+        /// </summary>
+        [Fact]
+        public void ASilentLinkWithAQueuedWriteIsReportedOnceAfterTheDialogs()
+        {
+            Generazione page = OpenModel<Generazione>("VoltageLow");
+            for (int i = 0; i < 2; i++)
+            {
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
+                Tap(Find<Button>(WaitForPage<SetAVGFilter>(), "btCancel"));
+                WaitForPage<Generazione>();
+            }
+            int toasts = Session.Toast.Shown.Count;
+            Session.Radio.DisconnectDelay = 20000;
+            Calibrator.SwitchOff();
+            Session.Radio.DisconnectDelay = 100;
+            Calibrator.SwitchOn();
+            Tap(Find<Button>(page, "btOnOff"));
+            Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Any(t => t.StartsWith("Communication error")), 18000));
+            WaitForPage<Home>(30000);
+            Assert.Single(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
+        }
     }
 }

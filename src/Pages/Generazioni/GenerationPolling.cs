@@ -238,7 +238,13 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                                 var res = modbusComunication.WriteMultipleRegister(dtt.Register.Register, dtt.Values);
                                 if (res)
                                 {
+                                    missingData = 0;
                                     lock (dataToSend) dataToSend.RemoveAt(0);
+                                }
+                                else if (++missingData > 3)
+                                {
+                                    Stop();
+                                    OnComunicationInterupt?.Invoke(this, new EventArgs());
                                 }
 
                                 await Task.Delay(POLL_DELAY);
@@ -253,7 +259,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
                         // Reads run at most once every POOLTIME; queued writes above are checked
                         // on every pass.
-                        if (DateTime.Now >= timePolling.AddMilliseconds(POOLTIME))
+                        if (!stop && DateTime.Now >= timePolling.AddMilliseconds(POOLTIME))
                         {
                             timePolling = DateTime.Now;
                             // Non-short-circuit & still works here because neither operand has
@@ -324,7 +330,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                             {
                                 missingData++;
                                 // More than three empty reads in a row stop the loop and raise the
-                                // interrupt; exceptions add to the same counter.
+                                // interrupt; failed writes and exceptions add to the same counter.
                                 if (missingData > 3)
                                 {
 

@@ -421,19 +421,24 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     bt1.Opacity = opacity;
 
                     // The polling object is reused across appearances. Handlers are attached again
-                    // each time, and Unregist detaches them on disappearing, so every OnAppearing
-                    // must be paired with an Unregist.
+                    // each time; each is detached first, because a page back from its own dialog
+                    // kept them attached.
                     if (polling == null)
                     {
                         polling = new GenerationPolling(comunication, generation);
                     }
+                    polling.OnAllarm -= OnAllarmSet;
                     polling.OnAllarm += OnAllarmSet;
+                    polling.OnReadBatteryLevel -= OnReadBatteryLevel;
                     polling.OnReadBatteryLevel += OnReadBatteryLevel;
                     if (item.HasCJ)
                     {
+                        polling.OnReadColdJunction -= OnReadColdJunction;
                         polling.OnReadColdJunction += OnReadColdJunction;
                     }
+                    polling.OnReadValues -= OnReadValues;
                     polling.OnReadValues += OnReadValues;
+                    polling.OnComunicationInterupt -= OnComunicationInterupt;
                     polling.OnComunicationInterupt += OnComunicationInterupt;
                     // The current swipe value is pushed once before polling starts, so the device
                     // output matches what the page displays.
