@@ -317,5 +317,22 @@ namespace Tests
                 return 0;
             }
         }
+
+        [Fact]
+        public void ALastPointIndexBeyondTheTenPointsShowsTheTenAndTheOutputGoesOn()
+        {
+            StoreRamp(Enumerable.Range(0, 10).Select(i => i * 10).ToArray(), Enumerable.Range(0, 10).Select(i => i * 10f).ToArray(), 12);
+            try
+            {
+                Ramp ramp = OpenRamp(Current);
+                Assert.Equal(Enumerable.Range(0, 10).Select(i => (i * 10).ToString()), Column(ramp, 0));
+                Calibrator.SetFloat(RegisterMap.GenCurrent.Register, 6f);
+                Assert.True(WaitUntil(() => ramp.FindByName<Label>("lbOut").Text == "6.000"));
+            }
+            finally
+            {
+                Calibrator.SetRegister(RegisterMap.Ramp_LastPointId.Register, 0);
+            }
+        }
     }
 }

@@ -218,8 +218,9 @@ namespace it.dratefen.calibrator.Pages.Rampe
                                       List<RampPoint> rampPoints = new List<RampPoint>();
 
                                       // Point i is at byte offset i*8: a 4-byte time, then a
-                                      // 4-byte level.
-                                      for (int i = 0; i < lastIndex; i++)
+                                      // 4-byte level. A count beyond the ten points read is cut
+                                      // to them.
+                                      for (int i = 0; i < Math.Min(lastIndex, rawResp.Length / 8); i++)
                                       {
                                           int time = (int)ModbusRTU.LongFromBytes(rawResp, i * 8, 4);
                                           float level = ModbusRTU.FloatFromBytes(rawResp, (i * 8) + 4, 4);
