@@ -577,5 +577,34 @@ namespace Tests
             WaitForPage<Home>(30000);
             Assert.Single(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
         }
+
+        /// <summary>
+        /// A generation page used earlier leaves nothing on the waiter: a later connection that
+        /// never comes times out (15 s) with no communication error.
+        /// </summary>
+        [Fact]
+        public void ALaterWaitersTimeoutReachesNoGenerationPageLeftBefore()
+        {
+            OpenModel<Generazione>("VoltageLow");
+            Home home = Disconnect();
+            if (OnMain(() => Session.Radio.IsScanning))
+                Tap(Find<Button>(home, "buttonScan"));
+            Assert.True(WaitUntil(() => !Session.Radio.IsScanning));
+            Calibrator.NeverConnect = true;
+            try
+            {
+                int toasts = Session.Toast.Shown.Count;
+                Tap(Find<Button>(home, "buttonScan"));
+                Assert.True(WaitUntil(() => Session.Radio.Devices.Count > 0));
+                TapRow(Find<ListView>(home, "list"), 0);
+                Assert.True(WaitUntil(() => Session.Waiter.IsShown));
+                Assert.True(WaitUntil(() => !Session.Waiter.IsShown && Session.Radio.Devices.Count == 0, 20000));
+                Assert.DoesNotContain(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
+            }
+            finally
+            {
+                Calibrator.NeverConnect = false;
+            }
+        }
     }
 }

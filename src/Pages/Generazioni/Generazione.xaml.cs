@@ -387,12 +387,10 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
         void StartPooling()
         {
-            // The waiter times out after 10000 ms and the timeout is treated as a lost link. A new
-            // handler is added on every call and never removed.
+            // The waiter times out after 10000 ms and the timeout is treated as a lost link. The
+            // handler is removed once the check below is done.
             MyWaiter.Istance.Show(I18n.get("reading"), I18n.get("plsWait"), 10000);
-            MyWaiter.Istance.TimeoutExpired += (sender, e) => {
-                OnComunicationInterupt(sender, e);
-            };
+            MyWaiter.Istance.TimeoutExpired += OnComunicationInterupt;
             Task.Run(async delegate()
             {
                 // Controls stay disabled and dimmed to 0.4 opacity while a ramp of this generation
@@ -403,6 +401,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     if (MyWaiter.Istance.IsShowed()) MyWaiter.Istance.Hide();
+                    MyWaiter.Istance.TimeoutExpired -= OnComunicationInterupt;
                     nKeyboard.IsEnabled =
                     btChangeUM.IsEnabled =
                     swipe.IsEnabled =

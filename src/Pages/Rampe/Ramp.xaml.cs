@@ -266,6 +266,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             polling.OnAllarm -= OnAllarmSet;
             polling.OnGetRamp -= OnGetRamp;
             polling.OnSetRamp -= OnSetRamp;
+            MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
 
             polling.Stop();
         }
@@ -292,8 +293,9 @@ namespace it.dratefen.calibrator.Pages.Rampe
             if (polling != null)
             {
                 MyWaiter.Istance.Show(I18n.get("reading"), I18n.get("plsWait"), 10000);
-                // The handler is added on every read or send and never removed here, so repeated
-                // clicks can stack several timeout callbacks.
+                // The handler is attached once however many reads or sends, and Unregist removes
+                // it when the page goes.
+                MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
                 MyWaiter.Istance.TimeoutExpired += Waiter_TimeoutExpired;
                 polling.ReadRamp();
             }
@@ -329,6 +331,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             if (polling != null)
             {
                 MyWaiter.Istance.Show(I18n.get("sending_configuration"), I18n.get("plsWait"), 10000);
+                MyWaiter.Istance.TimeoutExpired -= Waiter_TimeoutExpired;
                 MyWaiter.Istance.TimeoutExpired += Waiter_TimeoutExpired;
                 SendMultiRamp(data.RampPoints);
             }
