@@ -554,25 +554,31 @@ namespace Tests
         // ---- the link goes silent ----
 
         /// <summary>
-        /// The calibrator goes silent while a write waits in the queue, after the options dialog
-        /// was opened and closed twice; the radio tells of the lost link only after 20 s.
+        /// The calibrator goes silent while a write (ON/OFF, a pulse train's start) waits in the
+        /// queue, after the options dialog was opened and closed twice; the radio tells of the
+        /// lost link only after 20 s.
         /// </summary>
-        [Fact]
-        public void ASilentLinkWithAQueuedWriteIsReportedOnceAfterTheDialogs()
+        [Theory]
+        [InlineData("VoltageLow", "btOnOff")]
+        [InlineData("PulseTrainPos", "btStart")]
+        public void ASilentLinkWithAQueuedWriteIsReportedOnceAfterTheDialogs(string id, string button)
         {
-            Generazione page = OpenModel<Generazione>("VoltageLow");
+            Calibrator.SetLong(RegisterMap.GenPulseCounterRemaining.Register, 0);
+            Page page = id == "VoltageLow" ? OpenModel<Generazione>(id) : (Page)OpenModel<GenerazionePulses>(id);
+            Assert.True(WaitUntil(() => page.FindByName<Button>(button).IsEnabled));
             for (int i = 0; i < 2; i++)
             {
                 Tap(Find<ToolbarItem>(page, "tbOptions"));
-                Tap(Find<Button>(WaitForPage<SetAVGFilter>(), "btCancel"));
-                WaitForPage<Generazione>();
+                Assert.True(WaitUntil(() => MainThread.ShownPage != page));
+                Tap(Find<Button>(MainThread.ShownPage, "btCancel"));
+                Assert.True(WaitUntil(() => MainThread.ShownPage == page));
             }
             int toasts = Session.Toast.Shown.Count;
             Session.Radio.DisconnectDelay = 20000;
             Calibrator.SwitchOff();
             Session.Radio.DisconnectDelay = 100;
             Calibrator.SwitchOn();
-            Tap(Find<Button>(page, "btOnOff"));
+            Tap(Find<Button>(page, button));
             Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Any(t => t.StartsWith("Communication error")), 18000));
             WaitForPage<Home>(30000);
             Assert.Single(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));

@@ -339,14 +339,15 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 		}
 
 		/// <summary>
-		/// Reuses an existing poller but subscribes each time; Unregist must run before the next
-		/// subscription or handlers fire twice.
+		/// Reuses an existing poller (kept while the parameter dialog was open) but subscribes each
+		/// time, so Unregist runs first or handlers fire twice.
 		/// </summary>
 		private void StartPooling ()
 		{
 			if (polling == null) {
 				polling = new GenerationPolling (comunication, generation);
 			}
+			Unregist ();
 			polling.OnAllarm += OnAllarmSet;
 			polling.OnComunicationInterupt += OnComunicationInterupt;
 			polling.OnReadCounterRemaining += OnReadCounterRemaining;
