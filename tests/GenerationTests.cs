@@ -612,5 +612,15 @@ namespace Tests
                 Calibrator.NeverConnect = false;
             }
         }
+
+        [Fact]
+        public void ConfirmingTheOptionsOfAnRtdKeepsItsRange()
+        {
+            Generazione page = OpenModel<Generazione>("Pt100_2W");
+            Tap(Find<ToolbarItem>(page, "tbOptions"));
+            Tap(Find<Button>(WaitForPage<SetAVGFilter>(), "btOk"));
+            WaitForPage<Generazione>();
+            Assert.Equal("Pt100 2 wires -200..859 °C", Text(page, "lbRange"));
+        }
     }
 }

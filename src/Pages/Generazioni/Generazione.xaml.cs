@@ -256,7 +256,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     LC_m = Settings.LoadCell_M(2, item.ID);
                     LC_es = Settings.LoadCell_EndScale(10, item.ID);
                     nKeyboard.NumDecimal = IsShowGen1 ? item.NumDecimal1 : item.NumDecimal2;
-                    lbRange.Text = string.Format(Constants.RangePattern(item.ID), item.Name, 0,LC_es, item.UM1);
+                    if (IsLoadCell) lbRange.Text = string.Format(Constants.RangePattern(item.ID), item.Name, 0,LC_es, item.UM1);
                     UpdateSwipeGeneration();
                 }
             });
