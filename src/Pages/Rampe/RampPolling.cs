@@ -77,7 +77,8 @@ namespace it.dratefen.calibrator.Pages.Rampe
 
         /// <summary>
         /// Queues a whole ramp: type, amplitude, index of the last point, then each point. Null or
-        /// empty lists are ignored. OnSetRamp fires once the queue has drained.
+        /// empty lists are ignored. OnSetRamp fires when the sending ends, true once the queue has
+        /// drained and false when failures or Stop ended it first.
         /// </summary>
         public void SendData(List<RampPoint> points)
         {
@@ -184,7 +185,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
                           if (sendRamp)
                           {
                               sendRamp = false;
-                              OnSetRamp?.Invoke(this, true);
+                              OnSetRamp?.Invoke(this, dataToSend.Count == 0);
                           }
                       }
 
