@@ -89,6 +89,8 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             stop = false;
             if (!IsPolling)
             {
+                IsPolling = true;
+                missingData = 0;
                 Polling();
             }
         }
@@ -200,6 +202,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                         if (missingData > 5)
                         {
                             stop = true;
+                            IsPolling = false;
                             OnComunicationInterupt?.Invoke(this, null);
                             return;
                         }

@@ -246,7 +246,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             {
                 MessagingCenter.Unsubscribe<SetAVGFilter.SetFilter_Callback>(this, "avgFilterSet");
                 justTapped = false;
-                slColdJunction.IsVisible = true;
+                slColdJunction.IsVisible = item.HasCJ;
                 suspendPoolingInBackground = true;
                 // The load-cell offset is reloaded even on cancel. The slope and end scale are
                 // reloaded only on confirm.

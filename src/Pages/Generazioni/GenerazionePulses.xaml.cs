@@ -213,10 +213,10 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 				isGenerating = args.IsGenerating;
 
 				// A counter above zero means a train is active: start and editing are locked,
-				// pause and stop are enabled.
+				// stop is enabled, and pause once its last toggle is confirmed.
 				var remaining = args.Counter > 0;
 				btStart.IsEnabled = !remaining;
-				btPause.IsEnabled = remaining;
+				btPause.IsEnabled = remaining && swapped;
 				btStop.IsEnabled = remaining;
 				swipe.IsEnabled = !remaining;
 				nKeyboard.IsEnabled = !remaining;

@@ -190,6 +190,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             Device.BeginInvokeOnMainThread(() =>
             {
                 led.Blink();
+                battery.IconImageSource = iconBattery;
                 lbOut.Text = output;
                 if (changeStatus)
                 {

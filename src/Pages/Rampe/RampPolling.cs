@@ -57,6 +57,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             stop = false;
             if (!isPolling)
             {
+                isPolling = true;
                 Polling();
             }
         }
