@@ -571,7 +571,7 @@ namespace Tests
                 Tap(Find<ToolbarItem>(page, "tbOptions"));
                 Assert.True(WaitUntil(() => MainThread.ShownPage != page));
                 Tap(Find<Button>(MainThread.ShownPage, "btCancel"));
-                Assert.True(WaitUntil(() => MainThread.ShownPage == page));
+                Assert.True(WaitUntil(() => MainThread.ShownPage == page && !Session.Waiter.IsShown));
             }
             int toasts = Session.Toast.Shown.Count;
             Session.Radio.DisconnectDelay = 20000;
@@ -604,7 +604,7 @@ namespace Tests
                 Assert.True(WaitUntil(() => Session.Radio.Devices.Count > 0));
                 TapRow(Find<ListView>(home, "list"), 0);
                 Assert.True(WaitUntil(() => Session.Waiter.IsShown));
-                Assert.True(WaitUntil(() => !Session.Waiter.IsShown && Session.Radio.Devices.Count == 0, 20000));
+                Assert.True(WaitUntil(() => !Session.Waiter.IsShown && Session.Radio.Devices.Count == 0, 30000));
                 Assert.DoesNotContain(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
             }
             finally
@@ -621,6 +621,8 @@ namespace Tests
             Tap(Find<Button>(WaitForPage<SetAVGFilter>(), "btOk"));
             WaitForPage<Generazione>();
             Assert.Equal("Pt100 2 wires -200..859 °C", Text(page, "lbRange"));
+            // As the user, the test goes on once the page's waiter is gone.
+            Assert.True(WaitUntil(() => !Session.Waiter.IsShown));
         }
     }
 }
