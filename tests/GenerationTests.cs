@@ -550,5 +550,79 @@ namespace Tests
             Assert.True(Received(mark, "R3 reg=175 count=2"));
             Assert.DoesNotContain("R3 reg=201 count=66", LinesSince(mark));
         }
+
+        // ---- the link goes silent ----
+
+        /// <summary>
+        /// The calibrator goes silent while a write (ON/OFF, a pulse train's start) waits in the
+        /// queue, after the options dialog was opened and closed twice; the radio tells of the
+        /// lost link only after 20 s.
+        /// </summary>
+        [Theory]
+        [InlineData("VoltageLow", "btOnOff")]
+        [InlineData("PulseTrainPos", "btStart")]
+        public void ASilentLinkWithAQueuedWriteIsReportedOnceAfterTheDialogs(string id, string button)
+        {
+            Calibrator.SetLong(RegisterMap.GenPulseCounterRemaining.Register, 0);
+            Page page = id == "VoltageLow" ? OpenModel<Generazione>(id) : (Page)OpenModel<GenerazionePulses>(id);
+            Assert.True(WaitUntil(() => page.FindByName<Button>(button).IsEnabled));
+            for (int i = 0; i < 2; i++)
+            {
+                Tap(Find<ToolbarItem>(page, "tbOptions"));
+                Assert.True(WaitUntil(() => MainThread.ShownPage != page));
+                Tap(Find<Button>(MainThread.ShownPage, "btCancel"));
+                Assert.True(WaitUntil(() => MainThread.ShownPage == page && !Session.Waiter.IsShown));
+            }
+            int toasts = Session.Toast.Shown.Count;
+            Session.Radio.DisconnectDelay = 20000;
+            Calibrator.SwitchOff();
+            Session.Radio.DisconnectDelay = 100;
+            Calibrator.SwitchOn();
+            Tap(Find<Button>(page, button));
+            Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Any(t => t.StartsWith("Communication error")), 18000));
+            WaitForPage<Home>(30000);
+            Assert.Single(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
+        }
+
+        /// <summary>
+        /// A generation page used earlier leaves nothing on the waiter: a later connection that
+        /// never comes times out (15 s) with no communication error.
+        /// </summary>
+        [Fact]
+        public void ALaterWaitersTimeoutReachesNoGenerationPageLeftBefore()
+        {
+            OpenModel<Generazione>("VoltageLow");
+            Home home = Disconnect();
+            if (OnMain(() => Session.Radio.IsScanning))
+                Tap(Find<Button>(home, "buttonScan"));
+            Assert.True(WaitUntil(() => !Session.Radio.IsScanning));
+            Calibrator.NeverConnect = true;
+            try
+            {
+                int toasts = Session.Toast.Shown.Count;
+                Tap(Find<Button>(home, "buttonScan"));
+                Assert.True(WaitUntil(() => Session.Radio.Devices.Count > 0));
+                TapRow(Find<ListView>(home, "list"), 0);
+                Assert.True(WaitUntil(() => Session.Waiter.IsShown));
+                Assert.True(WaitUntil(() => !Session.Waiter.IsShown && Session.Radio.Devices.Count == 0, 30000));
+                Assert.DoesNotContain(Session.Toast.Shown.Skip(toasts), t => t.StartsWith("Communication error"));
+            }
+            finally
+            {
+                Calibrator.NeverConnect = false;
+            }
+        }
+
+        [Fact]
+        public void ConfirmingTheOptionsOfAnRtdKeepsItsRange()
+        {
+            Generazione page = OpenModel<Generazione>("Pt100_2W");
+            Tap(Find<ToolbarItem>(page, "tbOptions"));
+            Tap(Find<Button>(WaitForPage<SetAVGFilter>(), "btOk"));
+            WaitForPage<Generazione>();
+            Assert.Equal("Pt100 2 wires -200..859 °C", Text(page, "lbRange"));
+            // As the user, the test goes on once the page's waiter is gone.
+            Assert.True(WaitUntil(() => !Session.Waiter.IsShown));
+        }
     }
 }

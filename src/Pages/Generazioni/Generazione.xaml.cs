@@ -246,7 +246,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             {
                 MessagingCenter.Unsubscribe<SetAVGFilter.SetFilter_Callback>(this, "avgFilterSet");
                 justTapped = false;
-                slColdJunction.IsVisible = true;
+                slColdJunction.IsVisible = item.HasCJ;
                 suspendPoolingInBackground = true;
                 // The load-cell offset is reloaded even on cancel. The slope and end scale are
                 // reloaded only on confirm.
@@ -256,7 +256,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     LC_m = Settings.LoadCell_M(2, item.ID);
                     LC_es = Settings.LoadCell_EndScale(10, item.ID);
                     nKeyboard.NumDecimal = IsShowGen1 ? item.NumDecimal1 : item.NumDecimal2;
-                    lbRange.Text = string.Format(Constants.RangePattern(item.ID), item.Name, 0,LC_es, item.UM1);
+                    if (IsLoadCell) lbRange.Text = string.Format(Constants.RangePattern(item.ID), item.Name, 0,LC_es, item.UM1);
                     UpdateSwipeGeneration();
                 }
             });
@@ -387,12 +387,10 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
         void StartPooling()
         {
-            // The waiter times out after 10000 ms and the timeout is treated as a lost link. A new
-            // handler is added on every call and never removed.
+            // The waiter times out after 10000 ms and the timeout is treated as a lost link. The
+            // handler is removed once the check below is done.
             MyWaiter.Istance.Show(I18n.get("reading"), I18n.get("plsWait"), 10000);
-            MyWaiter.Istance.TimeoutExpired += (sender, e) => {
-                OnComunicationInterupt(sender, e);
-            };
+            MyWaiter.Istance.TimeoutExpired += OnComunicationInterupt;
             Task.Run(async delegate()
             {
                 // Controls stay disabled and dimmed to 0.4 opacity while a ramp of this generation
@@ -403,6 +401,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     if (MyWaiter.Istance.IsShowed()) MyWaiter.Istance.Hide();
+                    MyWaiter.Istance.TimeoutExpired -= OnComunicationInterupt;
                     nKeyboard.IsEnabled =
                     btChangeUM.IsEnabled =
                     swipe.IsEnabled =
@@ -421,19 +420,24 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     bt1.Opacity = opacity;
 
                     // The polling object is reused across appearances. Handlers are attached again
-                    // each time, and Unregist detaches them on disappearing, so every OnAppearing
-                    // must be paired with an Unregist.
+                    // each time; each is detached first, because a page back from its own dialog
+                    // kept them attached.
                     if (polling == null)
                     {
                         polling = new GenerationPolling(comunication, generation);
                     }
+                    polling.OnAllarm -= OnAllarmSet;
                     polling.OnAllarm += OnAllarmSet;
+                    polling.OnReadBatteryLevel -= OnReadBatteryLevel;
                     polling.OnReadBatteryLevel += OnReadBatteryLevel;
                     if (item.HasCJ)
                     {
+                        polling.OnReadColdJunction -= OnReadColdJunction;
                         polling.OnReadColdJunction += OnReadColdJunction;
                     }
+                    polling.OnReadValues -= OnReadValues;
                     polling.OnReadValues += OnReadValues;
+                    polling.OnComunicationInterupt -= OnComunicationInterupt;
                     polling.OnComunicationInterupt += OnComunicationInterupt;
                     // The current swipe value is pushed once before polling starts, so the device
                     // output matches what the page displays.

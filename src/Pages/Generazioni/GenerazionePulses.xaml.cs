@@ -213,10 +213,10 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 				isGenerating = args.IsGenerating;
 
 				// A counter above zero means a train is active: start and editing are locked,
-				// pause and stop are enabled.
+				// stop is enabled, and pause once its last toggle is confirmed.
 				var remaining = args.Counter > 0;
 				btStart.IsEnabled = !remaining;
-				btPause.IsEnabled = remaining;
+				btPause.IsEnabled = remaining && swapped;
 				btStop.IsEnabled = remaining;
 				swipe.IsEnabled = !remaining;
 				nKeyboard.IsEnabled = !remaining;
@@ -339,14 +339,15 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 		}
 
 		/// <summary>
-		/// Reuses an existing poller but subscribes each time; Unregist must run before the next
-		/// subscription or handlers fire twice.
+		/// Reuses an existing poller (kept while the parameter dialog was open) but subscribes each
+		/// time, so Unregist runs first or handlers fire twice.
 		/// </summary>
 		private void StartPooling ()
 		{
 			if (polling == null) {
 				polling = new GenerationPolling (comunication, generation);
 			}
+			Unregist ();
 			polling.OnAllarm += OnAllarmSet;
 			polling.OnComunicationInterupt += OnComunicationInterupt;
 			polling.OnReadCounterRemaining += OnReadCounterRemaining;

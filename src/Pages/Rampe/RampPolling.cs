@@ -57,6 +57,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             stop = false;
             if (!isPolling)
             {
+                isPolling = true;
                 Polling();
             }
         }
@@ -77,7 +78,8 @@ namespace it.dratefen.calibrator.Pages.Rampe
 
         /// <summary>
         /// Queues a whole ramp: type, amplitude, index of the last point, then each point. Null or
-        /// empty lists are ignored. OnSetRamp fires once the queue has drained.
+        /// empty lists are ignored. OnSetRamp fires when the sending ends, true once the queue has
+        /// drained and false when failures or Stop ended it first.
         /// </summary>
         public void SendData(List<RampPoint> points)
         {
@@ -184,7 +186,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
                           if (sendRamp)
                           {
                               sendRamp = false;
-                              OnSetRamp?.Invoke(this, true);
+                              OnSetRamp?.Invoke(this, dataToSend.Count == 0);
                           }
                       }
 
@@ -218,8 +220,9 @@ namespace it.dratefen.calibrator.Pages.Rampe
                                       List<RampPoint> rampPoints = new List<RampPoint>();
 
                                       // Point i is at byte offset i*8: a 4-byte time, then a
-                                      // 4-byte level.
-                                      for (int i = 0; i < lastIndex; i++)
+                                      // 4-byte level. A count beyond the ten points read is cut
+                                      // to them.
+                                      for (int i = 0; i < Math.Min(lastIndex, rawResp.Length / 8); i++)
                                       {
                                           int time = (int)ModbusRTU.LongFromBytes(rawResp, i * 8, 4);
                                           float level = ModbusRTU.FloatFromBytes(rawResp, (i * 8) + 4, 4);
