@@ -271,14 +271,20 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 try
                 {
                     if (polling != null) Unregist();
+                    // The disconnect handler is attached, once, before Disconnect is called, so it
+                    // also runs if the event fires during the call.
+                    comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+                    comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
                     comunication.Disconnect();
-                    // The disconnect handler is attached after Disconnect is called. It runs only
-                    // if the event fires later.
-                    comunication.OnDeviceDisconnected += (sender2, args2) => { RootPage.Istance.Disconnect(); };
                 }
                 catch (Exception) { }
             });
 
+        }
+
+        void Comunication_OnDeviceDisconnected(object sender, EventArgs e)
+        {
+            RootPage.Istance.Disconnect();
         }
 
         void OnAllarmSet(object sender, int errorCode)

@@ -172,12 +172,16 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 					if (polling != null) {
 						Unregist ();
 					}
+					comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+					comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
 					comunication.Disconnect ();
-					comunication.OnDeviceDisconnected += (sender2, args2) => {
-						RootPage.Istance.Disconnect ();
-					};
 				} catch (Exception ) { }
 			});
+		}
+
+		private void Comunication_OnDeviceDisconnected (object sender, EventArgs e)
+		{
+			RootPage.Istance.Disconnect ();
 		}
 
 		private void OnAllarmSet (object sender, int errorCode)

@@ -143,15 +143,18 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 					if (polling != null) {
 						Unregist ();
 					}
+					// The handler is attached, once, before Disconnect is called, so it also sees a
+					// disconnect event that fires during the call.
+					comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+					comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
 					comunication.Disconnect ();
-					// The handler is attached after Disconnect is called, so it may not see a
-					// disconnect event that fires synchronously; each interruption adds another
-					// handler.
-					comunication.OnDeviceDisconnected += (sender2, args2) => {
-						RootPage.Istance.Disconnect ();
-					};
 				} catch (Exception ) { }
 			});
+		}
+
+		private void Comunication_OnDeviceDisconnected (object sender, EventArgs e)
+		{
+			RootPage.Istance.Disconnect ();
 		}
 	}
 }

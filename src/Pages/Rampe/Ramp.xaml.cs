@@ -151,16 +151,19 @@ namespace it.dratefen.calibrator.Pages.Rampe
                 {
                     if (polling != null)
                         Unregist();
+                    // The handler is attached, once, before Disconnect is called, so it also fires
+                    // if the disconnected event is raised during the call.
+                    comunication.OnDeviceDisconnected -= Comunication_OnDeviceDisconnected;
+                    comunication.OnDeviceDisconnected += Comunication_OnDeviceDisconnected;
                     comunication.Disconnect();
-                    // The handler is attached after Disconnect is called, so it fires only if the
-                    // disconnected event is raised later.
-                    comunication.OnDeviceDisconnected += delegate
-                    {
-                        RootPage.Istance.Disconnect();
-                    };
                 }
                 catch (Exception) { }
             });
+        }
+
+        private void Comunication_OnDeviceDisconnected(object sender, EventArgs e)
+        {
+            RootPage.Istance.Disconnect();
         }
 
         private void OnReadValue(object sender, OnReadValueArgs e)
