@@ -109,6 +109,18 @@ namespace Tests
             return device;
         }
 
+        /// <summary>
+        /// The calibrator goes silent: the link drops, and the radio tells of it only after 20 s.
+        /// The calibrator is on again at once, out of the link.
+        /// </summary>
+        public static void SilenceLink()
+        {
+            Session.Radio.DisconnectDelay = 20000;
+            Calibrator.SwitchOff();
+            Session.Radio.DisconnectDelay = 100;
+            Calibrator.SwitchOn();
+        }
+
         public static bool ScreenShows(string text, int timeoutMs = 10000)
         {
             return Screen.WaitFor(line => line.Contains(text), timeoutMs);

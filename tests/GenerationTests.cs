@@ -574,10 +574,7 @@ namespace Tests
                 Assert.True(WaitUntil(() => MainThread.ShownPage == page && !Session.Waiter.IsShown));
             }
             int toasts = Session.Toast.Shown.Count;
-            Session.Radio.DisconnectDelay = 20000;
-            Calibrator.SwitchOff();
-            Session.Radio.DisconnectDelay = 100;
-            Calibrator.SwitchOn();
+            SilenceLink();
             Tap(Find<Button>(page, button));
             Assert.True(WaitUntil(() => Session.Toast.Shown.Skip(toasts).Any(t => t.StartsWith("Communication error")), 18000));
             WaitForPage<Home>(30000);

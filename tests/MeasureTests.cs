@@ -430,11 +430,8 @@ namespace Tests
             // The calibrator goes silent as the pause is tapped, the radio tells of it only later:
             // the pause's write never goes out, and the page still reports the error.
             int toasts = Shown("TOAST Communication error");
-            Session.Radio.DisconnectDelay = 20000;
-            AppUi.Calibrator.SwitchOff();
-            Session.Radio.DisconnectDelay = 100;
+            SilenceLink();
             Tap(pause);
-            AppUi.Calibrator.SwitchOn();
             Assert.True(WaitUntil(() => Shown("TOAST Communication error") > toasts, 18000));
             WaitForPage<Home>(30000);
         }
