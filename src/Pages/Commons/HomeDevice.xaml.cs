@@ -29,7 +29,7 @@ namespace it.dratefen.calibrator.Pages.Commons
         private const int DELAY_COMUNICATION = 2500;
 
         private const long TICKS_AT_EPOCH = 621355968000000000L;
-        private const long TICKS_PER_MILLISECOND = 10000000L;
+        private const long TICKS_PER_SECOND = 10000000L;
 
         /// <summary>
         /// Page for a connected device. When checkDL is true the first appearance sets the device
@@ -183,10 +183,9 @@ namespace it.dratefen.calibrator.Pages.Commons
             {
                 await Task.Delay(DELAY_COMUNICATION);
 
-                // The value is ticks since 1970 divided by 10,000,000, so despite the constant's
-                // name it is in seconds. For example 1,000,000,000 seconds after 1970 gives
-                // 1000000000.
-                long value = (DateTime.Now.Ticks - TICKS_AT_EPOCH) / TICKS_PER_MILLISECOND;
+                // The value is ticks since 1970 divided by 10,000,000, so it is in seconds. For
+                // example 1,000,000,000 seconds after 1970 gives 1000000000.
+                long value = (DateTime.Now.Ticks - TICKS_AT_EPOCH) / TICKS_PER_SECOND;
                 var parts = ModbusRTU.FromLong(value);
                 var resp = comunication.WriteMultipleRegister(RegisterMap.Cmd.Register, new int[] { CMD_List.SET_TIME, parts[0], parts[1] });
 
@@ -267,7 +266,7 @@ namespace it.dratefen.calibrator.Pages.Commons
                             long value = ModbusRTU.LongFromBytes(respTime);
                             // This reverses the conversion in CheckDataLogger, so the value is
                             // seconds since 1970 in the same local clock.
-                            var date = new DateTime((value * TICKS_PER_MILLISECOND) + TICKS_AT_EPOCH);
+                            var date = new DateTime((value * TICKS_PER_SECOND) + TICKS_AT_EPOCH);
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 lbRTC.Text = string.Format("{0}", date);
