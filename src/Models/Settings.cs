@@ -495,7 +495,7 @@ namespace it.dratefen.calibrator.Models
 		/// Builds the stored ramp, filling any missing point with defaults. The default point times
 		/// are 0, 10, 10 and so on; the default levels are min, max, min. The range is 4 to 20 for
 		/// the 4-20 current outputs, 0 to the load-cell end scale (default 10) for LoadCell, the
-		/// group's Min1 and Max1 otherwise, and 0 to 10 when no group is found.
+		/// model's Min1 and Max1 otherwise, and 0 to 10 when no model is found.
 		/// </summary>
 		public static List<RampPoint> MultiRamp(string key, string rampName)
 		{
@@ -503,13 +503,13 @@ namespace it.dratefen.calibrator.Models
 			var lst = new List<RampPoint>();
 			float minValue = 0;
 			float maxValue = 10;
-			var group = CalibrateModels.GetModelItem(CalibrateModels.GenerateList, key);
-			if (group != null)
+			var model = CalibrateModels.GetModelItem(CalibrateModels.GenerateList, key);
+			if (model != null)
 			{
-				Boolean i0_20 = group.ID == "GenerationActiveCurrent420" | group.ID == "GenerationPassiveCurrent420";
-				minValue = i0_20 ? 4 : (float)group.Min1;
-				maxValue = i0_20 ? 20 : (float)group.Max1;
-				if (group.ID == "LoadCell")
+				Boolean current420 = model.ID == "GenerationActiveCurrent420" | model.ID == "GenerationPassiveCurrent420";
+				minValue = current420 ? 4 : (float)model.Min1;
+				maxValue = current420 ? 20 : (float)model.Max1;
+				if (model.ID == "LoadCell")
 				{
 					minValue = 0;
 					maxValue = (float)LoadCell_EndScale(10, key);

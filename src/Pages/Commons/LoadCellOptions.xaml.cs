@@ -67,27 +67,27 @@ namespace it.dratefen.calibrator.Pages.Commons
         /// </summary>
         private void EtLC_M_Unfocused(object sender, FocusEventArgs e)
         {
-            MyEntry MyEntry = (MyEntry)sender;
+            MyEntry entry = (MyEntry)sender;
 
             if (m > 2.4)
             {
                 m = 2.4;
-                MyEntry.Text = String.Format("{0}", 2.4);
+                entry.Text = String.Format("{0}", 2.4);
             }
             
             if (m <= 0)
             {
                 m = 1;
-                MyEntry.Text = String.Format("{0}", 0.1);
+                entry.Text = String.Format("{0}", 0.1);
             }
         }
         
         private void EtLC_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MyEntry MyEntry = (MyEntry)sender;
-            if (MyEntry.Text.Length == 0) return;
+            MyEntry entry = (MyEntry)sender;
+            if (entry.Text.Length == 0) return;
 
-            if (!Double.TryParse(MyEntry.Text, out double val)) return;
+            if (!Double.TryParse(entry.Text, out double val)) return;
 
             // Zero is ignored for m because it is the divisor in lastRead * es / m; m keeps its
             // previous value.

@@ -112,17 +112,17 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void EtTriggerLevel_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Entry Entry = (Entry)sender;
-            if (Entry.Text.Length > 0)
+            Entry entry = (Entry)sender;
+            if (entry.Text.Length > 0)
             {
                 // Setting Text inside its own TextChanged raises the event again. The second pass
                 // finds no comma and stops, and the InvariantCulture parse below then accepts
                 // either separator.
-                Entry.Text = Entry.Text.Replace(',', '.');
+                entry.Text = entry.Text.Replace(',', '.');
             }
 
 
-            if (float.TryParse(Entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float val))
+            if (float.TryParse(entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float val))
             {
                 // Trigger level is limited to 0–12. Rewriting the text runs this handler again
                 // with the clamped value.
@@ -133,13 +133,13 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void EtPulseDivisor_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Entry Entry = (Entry)sender;
-            if (Entry.Text.Length > 0)
+            Entry entry = (Entry)sender;
+            if (entry.Text.Length > 0)
             {
-                Entry.Text = Entry.Text.Replace(',', '.');
+                entry.Text = entry.Text.Replace(',', '.');
             }
 
-            if (int.TryParse(Entry.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out int val))
+            if (int.TryParse(entry.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out int val))
             {
                 // Divisor range is 1–999999. A decimal such as "2.5" fails the int parse and is
                 // left as typed.
@@ -163,11 +163,11 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void EtLC_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MyEntry MyEntry = (MyEntry)sender;
-            if (MyEntry.Text.Length == 0) return;
-            MyEntry.Text = MyEntry.Text.Replace(',', '.');
+            MyEntry entry = (MyEntry)sender;
+            if (entry.Text.Length == 0) return;
+            entry.Text = entry.Text.Replace(',', '.');
 
-            if (!double.TryParse(MyEntry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
+            if (!double.TryParse(entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
             {
                 return;
             }
@@ -186,27 +186,27 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void EtLC_M_Unfocused(object sender, FocusEventArgs e)
         {
-            MyEntry MyEntry = (MyEntry)sender;
+            MyEntry entry = (MyEntry)sender;
 
             if (m > 2.4)
             {
                 m = 2.4;
-                MyEntry.Text = String.Format(CultureInfo.InvariantCulture, "{0}", 2.4);
+                entry.Text = String.Format(CultureInfo.InvariantCulture, "{0}", 2.4);
             }
 
             if (m <= 0)
             {
                 m = 1;
-                MyEntry.Text = String.Format(CultureInfo.InvariantCulture, "{0}", 0.1);
+                entry.Text = String.Format(CultureInfo.InvariantCulture, "{0}", 0.1);
             }
         }
 
         private void ECJ_TextChanged(object sender, TextChangedEventArgs e)
         {
 
-            MyEntry MyEntry = (MyEntry)sender;
-            if (MyEntry.Text.Length == 0) return;
-            MyEntry.Text = MyEntry.Text.Replace(',', '.');
+            MyEntry entry = (MyEntry)sender;
+            if (entry.Text.Length == 0) return;
+            entry.Text = entry.Text.Replace(',', '.');
 
             // Typing a temperature selects a manual cold junction. Because empty text returns
             // early, clearing the field does not switch it back off.
@@ -216,18 +216,18 @@ namespace it.dratefen.calibrator.Pages.Commons
 
         private void EtBtLevel_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Entry Entry = (Entry)sender;
-            if (Entry.Text.Length > 0)
+            Entry entry = (Entry)sender;
+            if (entry.Text.Length > 0)
             {
-                Entry.Text = Entry.Text.Replace(',', '.');
+                entry.Text = entry.Text.Replace(',', '.');
             }
 
-            if (float.TryParse(Entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float val))
+            if (float.TryParse(entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float val))
             {
                 // Button levels are entered as percentages from 0 to 100 and divided by 100 before
                 // saving.
-                if (val > 100) Entry.Text = "100";
-                if (val < 0) Entry.Text = "0";
+                if (val > 100) entry.Text = "100";
+                if (val < 0) entry.Text = "0";
 
             }
         }
@@ -235,16 +235,16 @@ namespace it.dratefen.calibrator.Pages.Commons
         public void BtOk_Click(object sender, EventArgs e)
         {
             // Cancelled is set to false here; BtCancel_Click relies on the default true.
-            SetFilter_Callback SetFilter_Callback = new SetFilter_Callback { Cancelled = false };
+            SetFilter_Callback callback = new SetFilter_Callback { Cancelled = false };
 
             if (int.TryParse(etPulseDivisor.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out int val))
             {
-                SetFilter_Callback.PulseDivisorValue = val;
+                callback.PulseDivisorValue = val;
             }
 
             if (float.TryParse(etTriggerLevel.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float valf))
             {
-                SetFilter_Callback.TriggerLevelValue = valf;
+                callback.TriggerLevelValue = valf;
             }
 
 
@@ -252,7 +252,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             {
                 // Picker index 0 becomes 1, matching the filterLabels order; there is no averaging
                 // filter in pulse mode.
-                SetFilter_Callback.AvgFilterValue = (picker.SelectedIndex + 1);
+                callback.AvgFilterValue = (picker.SelectedIndex + 1);
             }
 
             if (etLC_UM.Text != null && etLC_UM.Text.Length > 0)
@@ -274,7 +274,7 @@ namespace it.dratefen.calibrator.Pages.Commons
             {
                 // True when the switch is off, meaning the instrument should measure the cold
                 // junction itself.
-                SetFilter_Callback.Must_Read_CJ = !swCJ.IsToggled;
+                callback.Must_Read_CJ = !swCJ.IsToggled;
                 if (swCJ.IsToggled)
                 {
                     bool parse = float.TryParse(eCJ.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float CJ);
@@ -284,26 +284,26 @@ namespace it.dratefen.calibrator.Pages.Commons
                              
                     float mvCJ = ColdJunctionConvert.CelsiusToMillivolt(Item.ID, CJ);
 
-                    SetFilter_Callback.LastRead_mvCJ = mvCJ;
+                    callback.LastRead_mvCJ = mvCJ;
                     // The entry is in the user's temperature unit, and only unit 0 is passed
                     // through unchanged. For any other unit the value goes through
                     // TemperatureConverter.FromFahrenheit to get Celsius.
-                    SetFilter_Callback.LastRead_Celsius_CJ = (int)Settings.UnitOfTemp() == 0 ? CJ : TemperatureConverter.FromFahrenheit(CJ);
+                    callback.LastRead_Celsius_CJ = (int)Settings.UnitOfTemp() == 0 ? CJ : TemperatureConverter.FromFahrenheit(CJ);
                 }
             }
 
-            foreach (MyEntry Entry in new MyEntry[] { etBt1, etBt2, etBt3, etBt4, etBt5 })
+            foreach (MyEntry entry in new MyEntry[] { etBt1, etBt2, etBt3, etBt4, etBt5 })
             {
-                if (float.TryParse(Entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float vitor))
+                if (float.TryParse(entry.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float level))
                 {
                     // Convert the percentage back to the 0–1 fraction that is stored, for example
                     // 25 becomes 0.25.
-                    vitor /= 100;
-                    Settings.BtLevel(Item.ID, Entry.ClassId, vitor);
+                    level /= 100;
+                    Settings.BtLevel(Item.ID, entry.ClassId, level);
                 }
             }
 
-            MessagingCenter.Send(SetFilter_Callback, "avgFilterSet");
+            MessagingCenter.Send(callback, "avgFilterSet");
             Navigation.PopModalAsync();
         }
 

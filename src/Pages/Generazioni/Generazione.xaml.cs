@@ -120,13 +120,13 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                 b.Text = string.Format(CultureInfo.InvariantCulture, "{0:0.##}%", Settings.BtLevel(GetBtDefaultLevel(b), item.ID, b.ClassId) * 100);
             }
             // A page whose item has no matching generation pops itself and never starts polling.
-            var gg = Models.Generation.ListGenerations.Where(m => m.Key == item.ID).ToArray();
-            if (gg.Length == 0)
+            var generations = Models.Generation.ListGenerations.Where(m => m.Key == item.ID).ToArray();
+            if (generations.Length == 0)
             {
                 Navigation.PopAsync();
             } else
             {
-                generation = gg[0];
+                generation = generations[0];
                 slColdJunction.IsVisible = item.HasCJ;
                 StartPooling();
             }

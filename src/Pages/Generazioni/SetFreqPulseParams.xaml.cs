@@ -60,10 +60,10 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             var myEntry = (Entry)sender;
 
             // The two value entries accept 0 to 27; the two time entries accept 0.5 to 500.
-            var isOn = sender == valueOFF || sender == valueON;
+            var isValue = sender == valueOFF || sender == valueON;
 
-            var min = isOn ? 0f : 0.5f;
-            var max = isOn ? 27f : 500f;
+            var min = isValue ? 0f : 0.5f;
+            var max = isValue ? 27f : 500f;
 
             float val;
             // Text that does not parse is left as typed; only parsed numbers are clamped to the

@@ -514,10 +514,10 @@ namespace it.dratefen.calibrator.Pages.Measures
             base.OnAppearing();
 
 			// A page whose ID has no matching Measure cannot poll, so it navigates back.
-			Measure[] google = Models.Measure.ListMeasures.Where(m => m.Key == item.ID).ToArray();
-			if (google.Length > 0)
+			Measure[] measures = Models.Measure.ListMeasures.Where(m => m.Key == item.ID).ToArray();
+			if (measures.Length > 0)
             {
-				measure = google[0];
+				measure = measures[0];
 
 				slColdJunction.IsVisible = measure.Measures.Count > 2 || IsLoadCell;
 
