@@ -444,7 +444,7 @@ namespace Tests
             Assert.True(Received(mark, "W16 reg=208 values=9,3"));
             Assert.Equal(400, Calibrator.GetLong(RegisterMap.GenPulseCount.Register));
             Assert.True(WaitUntil(() => !start.IsEnabled && pause.IsEnabled && stop.IsEnabled));
-            Label remaining = Find<Label>(page, "lbRemaning");
+            Label remaining = Find<Label>(page, "lbRemaining");
             Assert.True(WaitUntil(() => int.TryParse(remaining.Text, out int n) && n < 200 && n > 0));
 
             mark = Calibrator.ReceivedLines().Length;
@@ -483,7 +483,7 @@ namespace Tests
             Assert.True(Received(mark, "W16 reg=208 values=9,2"));
             Assert.Equal(20, Calibrator.GetLong(RegisterMap.GenPulseCount.Register));
             Assert.True(WaitUntil(() => !page.FindByName<Button>("btStart").IsEnabled));
-            Assert.True(WaitUntil(() => page.FindByName<Label>("lbRemaning").Text == "-----" && page.FindByName<Button>("btStart").IsEnabled));
+            Assert.True(WaitUntil(() => page.FindByName<Label>("lbRemaining").Text == "-----" && page.FindByName<Button>("btStart").IsEnabled));
             Assert.Equal(0, Calibrator.GetLong(RegisterMap.GenPulseCounterRemaining.Register));
         }
 

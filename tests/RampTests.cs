@@ -185,19 +185,19 @@ namespace Tests
             Calibrator.SetRegister(RegisterMap.Ramp_Flags.Register, flags);
             for (int i = 0; i < times.Length; i++)
             {
-                Calibrator.SetLong(RegisterMap.Ramp_FirsPoint.Register + i * 4, times[i]);
-                Calibrator.SetFloat(RegisterMap.Ramp_FirsPoint.Register + i * 4 + 2, levels[i]);
+                Calibrator.SetLong(RegisterMap.Ramp_FirstPoint.Register + i * 4, times[i]);
+                Calibrator.SetFloat(RegisterMap.Ramp_FirstPoint.Register + i * 4 + 2, levels[i]);
             }
         }
 
         private static int PointTime(int i)
         {
-            return Calibrator.GetLong(RegisterMap.Ramp_FirsPoint.Register + i * 4);
+            return Calibrator.GetLong(RegisterMap.Ramp_FirstPoint.Register + i * 4);
         }
 
         private static float PointLevel(int i)
         {
-            return Calibrator.GetFloat(RegisterMap.Ramp_FirsPoint.Register + i * 4 + 2);
+            return Calibrator.GetFloat(RegisterMap.Ramp_FirstPoint.Register + i * 4 + 2);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace it.dratefen.calibrator.Models
             foreach (Button bt in button)
             {
                 bt.TextColor = cButtonText;
-                bt.Clicked += NumKeybord_Clicked;
+                bt.Clicked += NumKeyboard_Clicked;
             }
             button[0].SizeChanged += NumKeyboard_SizeChanged;
 
@@ -194,7 +194,7 @@ namespace it.dratefen.calibrator.Models
             RaiseEventNumDecimal();
         }
 
-        private void NumKeybord_Clicked(object sender, EventArgs e)
+        private void NumKeyboard_Clicked(object sender, EventArgs e)
         {
             Button button = (Button)sender;
             if (button.Text == KEY_DEL)

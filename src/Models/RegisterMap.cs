@@ -22,7 +22,7 @@ namespace it.dratefen.calibrator.Models
         public static readonly int GEN_REG_LENGTH = 66;
         /// <summary>
         /// The ramp block runs from Ramp_Type at 293 to the end of the ten points from
-        /// Ramp_FirsPoint at 311, four registers each.
+        /// Ramp_FirstPoint at 311, four registers each.
         /// </summary>
         public static readonly int RAMP_START_REG = 293;
         public static readonly int RAMP_REG_LENGTH = 58;
@@ -578,9 +578,9 @@ namespace it.dratefen.calibrator.Models
         };
 
         /// <summary>
-        /// Ramp_FirsPoint is an int at 311, taking two registers.
+        /// Ramp_FirstPoint is an int at 311, taking two registers.
         /// </summary>
-        public static readonly ModbusRegister Ramp_FirsPoint = new ModbusRegister
+        public static readonly ModbusRegister Ramp_FirstPoint = new ModbusRegister
         {
             Register = 311,
             MeasureType = typeof(int)

@@ -257,7 +257,7 @@ namespace it.dratefen.calibrator.Models
 		public static void LoadCell_EndScale(string key, Double? value)
 		{
 			if (value != null) {
-				Int32 dec = GetDecimaForLoadCell(value.Value);
+				Int32 dec = GetDecimalForLoadCell(value.Value);
 				AppSettings.AddOrUpdateValue(GENERATION + LC_es + key, value.Value);
 				GenerationScaleDecimal(key, 1, dec);
 			}
@@ -270,7 +270,7 @@ namespace it.dratefen.calibrator.Models
 		/// example, 5 gives 4, 50 gives 3, 500 gives 2 and 12345 gives 0. Values of six or more
 		/// digits give a negative result. Any value below 10, including 0, gives 4.
 		/// </summary>
-		private static Int32 GetDecimaForLoadCell(Double es)
+		private static Int32 GetDecimalForLoadCell(Double es)
 		{
 			es = Math.Abs(es);
 			Int32 count = -1;

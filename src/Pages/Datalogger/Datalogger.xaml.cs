@@ -117,7 +117,7 @@ namespace it.dratefen.calibrator.Pages.Datalogger
 		/// Downloads dlRecLenght records in chunks of 15. For example, 40 records give 3 requests
 		/// of 15, 15 and 10.
 		/// </summary>
-		private void OnDonwoladClick(object senger, EventArgs e)
+		private void OnDownloadClick(object sender, EventArgs e)
 		{
 			butDownload.IsEnabled = false;
 			MyWaiter.Istance.Show("Download", "Download in progress...", 10000);

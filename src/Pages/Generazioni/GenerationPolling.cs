@@ -22,12 +22,12 @@ namespace it.dratefen.calibrator.Pages.Generazioni
         private readonly int POLL_DELAY = 55;
 
         public EventHandler<OnReadValuesArgs> OnReadValues = delegate { };
-        public EventHandler<EventArgOnReadColdJunciton> OnReadColdJunction = delegate { };
+        public EventHandler<EventArgOnReadColdJunction> OnReadColdJunction = delegate { };
 
         public EventHandler<int> OnAllarm = delegate { };
         public EventHandler OnComunicationInterupt = delegate { };
 
-        public EventHandler<OnReadCounterRamainingArgs> OnReadCounterRemaining = delegate { };
+        public EventHandler<OnReadCounterRemainingArgs> OnReadCounterRemaining = delegate { };
 
         private System.Nullable<float> actualValue;
         private ModbusRegister actualRegister;
@@ -57,7 +57,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             public bool? OutIsOn { get; set; }
         }
 
-        public class EventArgOnReadColdJunciton : EventArgs
+        public class EventArgOnReadColdJunction : EventArgs
         {
             public float CJ { get; set; }
             public float NTCmV { get; set; }
@@ -65,7 +65,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             public float NTCSet { get; set; }
         }
 
-        public class OnReadCounterRamainingArgs
+        public class OnReadCounterRemainingArgs
         {
             public long Counter { get; set; }
             public bool IsGenerating { get; set; }
@@ -298,7 +298,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                                 // causes cold-junction data to be reported.
                                 if (generation.Generations.Count > 2)
                                 {
-                                    var cjarg = new EventArgOnReadColdJunciton();
+                                    var cjarg = new EventArgOnReadColdJunction();
                                     reg = generation.Generations[2];
                                     cjarg.NTCmV = ModbusRTU.FloatFromBytes(readedGeneration, GetStartIndex(reg.Register), reg.Lenght * 2);
                                     reg = RegisterMap.GenCJ;
@@ -313,7 +313,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                                     OnReadColdJunction?.Invoke(this, cjarg);
                                 }
 
-                                var evpulse = new OnReadCounterRamainingArgs();
+                                var evpulse = new OnReadCounterRemainingArgs();
                                 evpulse.Counter = ModbusRTU.LongFromBytes(readedGeneration, GetStartIndex(RegisterMap.GenPulseCounterRemaining.Register), RegisterMap.GenPulseCounterRemaining.Lenght * 2);
                                 reg = RegisterMap.GenFLAGS;
                                 var fl2 = ModbusRTU.IntFromBytes(readedGeneration, GetStartIndex(reg.Register), reg.Lenght * 2);

@@ -150,7 +150,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             RootPage.Istance.NavigateTo(comunication, "generation", false);
             return true;
         }
-        void SetFreQParamsTapped(object sender, EventArgs e)
+        void SetFreqParamsTapped(object sender, EventArgs e)
         {
             // The flag stops a second dialog from opening before the first one reports back. It is
             // cleared only inside the message callback, so a dialog that never sends its message
@@ -292,7 +292,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             alarmManager.SetErrorCode(errorCode);
         }
 
-        void OnReadColdJunction(object sender, GenerationPolling.EventArgOnReadColdJunciton arg)
+        void OnReadColdJunction(object sender, GenerationPolling.EventArgOnReadColdJunction arg)
         {
             float oldCJ = mVCJ;
             string val = "";
@@ -379,7 +379,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
         {
             if (IsFreq)
             {
-                SetFreQParamsTapped(sender, e);
+                SetFreqParamsTapped(sender, e);
             }
             else if (item.HasCJ)
             {

@@ -203,7 +203,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 			});
 		}
 
-		private void OnReadCounterRemaining (object sender, GenerationPolling.OnReadCounterRamainingArgs args)
+		private void OnReadCounterRemaining (object sender, GenerationPolling.OnReadCounterRemainingArgs args)
 		{
 			Device.BeginInvokeOnMainThread (() => {
 				// True when the device state matches the local state, meaning the last pause or
@@ -227,7 +227,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
 				// The device counts each on/off edge, so the counter is halved; for example, 20
 				// remaining shows as 10 pulses.
-				lbRemaning.Text = remaining ? $"{args.Counter / 2L}" : "-----";
+				lbRemaining.Text = remaining ? $"{args.Counter / 2L}" : "-----";
 			});
 		}
 

@@ -304,20 +304,20 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 {
                                     result.FltRead1 = ModbusRTU.LongFromBytes(resultRaw, GetStartIndex(mr.Register), mr.Lenght * 2);
                                 }
-                                string numPatter = "";
+                                string numPattern = "";
                                 if (measure.Key == "Frequency")
                                 {
                                     // For frequency, the decimals shrink as the magnitude grows.
                                     // For example, 12.3456 Hz uses "{0:0.0000}" and 12345.6 uses
                                     // "{0:0}". A negative value leaves the pattern empty, so
                                     // IsOnRange falls back to pattern1.
-                                    if (flt >= 0 & flt < 10) { numPatter = "{0:0.00000}"; }
-                                    if (flt >= 10 & flt < 100) { numPatter = "{0:0.0000}"; }
-                                    if (flt >= 100 & flt < 1000) { numPatter = "{0:0.000}"; }
-                                    if (flt >= 1000 & flt < 10000) { numPatter = "{0:0.00}"; }
-                                    if (flt >= 10000) { numPatter = "{0:0}"; }
+                                    if (flt >= 0 & flt < 10) { numPattern = "{0:0.00000}"; }
+                                    if (flt >= 10 & flt < 100) { numPattern = "{0:0.0000}"; }
+                                    if (flt >= 100 & flt < 1000) { numPattern = "{0:0.000}"; }
+                                    if (flt >= 1000 & flt < 10000) { numPattern = "{0:0.00}"; }
+                                    if (flt >= 10000) { numPattern = "{0:0}"; }
 
-                                    result.Read1 = IsOnRange(flt, numPatter);
+                                    result.Read1 = IsOnRange(flt, numPattern);
                                 }
                                 else
                                 {

@@ -114,7 +114,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
             });
 
             // Each point takes 4 registers: 2 for Time, then 2 for Level. Point i starts at
-            // Ramp_FirsPoint + 4*i, e.g. point 3 starts at +12.
+            // Ramp_FirstPoint + 4*i, e.g. point 3 starts at +12.
             for (int i = 0; i < points.Count; i++)
             {
                 List<int> list = new List<int>();
@@ -122,7 +122,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
                 list.AddRange(ModbusRTU.FromFloat(points[i].Level));
                 ModbusRegister reg = new ModbusRegister
                 {
-                    Register = Ramp_FirsPoint.Register + (i * num_register_for_point)
+                    Register = Ramp_FirstPoint.Register + (i * num_register_for_point)
                 };
                 lock (dataToSend) dataToSend.Add(new DataToSend
                 {
@@ -210,7 +210,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
 
                                   rampValue.Repeat = (lastRampPoints[1] & FLAGS_List.MASK_RAMP_NEXT_CONTINOUS) != 0;
 
-                                  reg = Ramp_FirsPoint;
+                                  reg = Ramp_FirstPoint;
                                   // Reads 40 registers (80 bytes), enough for 10 points of 8 bytes
                                   // each, whatever the actual count.
                                   byte[] rawResp = modbusComunication.ReadRawRegister(reg.Register, 40);
