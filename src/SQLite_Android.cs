@@ -43,8 +43,7 @@ namespace it.dratefen.calibrator {
             }
             
             try {
-                var c = new SQLiteConnection(path, false);
-                return c;
+                return new SQLiteConnection(path, false);
             } catch ( Exception ) {
                 return null;
             }

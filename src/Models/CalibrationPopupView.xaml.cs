@@ -144,13 +144,12 @@ namespace it.dratefen.calibrator.Models
         /// </summary>
         private void UpdateFontsSize()
         {
-            var ff = button[0].FontSize;
+            var fontSize = button[0].FontSize;
             for (int i = 1; i < button.Length; i++)
             {
-                var bt = button[i];
-                bt.FontSize = ff;
+                button[i].FontSize = fontSize;
             }
-            label.FontSize = ff;
+            label.FontSize = fontSize;
             ButtonSizeChange(this, new EventArgs());
         }
 

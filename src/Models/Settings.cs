@@ -135,8 +135,7 @@ namespace it.dratefen.calibrator.Models
 		public static Int32 GenerationScaleDecimal(Int32 def, string key, Int32 scale)
 		{
 			string k = GENERATION + DECIMAL + key + scale.ToString();
-			Int32 x = AppSettings.GetValueOrDefault(k, def);
-			return x;
+			return AppSettings.GetValueOrDefault(k, def);
 		}
 
 		public static void GenerationScaleDecimal(string key, Int32 scale, Int32? value)

@@ -143,8 +143,7 @@ namespace it.dratefen.calibrator.Models
 		protected void Feedback() {
 			if (!Settings.VibrationEnable())
 				return;
-			var x = DependencyService.Get<IVibrate>();
-			x.Vibrate(50);
+			DependencyService.Get<IVibrate>().Vibrate(50);
 		}
 
 		void OnPanUpdated(object sender, PanUpdatedEventArgs e) {

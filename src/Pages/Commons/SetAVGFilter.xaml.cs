@@ -285,10 +285,10 @@ namespace it.dratefen.calibrator.Pages.Commons
                     float mvCJ = ColdJunctionConvert.CelsiusToMillivolt(Item.ID, CJ);
 
                     callback.LastRead_mvCJ = mvCJ;
-                    // The entry is in the user's temperature unit, and only unit 0 is passed
+                    // The entry is in the user's temperature unit, and only Celsius is passed
                     // through unchanged. For any other unit the value goes through
                     // TemperatureConverter.FromFahrenheit to get Celsius.
-                    callback.LastRead_Celsius_CJ = (int)Settings.UnitOfTemp() == 0 ? CJ : TemperatureConverter.FromFahrenheit(CJ);
+                    callback.LastRead_Celsius_CJ = Settings.UnitOfTemp() == Settings.UnitOfTemperature.CELSIUS ? CJ : TemperatureConverter.FromFahrenheit(CJ);
                 }
             }
 

@@ -29,7 +29,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
 
         public EventHandler<OnReadCounterRemainingArgs> OnReadCounterRemaining = delegate { };
 
-        private System.Nullable<float> actualValue;
+        private float? actualValue;
         private ModbusRegister actualRegister;
 
         /// <summary>
@@ -164,8 +164,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
         {
             if (generation.Generations.Count > 0 && generation.Generations[0].IsTemperature)
             {
-                var unit = Settings.UnitOfTemp();
-                if (unit == global::it.dratefen.calibrator.Models.Settings.UnitOfTemperature.FAHRENHEIT)
+                if (Settings.UnitOfTemp() == Settings.UnitOfTemperature.FAHRENHEIT)
                 {
                     value = TemperatureConverter.FromFahrenheit(value);
                 }
@@ -227,7 +226,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                         {
                             // The auto power-off is reset once before the queued writes are
                             // flushed.
-                            var re = modbusComunication.WriteSingleRegister(RegisterMap.Cmd.Register, CMD_List.RESET_AUTO_POWER_OFF);
+                            modbusComunication.WriteSingleRegister(RegisterMap.Cmd.Register, CMD_List.RESET_AUTO_POWER_OFF);
                             await Task.Delay(POLL_DELAY);
                             // Stop is checked inside this loop because a write that keeps failing
                             // would otherwise hold the task here.
@@ -269,7 +268,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                             // side effects.
                             if (actualRegister != null & actualValue != null)
                             {
-                                var resp = modbusComunication.WriteMultipleRegister(actualRegister.Register, ModbusRTU.FromFloat(actualValue.Value));
+                                modbusComunication.WriteMultipleRegister(actualRegister.Register, ModbusRTU.FromFloat(actualValue.Value));
                                 await Task.Delay(POLL_DELAY);
                             }
 

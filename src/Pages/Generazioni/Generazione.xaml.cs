@@ -557,7 +557,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
                     }
                 case "LoadCell":
                     {
-                        min = IsShowGen1?0:0;
+                        min = 0;
                         // In the secondary view the load-cell top is the sensitivity in mV. With
                         // the defaults, 50 % gives 1 mV.
                         max = IsShowGen1 ? LC_es : LC_m;
@@ -697,7 +697,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             float val = IsShowGen1 ? Val1 : Val2;
             // For the load cell the first display is in kg, which is the second unit of the item.
             // The label choice is therefore inverted relative to the other generations.
-            bool swIsLoad = IsLoadCell ? Equals(IsShowGen1 , false):IsShowGen1;
+            bool swIsLoad = IsLoadCell ? !IsShowGen1 : IsShowGen1;
             if (IsLoadCell)
             {
                 if (IsShowGen1)

@@ -292,8 +292,7 @@ namespace it.dratefen.calibrator.Pages.Measures
                                 result.FltRead1 = Math.Round(flt, numDec);
                                 if (measure.Measures[0].IsTemperature)
                                 {
-                                    var tmpUU = Settings.UnitOfTemp();
-                                    if (tmpUU == Settings.UnitOfTemperature.FAHRENHEIT)
+                                    if (Settings.UnitOfTemp() == Settings.UnitOfTemperature.FAHRENHEIT)
                                     {
                                         result.FltRead1 = Converters.TemperatureConverter.ToFahrenheit((float)result.FltRead1);
                                     }
@@ -365,9 +364,8 @@ namespace it.dratefen.calibrator.Pages.Measures
                                         flt = ModbusRTU.FloatFromBytes(resultRaw, GetStartIndex(SetCJ.Register), mr.Lenght * 2);
                                         result.FltRead3 = ColdJunctionConvert.MilliVoltToCelsius(this.item.ID, flt);
                                     }
-                                    var tmpUU = Settings.UnitOfTemp();
                                     // The item's conversion already gives the setting's unit.
-                                    if (result.ReadCJ && tmpUU == Settings.UnitOfTemperature.FAHRENHEIT)
+                                    if (result.ReadCJ && Settings.UnitOfTemp() == Settings.UnitOfTemperature.FAHRENHEIT)
                                     {
                                         result.FltRead3 = Converters.TemperatureConverter.ToFahrenheit((float)result.FltRead3);
                                     }
