@@ -38,7 +38,7 @@ namespace it.dratefen.calibrator.Pages.Commons
         public HomeDevice(ModbusComunication comunication, bool checkDL = true)
         {
             fwRead = true;
-            pollingTime = 200;
+            pollingTime = RegisterMap.POOLTIME;
 
             Battery = new ToolbarItem()
             {
@@ -246,19 +246,19 @@ namespace it.dratefen.calibrator.Pages.Commons
                     {
                         await Task.Delay(pollingTime);
 
-                        var respTime = comunication.ReadRawRegister(RegisterMap.RealTimeClock.Register, 2);
+                        var respTime = comunication.ReadRawRegister(RegisterMap.RealTimeClock.Register, RegisterMap.RealTimeClock.Lenght);
 
                         byte[] respFirmware = new byte[0];
                         int[] respHardware = new int[0];
                         if (fwRead)
                         {
                             await Task.Delay(pollingTime);
-                            respFirmware = comunication.ReadRawRegister(RegisterMap.FirmwareVersion.Register, 2);
+                            respFirmware = comunication.ReadRawRegister(RegisterMap.FirmwareVersion.Register, RegisterMap.FirmwareVersion.Lenght);
                             await Task.Delay(pollingTime);
                             respHardware = comunication.ReadRegister(RegisterMap.HardwareVersion.Register, 3);
                         }
                         await Task.Delay(pollingTime);
-                        var respBatteryLevel = comunication.ReadRawRegister(RegisterMap.BatteryLevel.Register, 2);
+                        var respBatteryLevel = comunication.ReadRawRegister(RegisterMap.BatteryLevel.Register, RegisterMap.BatteryLevel.Lenght);
 
                         if (respTime.Length > 0)
                         {

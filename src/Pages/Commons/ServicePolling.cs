@@ -85,7 +85,7 @@ namespace it.dratefen.calibrator.Pages.Commons
 
 
                             //Battery Level
-                            byte[] byteV = modbusComunication.ReadRawRegister(BatteryLevel.Register, 2);
+                            byte[] byteV = modbusComunication.ReadRawRegister(BatteryLevel.Register, BatteryLevel.Lenght);
                             await Task.Delay(150);
 
                             if (byteV.Length > 0)

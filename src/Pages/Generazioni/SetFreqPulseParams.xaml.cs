@@ -63,7 +63,7 @@ namespace it.dratefen.calibrator.Pages.Generazioni
             var isValue = sender == valueOFF || sender == valueON;
 
             var min = isValue ? 0f : 0.5f;
-            var max = isValue ? 27f : 500f;
+            var max = isValue ? outVolt : 500f;
 
             float val;
             // Text that does not parse is left as typed; only parsed numbers are clamped to the

@@ -23,7 +23,7 @@ namespace it.dratefen.calibrator.Pages.Measures
         private bool isPolling = false;
         private enum MinMax { Min, Max }
         private int missingData = 0;
-        private readonly int pollTime = 200;
+        private readonly int pollTime = POOLTIME;
         private readonly List<DataToSend> dataToSend = new List<DataToSend>();
         private string pattern1, pattern2;
 

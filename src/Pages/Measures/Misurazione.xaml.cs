@@ -608,7 +608,7 @@ namespace it.dratefen.calibrator.Pages.Measures
 			btMeasurePause.IsEnabled = false;
 			lastTime = 0;
 
-			int[] cfg = { 10 };
+			int[] cfg = { CMD_List.PAUSE_GENERATION_AVG };
 			if (polling != null)
 				polling.SendData(RegisterMap.Cmd, cfg);
 		}

@@ -15,7 +15,7 @@ namespace it.dratefen.calibrator.Pages.Rampe
     {
         private readonly ModbusComunication modbusComunication;
 
-        private readonly int pollTime = 200;
+        private readonly int pollTime = POOLTIME;
         private readonly int pollDelay = 55;
 
         private readonly float ramp_amplitude_max = 1.0f;
