@@ -8,17 +8,17 @@ namespace it.dratefen.calibrator.Models
     /// </summary>
     public class RangeValidationBehavior : Xamarin.Forms.Behavior<Xamarin.Forms.Entry>
     {
-        public static readonly Xamarin.Forms.BindableProperty MaxProperty =
+        public static readonly Xamarin.Forms.BindableProperty MaxIntProperty =
         Xamarin.Forms.BindableProperty.Create("MaxInt", typeof(int), typeof(RangeValidationBehavior), 0, Xamarin.Forms.BindingMode.TwoWay);
 
-        public static readonly Xamarin.Forms.BindableProperty MinProperty =
+        public static readonly Xamarin.Forms.BindableProperty MinIntProperty =
             Xamarin.Forms.BindableProperty.Create("MinInt", typeof(int), typeof(RangeValidationBehavior), 0, Xamarin.Forms.BindingMode.TwoWay);
 
         /// <summary>
         /// Decimal picks the float bounds and allows ',' and '.' while typing; when false the int
         /// bounds apply and only digits pass.
         /// </summary>
-        public static readonly Xamarin.Forms.BindableProperty HasDecimal =
+        public static readonly Xamarin.Forms.BindableProperty DecimalProperty =
             Xamarin.Forms.BindableProperty.Create("Decimal", typeof(bool), typeof(RangeValidationBehavior), false, Xamarin.Forms.BindingMode.TwoWay);
 
         public static readonly Xamarin.Forms.BindableProperty MaxFloatProperty =
@@ -30,18 +30,18 @@ namespace it.dratefen.calibrator.Models
 
         public int MaxInt
         {
-            get => (int)GetValue(MaxProperty);
-            set => SetValue(MaxProperty, value);
+            get => (int)GetValue(MaxIntProperty);
+            set => SetValue(MaxIntProperty, value);
         }
         public int MinInt
         {
-            get => (int)GetValue(MinProperty);
-            set => SetValue(MinProperty, value);
+            get => (int)GetValue(MinIntProperty);
+            set => SetValue(MinIntProperty, value);
         }
         public bool Decimal
         {
-            get => (bool)GetValue(HasDecimal);
-            set => SetValue(HasDecimal, value);
+            get => (bool)GetValue(DecimalProperty);
+            set => SetValue(DecimalProperty, value);
         }
         public float MaxFloat
         {
