@@ -20,10 +20,6 @@ namespace it.dratefen.calibrator
         }
         protected override void OnStart()
         {
-            Assembly assembly = typeof(App).GetTypeInfo().Assembly;
-            // Italian devices get "it"; every other language, including an unknown culture, falls
-            // back to "en".
-            string languageLocale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName == "it" ? "it" : "en";
         }
         protected override void OnSleep()
         {

@@ -107,8 +107,6 @@ namespace it.dratefen.calibrator.Pages.Measures
 
 			Settings.Last_CalibrateModel(item);
 
-			var screen = DependencyService.Get<IScreenSize>();
-
 			// MENU
 			Battery.Clicked += delegate
 			{
